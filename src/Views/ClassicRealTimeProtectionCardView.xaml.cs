@@ -1,0 +1,18 @@
+using PelvaZo.ViewModels.ClassicDashboard;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace PelvaZo.Views
+{
+    public partial class ClassicRealTimeProtectionCardView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML, which declares an empty grid for the real-time
+        /// protection card.
+        /// </summary>
+        public ClassicRealTimeProtectionCardView()
+        {
+            InitializeComponent();
+        }
+    }
+}

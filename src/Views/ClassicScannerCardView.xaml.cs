@@ -1,0 +1,17 @@
+using PelvaZo.ViewModels.ClassicDashboard;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace PelvaZo.Views
+{
+    public partial class ClassicScannerCardView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML, which declares an empty grid for the scanner card.
+        /// </summary>
+        public ClassicScannerCardView()
+        {
+            InitializeComponent();            
+        }        
+    }
+}
