@@ -15,7 +15,6 @@ using PelvaZo.Extensions;
 using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Dto.Notifications;
 using PelvaZo.Tray;
-using PelvaZo.Tray.Extensions;
 using PelvaZo.Tray.Interfaces;
 using MonitoredItem = PelvaZo.Core.SecurityAdvisorEnums.MonitoredItem;
 

@@ -28,6 +28,21 @@ namespace PelvaZo.Logging
                 logBuilder.AddSerilog(lc.CreateLogger(), closeAndFlush);
             });
         }
+
+        public static void Info(this Microsoft.Extensions.Logging.ILogger logger, string message) =>
+            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(logger, message);
+
+        public static void Warning(this Microsoft.Extensions.Logging.ILogger logger, string message) =>
+            Microsoft.Extensions.Logging.LoggerExtensions.LogWarning(logger, message);
+
+        public static void Warning(this Microsoft.Extensions.Logging.ILogger logger, Exception exception, string message = null) =>
+            Microsoft.Extensions.Logging.LoggerExtensions.LogWarning(logger, exception, message ?? exception?.Message);
+
+        public static void Error(this Microsoft.Extensions.Logging.ILogger logger, string message) =>
+            Microsoft.Extensions.Logging.LoggerExtensions.LogError(logger, message);
+
+        public static void Error(this Microsoft.Extensions.Logging.ILogger logger, Exception exception, string message) =>
+            Microsoft.Extensions.Logging.LoggerExtensions.LogError(logger, exception, message);
     }
 
     public class LogServiceSink : ILogEventSink

@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Windows.Controls;
 using PelvaZo.Core.Enums;
 using Microsoft.Extensions.Logging;

@@ -10,7 +10,6 @@ using PelvaZo.Events;
 using PelvaZo.Enums;
 using PelvaZo.Services;
 using PelvaZo.Extensions;
-using PelvaZo.ViewModels.Dialogs;
 using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Enums;
 using static PelvaZo.Enums.Enums;

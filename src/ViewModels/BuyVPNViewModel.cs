@@ -14,7 +14,6 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Regions;
-using ILogger = PelvaZo.Services.Interfaces.ILogger;
 using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.ViewModels

@@ -8,7 +8,6 @@ using PelvaZo.Core.Events;
 using PelvaZo.Core.Extensions;
 using PelvaZo.Core.Interfaces;
 using PelvaZo.Core.Models;
-using PelvaZo.Data.Uninstall;
 using PelvaZo.Events;
 using PelvaZo.Services;
 using PelvaZo.Services.Interfaces;

@@ -2,7 +2,7 @@ using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Interfaces;
 using Prism.Commands;
 using Prism.Regions;
-using static PelvaZo.Core.Enums;
+using PelvaZo.Core.Enums;
 
 namespace PelvaZo.ViewModels
 {

@@ -8,7 +8,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
 using Prism.Services.Dialogs;
-using static PelvaZo.Core.Enums;
+using PelvaZo.Core.Enums;
 using static PelvaZo.Core.Policies.PolicyEnums.Tamper;
 using static PelvaZo.Enums.Enums;
 

@@ -12,7 +12,7 @@ using Prism.Services.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static PelvaZo.Core.Enums;
+using PelvaZo.Core.Enums;
 using static PelvaZo.Core.Localization.TranslatedStrings.UIInformation;
 using static PelvaZo.Core.Localization.TranslatedStrings.UIInformation.Troubleshooting;
 using static PelvaZo.Core.Policies.PolicyEnums.Tamper;

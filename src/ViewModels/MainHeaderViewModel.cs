@@ -15,7 +15,6 @@ using PelvaZo.UICommon;
 using System.Linq;
 using PelvaZo.Services.Dto.Models;
 using Draberia.Protection.Interop;
-using PelvaZo.Tray.Extensions;
 using PelvaZo.Core.Interfaces;
 using Prism.Mvvm;
 

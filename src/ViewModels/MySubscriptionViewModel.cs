@@ -10,7 +10,6 @@ using PelvaZo.Services;
 using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Enums;
 using PelvaZo.Services.Interfaces;
-using PelvaZo.UICommon.Extensions;
 using Prism.Commands;
 using Prism.Common;
 using Prism.Events;

@@ -8,7 +8,6 @@ using PelvaZo.Interfaces;
 using PelvaZo.Services;
 using PelvaZo.Services.Dto;
 using PelvaZo.Services.Interfaces;
-using PelvaZo.Utils;
 
 using Prism.Commands;
 using Prism.Events;
@@ -279,7 +278,7 @@ namespace PelvaZo.ViewModels
             // header.
             if (threat != null && ReportType == ProtectionControllerType.MWAC)
             {
-                if (threat.MainTrace.WebsiteData.BlockType == MWACThreatCategory.BruteForce)
+                if (threat.MainTrace.WebsiteData.BlockType == PelvaZo.Enums.Enums.OBDERIOThreatCategory.MalTypeBruteForce)
                 {
                     ReportType = ProtectionControllerType.BruteForce;
                 }

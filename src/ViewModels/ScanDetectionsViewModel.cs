@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using PelvaZo.Core.Interfaces;
 using PelvaZo.Events;
 using PelvaZo.Models;
-using PelvaZo.Utils;
 
 using Prism.Commands;
 using Prism.Events;

@@ -1,5 +1,4 @@
 using System;
-using SolsalixData;
 using PelvaZo.Events;
 using PelvaZo.Services;
 using PelvaZo.Services.Interfaces;

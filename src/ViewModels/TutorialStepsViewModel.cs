@@ -12,7 +12,6 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Mvvm;
 using Prism.Regions;
-using ILogger = PelvaZo.Services.Interfaces.ILogger;
 using PelvaZo.Services.Enums;
 using System.Linq;
 using PelvaZo.Events;

@@ -1,6 +1,5 @@
 using PelvaZo.Core.Extensions;
 using PelvaZo.Core.Interfaces;
-using PelvaZo.Core.Prism.Extensions;
 using PelvaZo.Enums;
 using PelvaZo.Events;
 using PelvaZo.Extensions;
@@ -8,7 +7,6 @@ using Prism.Mvvm;
 using PelvaZo.Services;
 using PelvaZo.Services.Dto;
 using PelvaZo.Services.Interfaces;
-using PelvaZo.Services.Utils;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;

@@ -9,7 +9,6 @@ using PelvaZo.Services.Dto;
 using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Enums;
 using PelvaZo.Services.Interfaces;
-using PelvaZo.Services.Utils;
 using Prism.Commands;
 using Prism.Common;
 using Prism.Events;
@@ -17,7 +16,7 @@ using Prism.Regions;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using static PelvaZo.Core.Enums;
+using PelvaZo.Core.Enums;
 
 namespace PelvaZo.ViewModels;
 

@@ -3,7 +3,6 @@ using PelvaZo.Events;
 using PelvaZo.Services;
 using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Interfaces;
-using ILogger = PelvaZo.Services.Interfaces.ILogger;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Ioc;

@@ -1,5 +1,4 @@
 using PelvaZo.Events;
-using PelvaZo.ViewModels.ClassicDashboard;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,4 +1,3 @@
-using PelvaZo.ViewModels.ClassicDashboard;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,3 @@
-using PelvaZo.ViewModels.Dashboard;
-using PelvaZo.ViewModels.MessageListView;
 using System.Windows.Controls;
 
 namespace PelvaZo.Views

@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using PelvaZo.Constants;
 using PelvaZo.Core.Extensions;
 using PelvaZo.Core.Interfaces;
 using PelvaZo.Data.Repositories;

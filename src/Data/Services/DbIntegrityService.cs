@@ -1,4 +1,4 @@
-using PelvaZo.Constants;
+using System.Threading;
 using PelvaZo.Core.Extensions;
 using PelvaZo.Services.Interfaces;
 using Microsoft.Data.Sqlite;

@@ -1,3 +1,4 @@
+using System.IO;
 using PelvaZo.Core.Interfaces;
 using PelvaZo.Events;
 using PelvaZo.Services.Dto;

@@ -2,19 +2,16 @@ namespace PelvaZo.Models.NotificationModels
 {
     using System;
     using Draberia.Protection.Interop;
-    using PelvaZo.Core.Dto.Telemetry;
     using PelvaZo.Core.Enums;
     using PelvaZo.Core.Events;
     using PelvaZo.Core.Interfaces;
     using PelvaZo.Enums;
     using PelvaZo.Extensions;
-    using PelvaZo.Models.NotificationModels.Interfaces;
     using PelvaZo.Services;
     using PelvaZo.Services.Dto;
     using PelvaZo.Services.Dto.Notifications;
     using PelvaZo.Services.Interfaces;
     using PelvaZo.Services.Notifications;
-    using PelvaZo.Telemetry.Interfaces;
     using Microsoft.Extensions.Logging;
     using Prism.Events;
     using Prism.Regions;

@@ -1,15 +1,12 @@
 using Draberia.UI.TrayNotification;
 using Microsoft.Extensions.Logging;
-using Microsoft.Xaml.Behaviors.Core;
 using PelvaZo.Core.Events;
 using PelvaZo.Events;
-using PelvaZo.Models.NotificationModels.Interfaces;
 using PelvaZo.Services;
 using PelvaZo.Services.Dto;
 using PelvaZo.Services.Dto.Notifications;
 using PelvaZo.Services.Interfaces;
 using PelvaZo.Services.Notifications;
-using PelvaZo.Utils;
 using Prism.Events;
 using System;
 using System.Windows;

@@ -2,14 +2,12 @@ using System;
 using System.Linq;
 using Microsoft.Extensions.Logging;
 using PelvaZo.Core.Interfaces;
-using PelvaZo.Models.NotificationModels.Interfaces;
 using PelvaZo.Services;
 using PelvaZo.Services.Dto;
 using PelvaZo.Services.Dto.Notifications;
 using PelvaZo.Services.Interfaces;
 using PelvaZo.Services.Notifications;
 using System.Windows.Threading;
-using PelvaZo.Utils;
 
 namespace PelvaZo.Models.NotificationModels
 {

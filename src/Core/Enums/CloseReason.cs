@@ -1,0 +1,8 @@
+namespace PelvaZo.Core.Enums
+{
+    public enum CloseReason
+    {
+        UserInitiated,
+        GameModeStarted
+    }
+}

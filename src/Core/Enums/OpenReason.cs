@@ -1,0 +1,12 @@
+namespace PelvaZo.Core.Enums
+{
+    public enum OpenReason
+    {
+        UserAction,
+        DeepLink,
+        NotifcationAction,
+        ExternalProductEvent,
+        ErrorOnScan,
+        ProtectionWindowOpenedWithAutomation
+    }
+}

@@ -1,0 +1,39 @@
+using PelvaZo.Core.Enums;
+using PelvaZo.Core.Interfaces;
+using PelvaZo.Interfaces;
+using Prism.Events;
+using Prism.Regions;
+
+namespace PelvaZo.Core.Events
+{
+    public class MainWindowOpenRequested : PubSubEvent<IMainWindowNavigationPayload>
+    {
+    }
+
+    /// <summary>Payload that opens the main window on a primary, secondary or tertiary modal.</summary>
+    public class MainWindowOpenEventPayload<TModalType> : MainWindowNavigationPayload, IMainWindowOpenEventPayload<TModalType>
+    {
+        public TModalType ModalType { get; set; }
+    }
+
+    public static class MainWindowOpenRequestedExtensions
+    {
+        public static void Publish(this MainWindowOpenRequested mainWindowOpenRequested, OpenReason openReason)
+        {
+            mainWindowOpenRequested.Publish(new MainWindowNavigationPayload { OpenReason = openReason });
+        }
+
+        /// <summary>Opens the window on a modal; TModalType is PrimaryModalType, SecondaryModalType or TertiaryModalType.</summary>
+        public static void Publish<TModalType>(this MainWindowOpenRequested mainWindowOpenRequested, OpenReason openReason,
+            TModalType modalType, NavigationParameters navigationParameters = null)
+            where TModalType : struct, Enum
+        {
+            mainWindowOpenRequested.Publish(new MainWindowOpenEventPayload<TModalType>
+            {
+                OpenReason = openReason,
+                ModalType = modalType,
+                NavigationParameters = navigationParameters
+            });
+        }
+    }
+}

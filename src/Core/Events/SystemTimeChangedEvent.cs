@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace PelvaZo.Core.Events
+{
+    public class SystemTimeChangedEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using PelvaZo.Core.Enums;
+using Prism.Events;
+
+namespace PelvaZo.Core.Events
+{
+    public class ThemeChanged : PubSubEvent<Theme>
+    {
+    }
+}

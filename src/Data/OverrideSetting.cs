@@ -1,0 +1,8 @@
+namespace PelvaZo.Data
+{
+    public enum OverrideSetting
+    {
+        SystemIdle,
+        ScanNewDownloads
+    }
+}

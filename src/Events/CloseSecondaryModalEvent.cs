@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace PelvaZo.Events
+{
+    public class CloseSecondaryModalEvent : PubSubEvent
+    {
+    }
+}

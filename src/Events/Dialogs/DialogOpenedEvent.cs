@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace PelvaZo.Events.Dialogs
+{
+    public class DialogOpenedEvent : PubSubEvent
+    {
+    }
+}

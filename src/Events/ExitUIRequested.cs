@@ -1,0 +1,9 @@
+using Prism.Events;
+using static PelvaZo.Enums.Enums;
+
+namespace PelvaZo.Events
+{
+    public class ExitUIRequested : PubSubEvent<ExitCodes>
+    {
+    }
+}

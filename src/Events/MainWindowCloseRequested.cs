@@ -1,0 +1,9 @@
+using PelvaZo.Core.Enums;
+using Prism.Events;
+
+namespace PelvaZo.Events
+{
+    public class MainWindowCloseRequested : PubSubEvent<CloseReason>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using PelvaZo.Services.Dto.Models;
+using Prism.Events;
+
+namespace PelvaZo.Events
+{
+    public class SecurityAdvisorRefreshMyDevicesCompleted : PubSubEvent<List<SecurityAdvisorDevice>>
+    {
+    }
+}

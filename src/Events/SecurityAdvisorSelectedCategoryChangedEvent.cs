@@ -1,0 +1,9 @@
+using Prism.Events;
+using static PelvaZo.Core.SecurityAdvisorEnums;
+
+namespace PelvaZo.Events
+{
+    public class SecurityAdvisorSelectedCategoryChangedEvent : PubSubEvent<MonitoredCategory>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace PelvaZo
+{
+    public enum NotificationIcon
+    {
+        Normal,
+        Success,
+        Warning,
+        Error,
+        InfoRepair
+    }
+}

@@ -1,0 +1,35 @@
+namespace PelvaZo
+{
+    public enum NotificationType
+    {
+        Scan,
+        ScanReminder,
+        ScanNewDownloads,
+        UpsellScanNewDownload,
+        MalwareBlocked,
+        PupBlocked,
+        PumBlocked,
+        PupBlockLimitExceeded,
+        ArwBlocked,
+        ArwStopped,
+        ExploitBlocked,
+        WebsiteBlocked,
+        MWACWebPageBlocked,
+        MWACExploitPageBlocked,
+        MassUnquarantineCompleted,
+        ProtectionDisabled,
+        Reboot,
+        SecurityAdvisor,
+        SupportTool,
+        Vpn,
+        IrisMessage,
+        EulaUpdated,
+        DiscountOffer1,
+        LicenseNotification_Experiment,
+        LicenseTrialNotificationExperiment,
+        LifecycleModule,
+        NotificationModule,
+        TrialAvailableModule,
+        WelcomeToMb5Notification
+    }
+}

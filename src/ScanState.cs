@@ -1,0 +1,34 @@
+namespace PelvaZo
+{
+    /// <summary>
+    /// Scan state as reported by the scan service. It carries the engine's scanner states
+    /// (START_NEW ... FINISHED), the controller's (Running, Pending, FinishWanted, Finished ...)
+    /// and the dashboard card's (InProgress, Paused, Completed ...).
+    /// </summary>
+    public enum ScanState
+    {
+        INACTIVE,
+        START_NEW,
+        ACTIVE,
+        PAUSING_FORCED,
+        STOPPING,
+        FINISHED,
+        Pending,
+        LaunchingScan,
+        Running,
+        ScanRunning,
+        RemovalWarningScreen,
+        FinishWanted,
+        Finished,
+        InProgress,
+        Paused,
+        Interrupted,
+        Stopped,
+        Failed,
+        Complete,
+        Completed,
+        ScsComplete,
+        ScsCompletedWithThreats,
+        ScsError
+    }
+}

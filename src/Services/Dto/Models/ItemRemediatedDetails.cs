@@ -1,0 +1,9 @@
+using Draberia.Protection.Interop;
+
+namespace PelvaZo.Services.Dto.Models
+{
+    public class ItemRemediatedDetails
+    {
+        public _ClientType ClientType { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaZo.Services.Dto.Models
+{
+    public class QuarantineItemRemovedDetails
+    {
+        public string QuarantineItemId { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+namespace PelvaZo.Services.Dto.Notifications
+{
+    public class QuarantineItemAddedNotification : RawNotification
+    {
+        private QuarantineItemAddedNotification()
+        {
+        }
+
+        public QuarantineItemAddedNotification(string rootTelemetry, QuarantineItemAddedDetails details)
+            : base(rootTelemetry, GetThreatNotificationType(details.ThreatName))
+        {
+            ThreatName = details.ThreatName;
+            ObjectPath = details.ObjectPath;
+        }
+
+        public string ThreatName { get; set; }
+        public string ObjectPath { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+namespace PelvaZo.Services.Dto.Notifications
+{
+    public class RebootNotification : RawNotification
+    {
+        /// <summary>
+        /// isCritical marks the prompt asked for on the command line (criticalprompt) rather than
+        /// one raised by a pending delete-on-reboot.
+        /// </summary>
+        public RebootNotification(string rootTelemetry, bool isCritical = false) : base(rootTelemetry, NotificationType.Reboot)
+        {
+            IsCritical = isCritical;
+        }
+
+        public bool IsCritical { get; set; }
+    }
+}

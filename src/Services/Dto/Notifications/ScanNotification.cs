@@ -1,0 +1,16 @@
+namespace PelvaZo.Services.Dto.Notifications
+{
+    public class ScanNotification : RawNotification
+    {
+        public ScanNotification(string rootTelemetry, bool hasDetections, bool autoClean, bool pupOrPumOnly) : base(rootTelemetry, NotificationType.Scan)
+        {
+            HasDetections = hasDetections;
+            AutoClean = autoClean;
+            PupOrPumOnly = pupOrPumOnly;
+        }
+
+        public bool HasDetections { get; set; }
+        public bool AutoClean { get; set; }
+        public bool PupOrPumOnly { get; set; }
+    }
+}

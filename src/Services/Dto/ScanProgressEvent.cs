@@ -1,0 +1,9 @@
+using Draberia.Protection.Interop;
+
+namespace PelvaZo.Services.Dto
+{
+    public class ScanProgressEvent
+    {
+        public _ScanPhase ScanPhase { get; set; }
+    }
+}

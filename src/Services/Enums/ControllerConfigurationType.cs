@@ -1,0 +1,9 @@
+namespace PelvaZo.Services.Enums
+{
+    public enum ControllerConfigurationType
+    {
+        Clean,
+        MBSettings,
+        Scanner
+    }
+}

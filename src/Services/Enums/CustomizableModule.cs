@@ -1,0 +1,33 @@
+namespace PelvaZo.Services.Enums
+{
+    public enum CustomizableModule
+    {
+        Affiliate,
+        Branding,
+        ContactUs,
+        Customization,
+        InstallerMain,
+        Landing,
+        LicenseAgreement,
+        MainNavigationBar,
+        MainWindow,
+        ManageLicense,
+        MenuItems,
+        Misc,
+        MockMain,
+        Notifications,
+        OnTheGoProtection,
+        OnboardingWizard,
+        PelvaZo,
+        Ptm,
+        RenewMySubscription,
+        Renewal,
+        SecurityAdvisor,
+        SettingsPageManagedClientFeatures,
+        Shared_Common,
+        Strings,
+        Subscription,
+        VPN,
+        Vpn
+    }
+}

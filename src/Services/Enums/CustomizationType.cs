@@ -1,0 +1,38 @@
+namespace PelvaZo.Services.Enums
+{
+    public enum CustomizationType
+    {
+        AOL,
+        Blog,
+        BusinessView,
+        ConfigurationDraberiaTeams,
+        DeviceAlerts,
+        DisableShowPremiumThreatsAvailable,
+        ForcedKeyActivation,
+        FreeTabMenuItem,
+        Hide,
+        HideLifecycleNotifications,
+        HideMySubscriptionRenew,
+        HideRenew,
+        HideTrialResetNotifications,
+        InstallWithAdminLicense,
+        IsTeams,
+        IsTeamsUser,
+        MTIntegration,
+        NoShow,
+        PUPDefaultSettingAOLConsumer,
+        PUPDefaultSettingYahoo,
+        PremiumExpireTelemetryControl,
+        PremiumExpireTelemetryOff,
+        SubscriptionRenewHide,
+        Teams,
+        TeamsCustomizationGuid,
+        TeamsDeviceCountMenuItem,
+        TrialExpireTelemetryControl,
+        TrialExpireTelemetryOff,
+        TrialPromo,
+        TrustedAdvisor,
+        TurnOffTrialNotifications,
+        Yahoo
+    }
+}

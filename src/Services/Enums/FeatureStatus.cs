@@ -1,0 +1,9 @@
+namespace PelvaZo.Services.Enums
+{
+    public enum FeatureStatus
+    {
+        Allowed,
+        Disabled,
+        Enabled
+    }
+}

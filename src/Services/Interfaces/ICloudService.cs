@@ -1,0 +1,8 @@
+namespace PelvaZo.Services.Interfaces
+{
+    public interface ICloudService
+    {
+        event Action<bool> AllowDataCollectionChanged;
+        bool AllowDataCollection { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace PelvaZo.Services.Interfaces
+{
+    public interface IFileDialogService
+    {
+        FileDialogResult OpenFileDialog(string title, string filter, string initialDirectory);
+        Task SaveFileAsync(string filePath, string content);
+    }
+}

@@ -1,0 +1,8 @@
+namespace PelvaZo.Services.Interfaces
+{
+    public interface IRegistryService
+    {
+        /// <summary>Whether tray notifications are given an OverrideCategory (a registry switch).</summary>
+        bool GetNotificationsOverrideCategoryEnabled();
+    }
+}

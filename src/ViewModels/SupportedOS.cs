@@ -1,0 +1,10 @@
+namespace PelvaZo.ViewModels
+{
+    public enum SupportedOS
+    {
+        Windows,
+        Mac,
+        Android,
+        IOS
+    }
+}
