@@ -7,7 +7,7 @@ namespace PelvaZo
     {
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
-            containerRegistry.RegisterServices();
+            containerRegistry.RegisterServices(_loggingLevelSwitch);
             containerRegistry.RegisterViews();
         }
     }

@@ -1,0 +1,43 @@
+using PelvaZo.Extensions;
+using Prism.Ioc;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PelvaZo.Tests
+{
+    /// <summary>
+    /// The program's container, built with the program's own registrations, on a database file of
+    /// its own.
+    /// </summary>
+    public sealed class TestContainer : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "pelvazo-tests", Guid.NewGuid().ToString("N"));
+
+        public TestContainer(Action<IContainerRegistry> replace = null)
+        {
+            Directory.CreateDirectory(_folder);
+            Environment.SetEnvironmentVariable("PELVAZO_DB_PATH", Path.Combine(_folder, "test.db"));
+            Environment.SetEnvironmentVariable("PELVAZO_LOG_PATH", _folder);
+            Container = new ContainerExtension().RegisterRequiredTypes();
+            Container.RegisterServices();
+            Container.RegisterViews();
+            replace?.Invoke(Container);
+        }
+
+        public ContainerExtension Container { get; }
+
+        public T Resolve<T>() => Container.Resolve<T>();
+
+        public void Dispose()
+        {
+            try
+            {
+                Directory.Delete(_folder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
