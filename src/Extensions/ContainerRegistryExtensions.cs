@@ -78,11 +78,6 @@ namespace PelvaZo.Extensions
                 : folder;
         }
 
-        public static IContainerRegistry RegisterViews(this IContainerRegistry containerRegistry)
-        {
-            return containerRegistry;
-        }
-
         static partial void RegisterScanEngine(IContainerRegistry containerRegistry);
         static partial void RegisterProtectionEngine(IContainerRegistry containerRegistry);
         static partial void RegisterProductEngine(IContainerRegistry containerRegistry);
