@@ -1,0 +1,86 @@
+// Stands in for the protection engine's ransomware protection (ARW) service (a plain in-memory stand-in).
+using Draberia.Protection.Interop;
+using PelvaZo.Services.Dto.Models;
+using PelvaZo.Services.Dto.Notifications;
+using PelvaZo.Services.Interfaces;
+
+namespace PelvaZo.Engine
+{
+    public class ARWService : IARWService
+    {
+        private const _ArwState Off = 0;
+
+        private readonly object _lock = new();
+        private readonly List<ARWExclusionDetails> _exclusions = new();
+
+        public event Action<_ArwState> ProtectionStateChanged;
+        public event Action<_ArwStatus> ProtectionStatusChanged;
+        public event Action<ARWThreatDetails> ThreatDetected;
+        public event Action<ARWThreatDetails> ThreatStoppedButNotQuarantined;
+        public event Action<ARWExclusionDetails> ExclusionAdded;
+        public event Action<ARWExclusionDetails> ExclusionUpdated;
+        public event Action<ARWExclusionDetails> ExclusionRemoved;
+        public event Action ExclusionsCleared;
+
+        public bool IsProtectionEnabled => ProtectionState == _ArwState.ArwStateOn;
+
+        /// <summary>Ransomware protection needs Premium, so a fresh free install starts with it off.</summary>
+        public _ArwState ProtectionState { get; private set; } = Off;
+
+        public _ArwStatus ProtectionStatus { get; private set; } = _ArwStatus.ARW_Misconfigured;
+
+        public void StartProtection()
+        {
+            if (IsProtectionEnabled) return;
+            SetStatus(_ArwStatus.ArwStatusStarting);
+            ProtectionState = _ArwState.ArwStateOn;
+            ProtectionStateChanged?.Invoke(ProtectionState);
+            SetStatus(_ArwStatus.ArwStatusStarted);
+        }
+
+        public void StopProtection()
+        {
+            if (!IsProtectionEnabled) return;
+            SetStatus(_ArwStatus.ArwStatusStopping);
+            ProtectionState = Off;
+            ProtectionStateChanged?.Invoke(ProtectionState);
+            // The client reads the status of a layer that is off as misconfigured.
+            SetStatus(_ArwStatus.ARW_Misconfigured);
+        }
+
+        public IEnumerable<ARWExclusionDetails> GetExclusionList()
+        {
+            lock (_lock)
+            {
+                return _exclusions.ToList();
+            }
+        }
+
+        public void RemoveExclusion(string id)
+        {
+            ARWExclusionDetails exclusion;
+            lock (_lock)
+            {
+                exclusion = _exclusions.FirstOrDefault(x => x.ID == id);
+                if (exclusion == null) return;
+                _exclusions.Remove(exclusion);
+            }
+            ExclusionRemoved?.Invoke(exclusion);
+        }
+
+        public void ClearExclusions()
+        {
+            lock (_lock)
+            {
+                _exclusions.Clear();
+            }
+            ExclusionsCleared?.Invoke();
+        }
+
+        private void SetStatus(_ArwStatus status)
+        {
+            ProtectionStatus = status;
+            ProtectionStatusChanged?.Invoke(status);
+        }
+    }
+}
