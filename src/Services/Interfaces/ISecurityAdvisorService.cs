@@ -21,7 +21,9 @@ namespace PelvaZo.Services.Interfaces
         void ResolveItem(SecurityAdvisorItem item);
         void IgnoreItem(SecurityAdvisorItem item);
         void RestoreItem(SecurityAdvisorItem item, bool recheck);
+        /// <summary>True when every item of the category is ignored.</summary>
         bool IsCategoryIgnored(SecurityAdvisorEnums.MonitoredCategory category);
+        /// <summary>True when no item of the category needs attention; for Ignored, when no item is ignored.</summary>
         bool IsCategoryResolved(SecurityAdvisorEnums.MonitoredCategory category);
     }
 }

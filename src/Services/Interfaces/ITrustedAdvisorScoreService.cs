@@ -6,7 +6,7 @@ namespace PelvaZo.Services.Interfaces
     {
         event Action<int> ScoreUpdated;
         int Score { get; }
-        /// <summary>Worst state among the monitored items.</summary>
+        /// <summary>Worst state among the monitored items that are not ignored.</summary>
         SecurityAdvisorEnums.ItemState State { get; }
         /// <summary>The score the user last saw, kept for the change animation.</summary>
         int LastSeenScore { get; }
