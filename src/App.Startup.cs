@@ -39,6 +39,8 @@ namespace PelvaZo
             _singleInstanceService.ArgumentsReceived += OnArgumentsReceived;
             _licenseService.LicenseStatePremiumChanged += OnLicenseStatePremiumChanged;
             _solsalixService.UIComponentsUpdated += () => Dispatcher.Invoke(OnUIComponentsUpdated);
+            _solsalixService.ServiceStopping += () => Dispatcher.Invoke(OnSOLSALIXServiceStopping);
+            _solsalixService.ShutdownUI += () => Dispatcher.Invoke(OnShutdownUI);
 
             _eventAggregator.GetEvent<ExitUIRequested>().Subscribe(OnExitUIRequested, ThreadOption.UIThread);
             _eventAggregator.GetEvent<MainWindowCloseRequested>().Subscribe(OnMainWindowCloseRequested, ThreadOption.UIThread);

@@ -24,6 +24,8 @@ namespace PelvaZo.Engine
         public event Action<bool> DelayedStartChanged;
         public event Action<int> DelayIntervalChanged;
         public event Action UIComponentsUpdated;
+        public event Action ServiceStopping;
+        public event Action ShutdownUI;
 
         public object TryAccessSolsalixController => _connected ? this : throw new SolsalixServiceNotRespondingException();
 

@@ -9,6 +9,10 @@ namespace PelvaZo.Services.Interfaces
         event Action<int> DelayIntervalChanged;
         /// <summary>The engine updated the UI files; the UI restarts through ProceedWithUIUpdate.</summary>
         event Action UIComponentsUpdated;
+        /// <summary>The engine service is stopping (an update replaces it); the UI exits.</summary>
+        event Action ServiceStopping;
+        /// <summary>The engine asks the UI to close so that it can be started again.</summary>
+        event Action ShutdownUI;
         /// <summary>Reading it throws when the connection to the engine service is gone.</summary>
         object TryAccessSolsalixController { get; }
         _SCLogLevel LogLevel { get; set; }
