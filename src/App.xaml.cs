@@ -327,7 +327,7 @@ namespace PelvaZo
             _singleInstanceService.Dispose();
             // Exits only when the tamper-protection prompt passes and the assistant stops the
             // service. Otherwise the UI keeps running.
-            if (TamperProtectionUtils.TamperProtectionLock(Container.Resolve<IPoliciesService>(),
+            if (!TamperProtectionUtils.TamperProtectionLock(Container.Resolve<IPoliciesService>(),
                 Container.Resolve<IDialogService>(), Bits.TAMPERPROTECTION_EXIT)
             && _osFacilities.RunDraberiaAssistant("--StopService"))
             {

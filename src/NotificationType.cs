@@ -6,14 +6,16 @@ namespace PelvaZo
         ScanReminder,
         ScanNewDownloads,
         UpsellScanNewDownload,
+        // ExploitBlocked to WebsiteBlocked are the protection events that the notification
+        // centre lists (with PupBlockLimitExceeded); NotificationsViewModel compares by this range.
+        ExploitBlocked,
         MalwareBlocked,
         PupBlocked,
         PumBlocked,
-        PupBlockLimitExceeded,
         ArwBlocked,
         ArwStopped,
-        ExploitBlocked,
         WebsiteBlocked,
+        PupBlockLimitExceeded,
         MWACWebPageBlocked,
         MWACExploitPageBlocked,
         MassUnquarantineCompleted,

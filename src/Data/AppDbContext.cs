@@ -5,12 +5,14 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using PelvaZo.Services.Dto;
 using PelvaZo.Services.Dto.Notifications;
+using PelvaZo.Services.Metrics;
 
 namespace PelvaZo.Data
 {
     /// <summary>
     /// The program's SQLite database: notifications and their settings, UI and telemetry settings,
-    /// setting overrides, one-time configuration marks, Browser Guard counts and advisor history.
+    /// setting overrides, one-time configuration marks, Browser Guard counts, advisor history, the
+    /// stored settings models and the queued analytics events.
     /// </summary>
     public class AppDbContext : DbContext
     {
@@ -30,6 +32,8 @@ namespace PelvaZo.Data
         public DbSet<ControllerConfigurationState> ControllerConfigurationStates { get; set; }
         public DbSet<BrowserGuardDetectionCount> BrowserGuardDetections { get; set; }
         public DbSet<AdvisorHistory> AdvisorHistory { get; set; }
+        public DbSet<SettingsDocument> SettingsDocuments { get; set; }
+        public DbSet<AmplitudeEvent> AmplitudeEvents { get; set; }
 
         /// <summary>
         /// The file named by PELVAZO_DB_PATH, or PelvaZo\PelvaZo.db under the local application data
@@ -135,6 +139,12 @@ namespace PelvaZo.Data
             {
                 MapEntity(modelBuilder, type);
             }
+
+            modelBuilder.Entity<AmplitudeEvent>(entity =>
+            {
+                entity.OwnsOne(e => e.EventProperties, b => b.ToJson());
+                entity.OwnsOne(e => e.UserProperties, b => b.ToJson());
+            });
 
             modelBuilder.Entity<TelemetrySettings>().HasData(new TelemetrySettings
             {

@@ -8,16 +8,17 @@ namespace PelvaZo.Tests
 {
     /// <summary>
     /// The program's container, built with the program's own registrations, on a database file of
-    /// its own.
+    /// its own (or on databasePath, to stand for a restart on another container's database).
     /// </summary>
     public sealed class TestContainer : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "pelvazo-tests", Guid.NewGuid().ToString("N"));
 
-        public TestContainer(Action<IContainerRegistry> replace = null)
+        public TestContainer(Action<IContainerRegistry> replace = null, string databasePath = null)
         {
             Directory.CreateDirectory(_folder);
-            Environment.SetEnvironmentVariable("PELVAZO_DB_PATH", Path.Combine(_folder, "test.db"));
+            DatabasePath = databasePath ?? Path.Combine(_folder, "test.db");
+            Environment.SetEnvironmentVariable("PELVAZO_DB_PATH", DatabasePath);
             Environment.SetEnvironmentVariable("PELVAZO_LOG_PATH", _folder);
             Container = new ContainerExtension().RegisterRequiredTypes();
             Container.RegisterServices();
@@ -26,6 +27,8 @@ namespace PelvaZo.Tests
         }
 
         public ContainerExtension Container { get; }
+
+        public string DatabasePath { get; }
 
         public T Resolve<T>() => Container.Resolve<T>();
 

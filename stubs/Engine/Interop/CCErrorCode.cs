@@ -4,6 +4,7 @@ namespace Draberia.Protection.Interop
     public enum _CCErrorCode
     {
         CCERR_OK = 0,
-        ERR_NEEDS_DELETE_ON_REBOOT = 1
+        ERR_NEEDS_DELETE_ON_REBOOT = 1,
+        CCERR_FAILED = 2
     }
 }
