@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using PelvaZo.Dialogs;
 using PelvaZo.TrayNotifications.ViewModels;
 using PelvaZo.ViewModels;
@@ -10,10 +11,24 @@ namespace PelvaZo.Extensions
     public static partial class ContainerRegistryExtensions
     {
         /// <summary>
-        /// The views the code navigates to and the dialogs it opens, under the names it uses. A view
-        /// registered without a view model gets PelvaZo.ViewModels.{Name}Model by convention, or none.
+        /// The views the code navigates to and the dialogs it opens, under the names it uses. Where
+        /// WPF cannot load (the test host) nothing is registered, as every view type derives from it.
         /// </summary>
         public static IContainerRegistry RegisterViews(this IContainerRegistry containerRegistry)
+        {
+            if (Type.GetType("System.Windows.Application, PresentationFramework") != null)
+            {
+                RegisterViewTypes(containerRegistry);
+            }
+            return containerRegistry;
+        }
+
+        /// <summary>
+        /// A view registered without a view model gets PelvaZo.ViewModels.{Name}Model by convention,
+        /// or none. Kept out of RegisterViews so that the JIT only meets WPF types once WPF is there.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void RegisterViewTypes(IContainerRegistry containerRegistry)
         {
             // Main window regions and the dashboards.
             containerRegistry.RegisterForNavigation<MainHeaderView>();
@@ -168,7 +183,6 @@ namespace PelvaZo.Extensions
             containerRegistry.RegisterDialog<SkipThreatsDialog, SkipThreatsDialogViewModel>("SkipThreatsDialog");
             containerRegistry.RegisterDialog<TamperProtectionPasswordDialog, TamperProtectionPasswordDialogViewModel>("TamperProtectionPasswordDialog");
             containerRegistry.RegisterDialog<ServiceNotRespondingDialog, ServiceNotRespondingDialogViewModel>("ServiceNotRespondingDialog");
-            return containerRegistry;
         }
     }
 }

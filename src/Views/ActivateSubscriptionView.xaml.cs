@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace PelvaZo.Views
+{
+    public partial class ActivateSubscriptionView : UserControl
+    {
+        public ActivateSubscriptionView()
+        {
+            InitializeComponent();
+        }
+    }
+}

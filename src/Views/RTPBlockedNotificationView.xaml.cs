@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace PelvaZo.Views
+{
+    public partial class RTPBlockedNotificationView : UserControl
+    {
+        public RTPBlockedNotificationView()
+        {
+            InitializeComponent();
+        }
+    }
+}
