@@ -1,0 +1,7 @@
+namespace PelvaZo.Services.Interfaces
+{
+    public class DateTimeService : IDateTimeService
+    {
+        public DateTime UtcNow => DateTime.UtcNow;
+    }
+}
