@@ -34,6 +34,20 @@ namespace PelvaZo.ViewModels
         private bool _recommendationsResolved;
         private bool _ignoredIssuesResolved;
 
+        public SecurityAdvisorThisPcViewModel(IEventAggregator eventAggregator, IRegionManager regionManager, ISecurityAdvisorService securityAdvisorService, IAmplitudeService amplitudeService)
+        {
+            _eventAggregator = eventAggregator;
+            _regionManager = regionManager;
+            _securityAdvisorService = securityAdvisorService;
+            _amplitudeService = amplitudeService;
+            // The flags start from the service's state (fields, so the setter does not switch the category).
+            _criticalIssuesResolved = securityAdvisorService.IsCategoryResolved(MonitoredCategory.CriticalIssues);
+            _warningsResolved = securityAdvisorService.IsCategoryResolved(MonitoredCategory.Warnings);
+            _recommendationsResolved = securityAdvisorService.IsCategoryResolved(MonitoredCategory.Recommendations);
+            _ignoredIssuesResolved = securityAdvisorService.IsCategoryResolved(MonitoredCategory.IgnoredItems);
+            _securityAdvisorService.MonitoredItemChanged += OnMonitoredItemChanged;
+        }
+
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
             // If the source parameter is absent, the default is the card as the origin of the

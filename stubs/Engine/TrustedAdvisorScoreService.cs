@@ -5,8 +5,8 @@ using static PelvaZo.Core.SecurityAdvisorEnums;
 namespace PelvaZo.Engine
 {
     /// <summary>
-    /// The protection score: the share, out of 100, of monitored items in the Ok state, so each
-    /// resolved item raises it. Recomputed whenever an item changes.
+    /// The protection score: the share, out of 100, of monitored items in the Ok state or ignored,
+    /// so each resolved or ignored item raises it. Recomputed whenever an item changes.
     /// </summary>
     public class TrustedAdvisorScoreService : ITrustedAdvisorScoreService
     {
@@ -43,7 +43,7 @@ namespace PelvaZo.Engine
         private int ComputeScore()
         {
             var items = _securityAdvisorService.MonitoredItems.ToList();
-            return (int)Math.Round(100.0 * items.Count(i => i.State == ItemState.Ok) / items.Count);
+            return (int)Math.Round(100.0 * items.Count(i => i.State == ItemState.Ok || i.Ignored) / items.Count);
         }
     }
 }
