@@ -3,7 +3,8 @@ namespace PelvaZo
     /// <summary>
     /// Scan state as reported by the scan service. It carries the engine's scanner states
     /// (START_NEW ... FINISHED), the controller's (Running, Pending, FinishWanted, Finished ...)
-    /// and the dashboard card's (InProgress, Paused, Completed ...).
+    /// and the dashboard card's (InProgress, Paused, Completed ...). Complete to Failed are the ends
+    /// ScanNotificationModel stops listening at; ScsComplete is the results page's name for Finished.
     /// </summary>
     public enum ScanState
     {
@@ -22,13 +23,13 @@ namespace PelvaZo
         Finished,
         InProgress,
         Paused,
+        Complete,
         Interrupted,
         Stopped,
         Failed,
-        Complete,
         Completed,
-        ScsComplete,
         ScsCompletedWithThreats,
-        ScsError
+        ScsError,
+        ScsComplete = Finished
     }
 }

@@ -7,11 +7,11 @@ namespace PelvaZo.Enums
             Select,
             Progress,
             Results,
-            ScanResults,
             Threats,
-            ThreatsGrid,
             Scheduler,
-            Reports
+            Reports,
+            ScanResults = Results,
+            ThreatsGrid = Threats
         }
     }
 }

@@ -47,6 +47,15 @@ namespace PelvaZo.ViewModels
         private ScanParameters _originalScanParameters;
         private ScheduledScan _scanToEdit;
 
+        public ScheduleScanTimeDateViewModel(IEventAggregator eventAggregator, IScannerController scanController, ILicenseService licenseService)
+        {
+            _eventAggregator = eventAggregator;
+            _scanController = scanController;
+            _licenseService = licenseService;
+            _repeats = Enum.GetValues<_ScheduleFrequency>();
+            _repeat = _repeats[0];
+        }
+
         private DelegateCommand _backCommand;
         public DelegateCommand BackCommand => _backCommand ?? (_backCommand = new DelegateCommand(OnBackCommand));
 

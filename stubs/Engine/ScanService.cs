@@ -32,6 +32,7 @@ namespace PelvaZo.Engine
         private readonly ILogger<ScanService> _logger;
         private readonly List<ScanThreatDetails> _threats = new();
         private readonly Stopwatch _clock = new();
+        private readonly ManualResetEventSlim _running = new(true);
         private ScanState _state;
         private _ScanPhase _phase;
         private ScanParameters _parameters;
@@ -63,11 +64,12 @@ namespace PelvaZo.Engine
             Task scan;
             lock (_lock)
             {
-                if (_state == ScanState.ScanRunning)
+                if (_state is ScanState.ScanRunning or ScanState.PAUSING_FORCED)
                 {
                     return;
                 }
 
+                _running.Set();
                 _state = ScanState.ScanRunning;
                 _parameters = parameters;
                 _threats.Clear();
@@ -84,9 +86,36 @@ namespace PelvaZo.Engine
             scan.Start();
         }
 
-        /// <summary>Nothing pauses a scan here (no caller asks to), so there is never one to resume.</summary>
+        /// <summary>The engine's forced pause of a running scan (PAUSING_FORCED): the scan waits until ResumeScan.</summary>
+        public void PauseScan()
+        {
+            lock (_lock)
+            {
+                if (_state != ScanState.ScanRunning)
+                {
+                    return;
+                }
+
+                _running.Reset();
+                _state = ScanState.PAUSING_FORCED;
+            }
+
+            RaiseState(ScanState.PAUSING_FORCED, ScanState.Paused);
+        }
+
+        /// <summary>Goes on with a paused scan; ignored when none is paused.</summary>
         public void ResumeScan()
         {
+            lock (_lock)
+            {
+                if (_state != ScanState.PAUSING_FORCED)
+                {
+                    return;
+                }
+            }
+
+            RaiseState(ScanState.ScanRunning, ScanState.ACTIVE, ScanState.InProgress);
+            _running.Set();
         }
 
         /// <summary>Cancels a running scan (it ends Stopped, with its report) and leaves the scanner idle.</summary>
@@ -187,7 +216,7 @@ namespace PelvaZo.Engine
                     SetPhase(phase);
                     foreach (FileInfo file in Files(root, depth))
                     {
-                        token.ThrowIfCancellationRequested();
+                        _running.Wait(token);
                         if (!excluded.Any(e => file.FullName.Equals(e, StringComparison.OrdinalIgnoreCase)
                             || file.FullName.StartsWith(e + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)))
                         {
@@ -195,6 +224,8 @@ namespace PelvaZo.Engine
                         }
                     }
                 }
+
+                _running.Wait(token);
             }
             catch (OperationCanceledException)
             {
