@@ -5,7 +5,8 @@ namespace PelvaZo
         Scan,
         ScanReminder,
         ScanNewDownloads,
-        UpsellScanNewDownload,
+        // The upsell's schedule is the scan-new-downloads notifier's own row.
+        UpsellScanNewDownload = ScanNewDownloads,
         // ExploitBlocked to WebsiteBlocked are the protection events that the notification
         // centre lists (with PupBlockLimitExceeded); NotificationsViewModel compares by this range.
         ExploitBlocked,

@@ -387,7 +387,7 @@ namespace PelvaZo.ViewModels
         private void InitializeScanNewDownloads()
         {
             var scanNewDownloadsSettings = _settingsOverrideService.GetScanNewDownloads();
-            var scanNewDownloadsForFree = _notificationsSettingsService.GetSettings(NotificationType.Scan);
+            var scanNewDownloadsForFree = _notificationsSettingsService.GetSettings(NotificationType.ScanNewDownloads);
 
             ShowScanNewDownloads = !scanNewDownloadsSettings.Enabled || scanNewDownloadsSettings.Value != FeatureStatus.Disabled;
 

@@ -146,9 +146,9 @@ namespace PelvaZo.Engine
 
         public void Connect()
         {
+            // Refused without the VPN entitlement; the state stays as it is, so no change is raised.
             if (!_licenseService.HasVPNFeatures)
             {
-                ConnectionStateChanged?.Invoke(ConnectionState, _VPNStatusCode.VPN_SERVICE_CANTCONNECT);
                 return;
             }
             CancelPause();

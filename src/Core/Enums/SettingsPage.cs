@@ -5,16 +5,17 @@ namespace PelvaZo.Core.Enums
         Settings,
         General,
         ScansDetections,
-        Detections,
-        Scanner,
         Protection,
-        RealTimeProtection,
         VPN,
         Notification,
         SecurityAdvisor,
-        TamperProtection,
-        AntivirusSettingsGeneral,
-        AntivirusSettingsRealtimeProtection,
-        VirtualPrivateNetworkSettings
+        // Named by what the caller shows: each is the settings page that holds it.
+        Detections = ScansDetections,
+        Scanner = ScansDetections,
+        RealTimeProtection = Protection,
+        TamperProtection = Protection,
+        AntivirusSettingsGeneral = General,
+        AntivirusSettingsRealtimeProtection = Protection,
+        VirtualPrivateNetworkSettings = VPN
     }
 }

@@ -28,8 +28,9 @@ namespace PelvaZo.Core.Extensions
         public static bool IsValidMBCode(this string value) => !string.IsNullOrEmpty(value) && MBCodeFormat.IsMatch(value);
 
         /// <summary>
-        /// Four dot-separated decimal numbers from 0 to 255 without leading zeros, for example
-        /// 192.168.0.1. With allowPrefixLength a network prefix such as /24 (0 to 32) may follow.
+        /// Four dot-separated decimal numbers from 0 to 255, for example 192.168.0.1 (leading zeros
+        /// are allowed: the callers drop them). With allowPrefixLength a network prefix such as /24
+        /// (0 to 32) may follow.
         /// </summary>
         public static bool IsValidIPv4(this string value, bool allowPrefixLength)
         {
@@ -55,14 +56,13 @@ namespace PelvaZo.Core.Extensions
         }
 
         /// <summary>
-        /// A decimal port number from 1 to 65535 without leading zeros.
+        /// A decimal port number from 1 to 65535; leading zeros are allowed (the callers drop them).
         /// </summary>
         public static bool IsValidPort(this string value) => IsNumberInRange(value, 1, 65535);
 
         private static bool IsNumberInRange(string text, int min, int max)
         {
             return !string.IsNullOrEmpty(text) && text.Length <= 5 && text.All(c => c is >= '0' and <= '9')
-                   && (text.Length == 1 || text[0] != '0')
                    && int.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out int number)
                    && number >= min && number <= max;
         }
