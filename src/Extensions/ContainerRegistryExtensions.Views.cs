@@ -63,7 +63,8 @@ namespace PelvaZo.Extensions
             containerRegistry.RegisterForNavigation<AboutView>();
             containerRegistry.RegisterForNavigation<AdvancedExploitProtectionSettingsView>();
             containerRegistry.RegisterForNavigation<AllowListView>();
-            containerRegistry.RegisterForNavigation<DetectionHistoryView>();
+            // PrimaryModalType.DetectionHistory opens the tabbed panel on the tab its "tab" parameter names.
+            containerRegistry.RegisterForNavigation<DetectionHistoryPanelView>("DetectionHistoryView");
             containerRegistry.RegisterForNavigation<DetectionHistoryPanelView>();
             containerRegistry.RegisterForNavigation<DeviceSummaryView>();
             containerRegistry.RegisterForNavigation<EventLogView>();
@@ -92,6 +93,7 @@ namespace PelvaZo.Extensions
 
             // Detection history pages (DetectionHistoryContentRegion).
             containerRegistry.RegisterForNavigation<QuarantinedItemsView>();
+            containerRegistry.RegisterForNavigation<DetectionHistoryView>("DetectionHistoryPageView");
             containerRegistry.RegisterForNavigation<DetectionOverviewView>();
 
             // Security advisor pages (SecurityAdvisorTabContentRegion, SecurityAdvisorDetailsRegion).

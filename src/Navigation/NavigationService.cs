@@ -360,7 +360,7 @@ public class NavigationService : INavigationService
             NavigationState.DetectionHistoryDetectionOverviewState
         },
             ParentRegion = "DetectionHistoryContentRegion",
-            ViewName = "DetectionHistoryView"
+            ViewName = "DetectionHistoryPageView"
         });
 
         _descriptors.Add(new NavigationStateDescriptor

@@ -3,8 +3,9 @@ namespace PelvaZo.Navigation
     /// <summary>States of NavigationService; each names the view shown in a region.</summary>
     public enum NavigationState
     {
-        None,
-        ClosedState,
+        /// <summary>Leaving the detection history panel: closes the regions, as ClosedState.</summary>
+        None = ClosedState,
+        ClosedState = 1,
         ScanSelect,
         ScanProgress,
         ScanResults,
@@ -15,10 +16,11 @@ namespace PelvaZo.Navigation
         DetectionHistoryAllowedList,
         DetectionHistoryHistory,
         DetectionHistoryOverview,
-        DetectionHistoryQuarantineState,
-        DetectionHistoryAllowListState,
-        DetectionHistoryDetectionHistoryState,
-        DetectionHistoryDetectionOverviewState,
+        // The navigation table's names of the four detection history states above.
+        DetectionHistoryQuarantineState = DetectionHistoryQuarantine,
+        DetectionHistoryAllowListState = DetectionHistoryAllowedList,
+        DetectionHistoryDetectionHistoryState = DetectionHistoryHistory,
+        DetectionHistoryDetectionOverviewState = DetectionHistoryOverview,
         SecurityAdvisorThisPc,
         SecurityAdvisorOtherDevices
     }

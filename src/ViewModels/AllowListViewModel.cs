@@ -359,9 +359,7 @@ namespace PelvaZo.ViewModels
 
         private void OnMWACExclusionUpdated(MWACExclusionDetails mwacExclusion)
         {
-            // Only top-level rows are searched, so an exclusion that joined an existing group as a
-            // non-head child is not found here and item is null.
-            var item = _allowList.FirstOrDefault(item => item.ID == mwacExclusion.ID);
+            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(item => item.ID == mwacExclusion.ID);
             // The row keeps its place even if the new path differs from its siblings; grouping is
             // decided only at insertion time.
             item.Location = mwacExclusion.Path;
@@ -416,7 +414,7 @@ namespace PelvaZo.ViewModels
 
         private void OnRTPExclusionUpdated(RTPExclusionDetails rtpExclusion)
         {
-            var item = _allowList.FirstOrDefault(item => item.ID == rtpExclusion.ID);
+            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(item => item.ID == rtpExclusion.ID);
             item.Location = rtpExclusion.Path;
         }
 
@@ -490,7 +488,7 @@ namespace PelvaZo.ViewModels
 
         private void OnARWExclusionUpdated(ARWExclusionDetails arwExclusion)
         {
-            var item = _allowList.FirstOrDefault(item => item.ID == arwExclusion.ID);
+            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(item => item.ID == arwExclusion.ID);
             item.Location = arwExclusion.Data;
         }
 
@@ -535,7 +533,7 @@ namespace PelvaZo.ViewModels
 
         private void OnScanExclusionUpdated(ScanExclusionDetails scanExclusion)
         {
-            var item = _allowList.FirstOrDefault(item => item.ID == scanExclusion.ID);
+            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(item => item.ID == scanExclusion.ID);
             item.Location = scanExclusion.Path;
         }
 

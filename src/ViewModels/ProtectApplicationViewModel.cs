@@ -42,6 +42,14 @@ namespace PelvaZo.ViewModels
     private DelegateCommand<string> _confirmCommand;
     private DelegateCommand _browseCommand;
 
+    public ProtectApplicationViewModel(IEventAggregator eventAggregator, IFileDialogService fileDialogService, IDialogService dialogService, IAEService aeService)
+    {
+      _eventAggregator = eventAggregator;
+      _fileDialogService = fileDialogService;
+      _dialogService = dialogService;
+      _aeService = aeService;
+    }
+
     public DelegateCommand<string> CloseCommand =>
       _closeCommand ?? (_closeCommand = new DelegateCommand<string>(OnCloseCommand));
 

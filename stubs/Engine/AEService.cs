@@ -83,6 +83,18 @@ namespace PelvaZo.Engine
             }
         }
 
+        /// <summary>An exclusion of the same path is not added twice.</summary>
+        public void AddExclusion(string path)
+        {
+            var exclusion = new AEExclusionDetails { ID = Guid.NewGuid().ToString(), Path = path };
+            lock (_lock)
+            {
+                if (_exclusions.Any(x => string.Equals(x.Path, path, StringComparison.OrdinalIgnoreCase))) return;
+                _exclusions.Add(exclusion);
+            }
+            ExclusionAdded?.Invoke(exclusion);
+        }
+
         public void RemoveExclusion(string id)
         {
             AEExclusionDetails exclusion;

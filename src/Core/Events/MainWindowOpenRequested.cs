@@ -23,17 +23,17 @@ namespace PelvaZo.Core.Events
             mainWindowOpenRequested.Publish(new MainWindowNavigationPayload { OpenReason = openReason });
         }
 
-        /// <summary>Opens the window on a modal; TModalType is PrimaryModalType, SecondaryModalType or TertiaryModalType.</summary>
+        /// <summary>
+        /// Opens the window on a modal; TModalType is PrimaryModalType, SecondaryModalType or TertiaryModalType.
+        /// PrimaryModalType.None opens no modal: the parameters go to the window's own page handling.
+        /// </summary>
         public static void Publish<TModalType>(this MainWindowOpenRequested mainWindowOpenRequested, OpenReason openReason,
             TModalType modalType, NavigationParameters navigationParameters = null)
             where TModalType : struct, Enum
         {
-            mainWindowOpenRequested.Publish(new MainWindowOpenEventPayload<TModalType>
-            {
-                OpenReason = openReason,
-                ModalType = modalType,
-                NavigationParameters = navigationParameters
-            });
+            mainWindowOpenRequested.Publish(modalType is PelvaZo.Enums.Enums.PrimaryModalType.None
+                ? new MainWindowNavigationPayload { OpenReason = openReason, NavigationParameters = navigationParameters }
+                : new MainWindowOpenEventPayload<TModalType> { OpenReason = openReason, ModalType = modalType, NavigationParameters = navigationParameters });
         }
     }
 }

@@ -22,6 +22,7 @@ namespace PelvaZo.Services.Interfaces
         void SetOption(_AeOptionName name, int value);
         int GetOptionValidFamilies(_AeOptionName name);
         IEnumerable<AEExclusionDetails> GetExclusionList();
+        void AddExclusion(string path);
         void RemoveExclusion(string id);
         void ClearExclusions();
         /// <summary>Null when no protected application has this id.</summary>
