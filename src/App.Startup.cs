@@ -19,6 +19,8 @@ namespace PelvaZo
             containerRegistry.RegisterViews();
 
             ResolveStartupServices();
+            // Stores the Browser Guard counts the engine reports from now on.
+            _ = Container.Resolve<Services.Interfaces.IBrowserGuardService>();
             SubscribeHandlers();
         }
 

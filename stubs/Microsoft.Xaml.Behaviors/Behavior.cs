@@ -3,13 +3,12 @@
 // attached to one element through Interaction.Behaviors and is told when it is attached and
 // detached.
 using System;
-using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Windows;
 
 namespace Microsoft.Xaml.Behaviors
 {
-    public abstract class Behavior : DependencyObject
+    public abstract class Behavior : Freezable
     {
         private readonly Type _associatedType;
 
@@ -38,6 +37,10 @@ namespace Microsoft.Xaml.Behaviors
             AssociatedObjectBase = null;
         }
 
+        // A Freezable in the element's behaviour collection takes the element's DataContext, so
+        // bindings on a behaviour's properties resolve.
+        protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
+
         protected virtual void OnAttached()
         {
         }
@@ -56,11 +59,16 @@ namespace Microsoft.Xaml.Behaviors
         protected T AssociatedObject => (T)AssociatedObjectBase;
     }
 
-    public sealed class BehaviorCollection : ObservableCollection<Behavior>
+    public sealed class BehaviorCollection : FreezableCollection<Behavior>
     {
+        public BehaviorCollection()
+        {
+            ((INotifyCollectionChanged)this).CollectionChanged += (_, e) => OnCollectionChanged(e);
+        }
+
         internal DependencyObject Owner { get; set; }
 
-        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        private void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             if (e.OldItems != null)
                 foreach (Behavior behavior in e.OldItems)
@@ -68,7 +76,6 @@ namespace Microsoft.Xaml.Behaviors
             if (e.NewItems != null && Owner != null)
                 foreach (Behavior behavior in e.NewItems)
                     behavior.Attach(Owner);
-            base.OnCollectionChanged(e);
         }
     }
 

@@ -15,7 +15,7 @@ using System.Linq.Expressions;
 namespace PelvaZo.Data.Services
 {
 	/// <summary>
-	/// Queues analytics events in the repository and uploads them in pages while the VPN is
+	/// Queues analytics events in the repository and uploads them in pages unless the VPN is
 	/// connected. Events the repository could not store wait in memory, as do events that were sent
 	/// but could not be deleted.
 	/// </summary>
@@ -185,10 +185,10 @@ namespace PelvaZo.Data.Services
 		}
 
 		/// <summary>
-		/// Events are sent only while the VPN is in the connected state. In any other state they
-		/// stay queued.
+		/// Events are not sent while the VPN is in the connected state; they stay queued until it
+		/// is not.
 		/// </summary>
-		private bool CanSendEvents => _vpnService.ConnectionState == Draberia.Protection.Interop._VPNConnectionState.VPNState_Connected;
+		private bool CanSendEvents => _vpnService.ConnectionState != Draberia.Protection.Interop._VPNConnectionState.VPNState_Connected;
 
 		private void RemoveStaleEvents()
 		{
