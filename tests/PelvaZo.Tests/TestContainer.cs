@@ -20,6 +20,8 @@ namespace PelvaZo.Tests
             DatabasePath = databasePath ?? Path.Combine(_folder, "test.db");
             Environment.SetEnvironmentVariable("PELVAZO_DB_PATH", DatabasePath);
             Environment.SetEnvironmentVariable("PELVAZO_LOG_PATH", _folder);
+            // A new container stands for a new start of the program: no password entered yet.
+            UICommon.TamperProtectionUtils.ProtectionActivationDateTime = DateTime.MinValue;
             Container = new ContainerExtension().RegisterRequiredTypes();
             Container.RegisterServices();
             Container.RegisterViews();
