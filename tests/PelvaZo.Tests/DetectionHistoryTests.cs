@@ -8,12 +8,12 @@ using PelvaZo.Services;
 using PelvaZo.Services.Interfaces;
 using PelvaZo.UICommon;
 using PelvaZo.ViewModels;
-using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using Prism.Services.Dialogs;
 using Xunit;
 using static PelvaZo.Core.Policies.PolicyEnums.Tamper;
+using static PelvaZo.Tests.TestEvents;
 using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Tests
@@ -23,7 +23,7 @@ namespace PelvaZo.Tests
         // The anti-malware test string, joined at run time like the engine stand-in does.
         private static readonly string TestString = string.Concat(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$", "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!", "$H+H*");
 
-        private readonly Dialogs _dialogs = new();
+        private readonly AnsweringDialogs _dialogs = new();
 
         public DetectionHistoryTests() => SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
 
@@ -46,7 +46,7 @@ namespace PelvaZo.Tests
             page.CheckboxStateCommand.Execute(true);
             page.RestoreCommand.Execute("buttonRestore");
             WaitFor(() => !page.IsRestoring);
-            Assert.Equal("dialogRestoreQuarantinedItemsConfirmation", Assert.Single(_dialogs.Shown));
+            Assert.Equal("dialogRestoreQuarantinedItemsConfirmation", Assert.Single(_dialogs.Ids));
             Assert.DoesNotContain(restored, page.QuarantinedItems);
             Assert.Equal(TestString, File.ReadAllText(restored.ObjectPath));
 
@@ -71,7 +71,7 @@ namespace PelvaZo.Tests
             page.RestoreCommand.Execute("buttonRestore");
             WaitFor(() => _dialogs.Shown.Count == 2);
 
-            Assert.Equal("dialogUnableToRestoreQuarantinedItemsError", _dialogs.Shown[1]);
+            Assert.Equal("dialogUnableToRestoreQuarantinedItemsError", _dialogs.Ids.ElementAt(1));
             Assert.False(page.IsRestoring);
             Assert.False(page.QuarantinedItems.Single().IsSelected);
             Assert.Equal("a new file in its place", File.ReadAllText(threat));
@@ -174,7 +174,7 @@ namespace PelvaZo.Tests
                 _dialogs.Answer = ButtonResult.Cancel;
                 panel.SelectedTabIndex = (int)DetectionHistoryTab.QuarantinedItems;
                 panel.CheckTamperProtectionCommand.Execute((int)DetectionHistoryTab.QuarantinedItems);
-                Assert.Equal("TamperProtectionPasswordDialog", Assert.Single(_dialogs.Shown));
+                Assert.Equal("TamperProtectionPasswordDialog", Assert.Single(_dialogs.Ids));
                 Assert.Equal(((int)DetectionHistoryTab.AllowList, "AllowListView"), (panel.SelectedTabIndex, Shown()));
 
                 // The right password opens it.
@@ -212,13 +212,6 @@ namespace PelvaZo.Tests
             WaitFor(() => clean.GetQuarantineItems().Count() == threats);
         }
 
-        private static List<TPayload> Record<TEvent, TPayload>(TestContainer container) where TEvent : PubSubEvent<TPayload>, new()
-        {
-            var published = new List<TPayload>();
-            container.Resolve<IEventAggregator>().GetEvent<TEvent>().Subscribe(published.Add);
-            return published;
-        }
-
         private static void WaitFor(Func<bool> done)
         {
             var clock = Stopwatch.StartNew();
@@ -226,25 +219,6 @@ namespace PelvaZo.Tests
             {
                 Assert.True(clock.Elapsed < TimeSpan.FromSeconds(30), "timed out");
                 Thread.Sleep(20);
-            }
-        }
-
-        /// <summary>Stands in for the dialog window: records each dialog's automation id and answers it.</summary>
-        private sealed class Dialogs : IDialogService
-        {
-            public ButtonResult Answer { get; set; } = ButtonResult.Yes;
-
-            public List<string> Shown { get; } = new();
-
-            public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-            {
-                Shown.Add(parameters?.GetValue<string>("automationID") ?? name);
-                callback(new Answered(Answer));
-            }
-
-            private sealed record Answered(ButtonResult Result) : IDialogResult
-            {
-                public IDialogParameters Parameters => new DialogParameters();
             }
         }
     }

@@ -32,7 +32,7 @@ namespace PelvaZo.Tests
         private readonly List<SecondaryModalType> _modals = new();
         private readonly List<PrimaryModalType> _primaryModals = new();
         private readonly List<TertiaryModalType> _tertiaryModals = new();
-        private readonly AnsweringDialogs _dialogs = new();
+        private readonly AnsweringDialogs _dialogs = new() { Answer = ButtonResult.OK };
         private TestContainer _test;
         private int _closed;
 
@@ -331,19 +331,6 @@ namespace PelvaZo.Tests
         private sealed class Screen(object dataContext)
         {
             public object DataContext { get; } = dataContext;
-        }
-
-        private sealed class AnsweringDialogs : IDialogService, IDialogResult
-        {
-            public List<(string Name, IDialogParameters Parameters)> Shown { get; } = new();
-            public IDialogParameters Parameters => new DialogParameters();
-            public ButtonResult Result => ButtonResult.OK;
-
-            public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-            {
-                Shown.Add((name, parameters));
-                callback?.Invoke(this);
-            }
         }
 
         /// <summary>Holds what is posted until Pump runs it, on the test's thread and in order.</summary>

@@ -30,24 +30,11 @@ namespace PelvaZo.Tests
 {
     public class NotificationsTests
     {
-        /// <summary>Answers every dialog with the given button, as the user would click it.</summary>
-        private sealed class AnsweringDialogService : IDialogService
-        {
-            public ButtonResult Answer { get; set; } = ButtonResult.Yes;
-
-            public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback) => callback(new Answered(Answer));
-
-            private sealed record Answered(ButtonResult Result) : IDialogResult
-            {
-                public IDialogParameters Parameters => new DialogParameters();
-            }
-        }
-
-        private static TestContainer NewContainer(AnsweringDialogService dialogs = null)
+        private static TestContainer NewContainer(AnsweringDialogs dialogs = null)
         {
             // No context: the manager's UI-thread subscribers run at once on the calling thread.
             SynchronizationContext.SetSynchronizationContext(null);
-            var test = new TestContainer(r => r.RegisterInstance<IDialogService>(dialogs ?? new AnsweringDialogService()));
+            var test = new TestContainer(r => r.RegisterInstance<IDialogService>(dialogs ?? new AnsweringDialogs()));
             test.Container.EnsureDatabaseCreated();
             return test;
         }
@@ -152,7 +139,7 @@ namespace PelvaZo.Tests
         [Fact]
         public void NotificationCentreListsMarksReadDeletesOneAndDeletesAllOnlyAfterConfirmation()
         {
-            var dialogs = new AnsweringDialogService { Answer = ButtonResult.No };
+            var dialogs = new AnsweringDialogs { Answer = ButtonResult.No };
             using var test = NewContainer(dialogs);
             var manager = test.Resolve<INotificationsManager>();
             var website = new WebsiteBlockedNotification("WebsiteBlockedNotification", new WebsiteBlockedNotificationDetails { Domain = "bad.example" });

@@ -20,24 +20,6 @@ namespace PelvaZo.Tests
 {
     public class ProtectionAndAllowListTests
     {
-        /// <summary>Stands in for the modal dialog window: records each dialog and answers with Answer.</summary>
-        private sealed class AnsweringDialogService : IDialogService
-        {
-            public ButtonResult Answer { get; set; }
-            public List<(string Name, IDialogParameters Parameters)> Shown { get; } = new();
-
-            public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-            {
-                Shown.Add((name, parameters));
-                callback?.Invoke(new Answered(Answer));
-            }
-
-            private sealed record Answered(ButtonResult Result) : IDialogResult
-            {
-                public IDialogParameters Parameters => new DialogParameters();
-            }
-        }
-
         private static NavigationContext Navigation(NavigationParameters parameters = null) => new(null, "View", parameters);
 
         private static void Save(dynamic page, string resource, NavigationParameters parameters = null)
@@ -77,7 +59,7 @@ namespace PelvaZo.Tests
         [Fact]
         public void ProtectingAnApplicationNeedsBothFieldsAndRefusesOneAlreadyProtected()
         {
-            var dialogs = new AnsweringDialogService { Answer = ButtonResult.OK };
+            var dialogs = new AnsweringDialogs { Answer = ButtonResult.OK };
             using var container = new TestContainer(r => r.RegisterInstance<IDialogService>(dialogs));
             var page = container.Resolve<ProtectApplicationViewModel>();
             var existing = new ProtectedApplicationDataModel { Id = "1", ApplicationName = "Editor", FileName = "editor.exe" };
@@ -104,7 +86,7 @@ namespace PelvaZo.Tests
         public void AllowListAddsEachTypeEditsRemovesAndClearsAfterConfirmation()
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            var dialogs = new AnsweringDialogService { Answer = ButtonResult.Yes };
+            var dialogs = new AnsweringDialogs { Answer = ButtonResult.Yes };
             using var container = new TestContainer(r => r.RegisterInstance<IDialogService>(dialogs));
             var modals = new List<ISecondaryModalEventPayload>();
             container.Resolve<IEventAggregator>().GetEvent<DisplaySecondaryModalEvent>().Subscribe(modals.Add);
@@ -180,7 +162,7 @@ namespace PelvaZo.Tests
         public void TamperProtectedAreasAskForThePasswordBeforeOpening()
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            var dialogs = new AnsweringDialogService { Answer = ButtonResult.Cancel };
+            var dialogs = new AnsweringDialogs { Answer = ButtonResult.Cancel };
             using var container = new TestContainer(r => r.RegisterInstance<IDialogService>(dialogs));
             var policies = container.Resolve<IPoliciesService>();
             policies.ProtectedAreas = (uint)(TamperProtectionArea.AllowList | TamperProtectionArea.PreferencesHardening);

@@ -18,6 +18,7 @@ using Prism.Regions;
 using Prism.Services.Dialogs;
 using Xunit;
 using static PelvaZo.Enums.Enums;
+using static PelvaZo.Tests.TestEvents;
 
 namespace PelvaZo.Tests
 {
@@ -111,7 +112,7 @@ namespace PelvaZo.Tests
         [Fact]
         public async Task CustomScanOfAFolderLeavesASkippedThreatAndShowsTheResults()
         {
-            var dialogs = new DialogAnswer(ButtonResult.Yes);
+            var dialogs = new AnsweringDialogs { Answer = ButtonResult.Yes };
             using var container = new TestContainer(r => r.RegisterInstance<IDialogService>(dialogs));
             string folder = NewFolder(container, "custom");
             string quarantined = WriteTestFile(folder, "a.txt"), skipped = WriteTestFile(folder, "b.txt");
@@ -131,7 +132,7 @@ namespace PelvaZo.Tests
             row.IsSelected = false;
             threats.CheckboxStateCommand.Execute(false);
             threats.QuarantineCommand.Execute();
-            Assert.Equal("SkipThreatsDialog", dialogs.Shown.Last());
+            Assert.Equal("SkipThreatsDialog", dialogs.Names.Last());
             WaitFor(() => threats.Threats.Count == 0);
             Assert.False(File.Exists(quarantined));
             Assert.True(File.Exists(skipped));
@@ -217,7 +218,7 @@ namespace PelvaZo.Tests
         [Fact]
         public void RootkitScanWithoutTheSystemDriveIsRefusedWithItsErrorDialog()
         {
-            var dialogs = new DialogAnswer(ButtonResult.OK);
+            var dialogs = new AnsweringDialogs { Answer = ButtonResult.OK };
             using var container = new TestContainer(r => r.RegisterInstance<IDialogService>(dialogs));
             string folder = NewFolder(container, "rootkit");
             var configure = container.Resolve<ConfigureCustomScanViewModel>();
@@ -226,8 +227,9 @@ namespace PelvaZo.Tests
 
             configure.StartCustomScanCommand.Execute("buttonScan");
 
-            Assert.Equal("SimpleDialog", Assert.Single(dialogs.Shown));
-            Assert.Equal("dialogCustomScanError", dialogs.Parameters.GetValue<string>("automationID"));
+            var (name, parameters) = Assert.Single(dialogs.Shown);
+            Assert.Equal("SimpleDialog", name);
+            Assert.Equal("dialogCustomScanError", parameters.GetValue<string>("automationID"));
             Assert.Equal(ScanState.INACTIVE, container.Resolve<IScanService>().GetScanState());
         }
 
@@ -311,13 +313,6 @@ namespace PelvaZo.Tests
             WaitFor(() => scan.GetScanState() == ScanState.Finished);
         }
 
-        private static List<TPayload> Record<TEvent, TPayload>(TestContainer container) where TEvent : PubSubEvent<TPayload>, new()
-        {
-            var published = new List<TPayload>();
-            container.Resolve<IEventAggregator>().GetEvent<TEvent>().Subscribe(published.Add);
-            return published;
-        }
-
         private static void WaitFor(Func<bool> done)
         {
             var clock = Stopwatch.StartNew();
@@ -332,30 +327,6 @@ namespace PelvaZo.Tests
         private sealed class InlineContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) => d(state);
-        }
-
-        /// <summary>Stands in for the dialog window: answers every dialog with one button.</summary>
-        private sealed class DialogAnswer : IDialogService
-        {
-            private readonly ButtonResult _answer;
-
-            public DialogAnswer(ButtonResult answer) => _answer = answer;
-
-            public List<string> Shown { get; } = new();
-
-            public IDialogParameters Parameters { get; private set; }
-
-            public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-            {
-                Shown.Add(name);
-                Parameters = parameters;
-                callback(new Answer(_answer));
-            }
-
-            private sealed record Answer(ButtonResult Result) : IDialogResult
-            {
-                public IDialogParameters Parameters => new DialogParameters();
-            }
         }
     }
 }

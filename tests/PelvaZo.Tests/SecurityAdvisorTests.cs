@@ -19,24 +19,6 @@ namespace PelvaZo.Tests
 {
     public class SecurityAdvisorTests
     {
-        /// <summary>Answers every dialog with the given button, as the user would click it.</summary>
-        private sealed class AnsweringDialogService : IDialogService
-        {
-            public ButtonResult Answer { get; set; } = ButtonResult.Yes;
-            public List<string> Shown { get; } = new();
-
-            public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-            {
-                Shown.Add(name);
-                callback(new Answered(Answer));
-            }
-
-            private sealed record Answered(ButtonResult Result) : IDialogResult
-            {
-                public IDialogParameters Parameters => new DialogParameters();
-            }
-        }
-
         /// <summary>Stand in for the tab pages (WPF views) in the advisor's tab region.</summary>
         private sealed class ThisPcPage
         {
@@ -46,13 +28,13 @@ namespace PelvaZo.Tests
         {
         }
 
-        private static TestContainer NewContainer(AnsweringDialogService dialogs = null)
+        private static TestContainer NewContainer(AnsweringDialogs dialogs = null)
         {
             // Send on a plain context runs at once on the calling thread.
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var test = new TestContainer(r =>
             {
-                r.RegisterInstance<IDialogService>(dialogs ?? new AnsweringDialogService());
+                r.RegisterInstance<IDialogService>(dialogs ?? new AnsweringDialogs());
                 r.RegisterForNavigation<ThisPcPage>("SecurityAdvisorThisPcView");
                 r.RegisterForNavigation<OtherDevicesPage>("SecurityAdvisorOtherDevicesView");
             });
@@ -95,7 +77,7 @@ namespace PelvaZo.Tests
         [Fact]
         public void ThisPcIgnoringAndRestoringAnItemMovesItBetweenCardsAndChangesTheScore()
         {
-            var dialogs = new AnsweringDialogService();
+            var dialogs = new AnsweringDialogs();
             using var test = NewContainer(dialogs);
             var thisPc = test.Resolve<SecurityAdvisorThisPcViewModel>();
             var details = test.Resolve<SecurityAdvisorDetailsViewModel>();
@@ -106,7 +88,7 @@ namespace PelvaZo.Tests
 
             details.IgnoreCommand.Execute(item);
 
-            Assert.Equal(new[] { "SimpleDialog" }, dialogs.Shown);
+            Assert.Equal(new[] { "SimpleDialog" }, dialogs.Names);
             Assert.Contains(item, details.IgnoredIssues.Single(c => c.Card == MonitoredCard.Protocol).Items);
             Assert.DoesNotContain(item, details.Warnings.Single(c => c.Card == MonitoredCard.Protocol).Items);
             Assert.False(thisPc.IgnoredIssuesResolved);
@@ -125,7 +107,7 @@ namespace PelvaZo.Tests
         [Fact]
         public void DetailsActionsFollowTheLicenceTheItemAndTheUsersAnswer()
         {
-            var dialogs = new AnsweringDialogService { Answer = ButtonResult.No };
+            var dialogs = new AnsweringDialogs { Answer = ButtonResult.No };
             using var test = NewContainer(dialogs);
             var details = test.Resolve<SecurityAdvisorDetailsViewModel>();
             var secondary = new List<SecondaryModalType>();

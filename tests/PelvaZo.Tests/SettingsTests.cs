@@ -23,52 +23,34 @@ namespace PelvaZo.Tests
 {
     public class SettingsTests : IDisposable
     {
-        private readonly Dialogs _dialogs = new();
+        private readonly AnsweringDialogs _dialogs = new();
         private readonly TestContainer _test;
         private readonly IPoliciesService _policies;
+        private string _typed = string.Empty;
 
         public SettingsTests()
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             TamperProtectionUtils.ProtectionActivationDateTime = DateTime.MinValue;
             _test = new TestContainer(r => r.RegisterInstance<IDialogService>(_dialogs));
-            _dialogs.Test = _test;
+            _dialogs.Answering = (name, parameters) => name == "TamperProtectionPasswordDialog" ? PasswordDialog(parameters) : null;
             _test.Container.EnsureDatabaseCreated();
             _policies = _test.Resolve<IPoliciesService>();
         }
 
         public void Dispose() => _test.Dispose();
 
-        /// <summary>Answers SimpleDialog with Answer; runs the real password dialog with the password typed in Typed.</summary>
-        private sealed class Dialogs : IDialogService
+        /// <summary>Runs the real password dialog with the password typed in _typed (other dialogs get _dialogs.Answer).</summary>
+        private IDialogResult PasswordDialog(IDialogParameters parameters)
         {
-            public ButtonResult Answer = ButtonResult.Yes;
-            public string Typed = string.Empty;
-            public TestContainer Test;
-            public readonly List<string> Shown = new();
-
-            public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-            {
-                Shown.Add(name);
-                if (name != "TamperProtectionPasswordDialog")
-                {
-                    callback(new Answered(Answer));
-                    return;
-                }
-                var dialog = Test.Resolve<TamperProtectionPasswordDialogViewModel>();
-                IDialogResult result = new Answered(ButtonResult.Cancel); // a wrong password keeps it open, so the user cancels
-                dialog.RequestClose += r => result = r;
-                dialog.OnDialogOpened(parameters);
-                dialog.Password = Secure(Typed);
-                dialog.OkCommand.Execute();
-                dialog.OnDialogClosed();
-                callback(result);
-            }
-
-            private sealed record Answered(ButtonResult Result) : IDialogResult
-            {
-                public IDialogParameters Parameters { get; } = new DialogParameters();
-            }
+            var dialog = _test.Resolve<TamperProtectionPasswordDialogViewModel>();
+            IDialogResult result = new AnsweringDialogs.Answered(ButtonResult.Cancel); // a wrong password keeps it open, so the user cancels
+            dialog.RequestClose += r => result = r;
+            dialog.OnDialogOpened(parameters);
+            dialog.Password = Secure(_typed);
+            dialog.OkCommand.Execute();
+            dialog.OnDialogClosed();
+            return result;
         }
 
         /// <summary>What a password box hands on: a writable copy, cleared by the view model when done.</summary>
@@ -128,12 +110,12 @@ namespace PelvaZo.Tests
             var shell = Open<SettingsViewModel>(SettingsPage.VPN);
             Protect();
 
-            _dialogs.Typed = "wrong";
+            _typed = "wrong";
             shell.GeneralPageCommand.Execute();
-            Assert.Equal(new[] { "TamperProtectionPasswordDialog" }, _dialogs.Shown);
+            Assert.Equal(new[] { "TamperProtectionPasswordDialog" }, _dialogs.Names);
             Assert.Equal(SettingsPage.VPN, shell.SettingsNavigationPage);
 
-            _dialogs.Typed = "secret";
+            _typed = "secret";
             shell.GeneralPageCommand.Execute();
             Assert.Equal("GeneralSettingsView", region.ActiveViews.Single());
             shell.ScanAndDetectionsPageCommand.Execute();
@@ -142,7 +124,7 @@ namespace PelvaZo.Tests
 
             // Once the unlock period is over the lock asks again; without a password nothing asks.
             TamperProtectionUtils.ProtectionActivationDateTime = DateTime.Now.AddMinutes(-6);
-            _dialogs.Typed = string.Empty;
+            _typed = string.Empty;
             Assert.False(Open<ScanAndDetectionsSettingsViewModel>().RestoreDefaultSettingsCommand.CanExecute(null));
             TamperProtectionUtils.ResetTamperProtectionConfig(_policies);
             Assert.True(Open<ScanAndDetectionsSettingsViewModel>().RestoreDefaultSettingsCommand.CanExecute(null));
@@ -291,17 +273,17 @@ namespace PelvaZo.Tests
             var rebuilt = Open<TamperProtectionViewModel>();
             Assert.Null(rebuilt.BlockAll);
             Assert.True(rebuilt.TreeModel.Single(n => n.Mask == (uint)TamperProtectionMask.Registry).IsChecked);
-            _dialogs.Typed = "wrong";
+            _typed = "wrong";
             Assert.False(Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand.CanExecute(null));
-            Assert.Equal(new[] { "TamperProtectionPasswordDialog" }, _dialogs.Shown);
+            Assert.Equal(new[] { "TamperProtectionPasswordDialog" }, _dialogs.Names);
 
             // A new password replaces the old one and locks again at once.
             var change = Open<TamperProtectionSetPasswordViewModel>();
             change.Password = change.ConfirmPassword = Secure("changed");
             change.SaveCommand.Execute("save");
-            _dialogs.Typed = "secret";
+            _typed = "secret";
             Assert.False(Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand.CanExecute(null));
-            _dialogs.Typed = "changed";
+            _typed = "changed";
             Assert.True(Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand.CanExecute(null));
         }
     }

@@ -8,11 +8,11 @@ using PelvaZo.Interfaces;
 using PelvaZo.Services.Dto;
 using PelvaZo.Services.Interfaces;
 using PelvaZo.ViewModels;
-using Prism.Events;
 using Prism.Regions;
 using Prism.Services.Dialogs;
 using Xunit;
 using static PelvaZo.Enums.Enums;
+using static PelvaZo.Tests.TestEvents;
 
 namespace PelvaZo.Tests
 {
@@ -82,7 +82,7 @@ namespace PelvaZo.Tests
         public void ConnectionRulesTakeAnApplicationAnAddressAndAPortInRequireAndBypassAndLoseOne()
         {
             string application = Path.Combine(Path.GetTempPath(), "browser.exe");
-            var dialogs = new PrimaryButtonDialogs();
+            var dialogs = new AnsweringDialogs { Answer = null };
             using var test = new TestContainer(r => r.RegisterInstance(typeof(IDialogService), dialogs));
             var vpn = test.Resolve<IVPNService>();
             var secondary = Record<DisplaySecondaryModalEvent, ISecondaryModalEventPayload>(test);
@@ -131,7 +131,7 @@ namespace PelvaZo.Tests
             Assert.Equal(new[] { application, "192.168.1.20", "53" }, rules.BypassRules.Select(r => r.Target));
             Assert.Equal(2, vpn.GetRulesCount(_VPNConnectionRuleAction.Require));
             Assert.Equal(3, vpn.GetRulesCount(_VPNConnectionRuleAction.Bypass));
-            Assert.Contains("dialogRuleConflict", dialogs.Shown);
+            Assert.Contains("dialogRuleConflict", dialogs.Ids);
 
             rules.DeleteCommand.Execute(rules.BypassRules[1]);
             Assert.Equal(new[] { application, "53" }, rules.BypassRules.Select(r => r.Target));
@@ -179,7 +179,7 @@ namespace PelvaZo.Tests
         [Fact]
         public void VpnSettingsReadAndWriteThroughTheVpnService()
         {
-            var dialogs = new PrimaryButtonDialogs();
+            var dialogs = new AnsweringDialogs { Answer = null };
             using var test = new TestContainer(r => r.RegisterInstance(typeof(IDialogService), dialogs));
             var vpn = test.Resolve<IVPNService>();
             var settings = test.Resolve<VPNSettingsViewModel>();
@@ -223,33 +223,7 @@ namespace PelvaZo.Tests
         private static List<PelvaZo.Services.Metrics.AmplitudeEvent> Events(TestContainer test)
             => test.Resolve<IAmplitudeRepository>().GetAllPaged(100, _ => true).SelectMany(p => p.Result).ToList();
 
-        private static List<TPayload> Record<TEvent, TPayload>(TestContainer test) where TEvent : PubSubEvent<TPayload>, new()
-        {
-            var seen = new List<TPayload>();
-            test.Resolve<IEventAggregator>().GetEvent<TEvent>().Subscribe(seen.Add);
-            return seen;
-        }
-
         private static void SelectApplication(AddVPNConnectionRuleViewModel page, string path)
             => page.SelectedProcess = new ProcessDetailsWithIcon { Name = "Browser", Path = path };
-
-        /// <summary>Stands in for the dialog window: the user presses the primary button, or the given one.</summary>
-        private sealed class PrimaryButtonDialogs : IDialogService
-        {
-            public ButtonResult? Answer { get; set; }
-
-            public List<string> Shown { get; } = new();
-
-            public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-            {
-                Shown.Add(parameters.GetValue<string>("automationID"));
-                callback(new Answered(Answer ?? parameters.GetValue<ButtonResult>("buttonResultPrimary")));
-            }
-
-            private sealed record Answered(ButtonResult Result) : IDialogResult
-            {
-                public IDialogParameters Parameters => new DialogParameters();
-            }
-        }
     }
 }
