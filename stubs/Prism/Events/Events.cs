@@ -57,7 +57,7 @@ namespace Prism.Events
 
     public abstract class EventBase
     {
-        // One subscription: the delegate as given (for Unsubscribe/Contains), how to run it, its token.
+        // One subscription: the delegate as given (for Unsubscribe), how to run it, its token.
         protected sealed class Subscription
         {
             public Delegate Action;
@@ -112,19 +112,9 @@ namespace Prism.Events
             lock (_subscriptions) _subscriptions.RemoveAll(s => Equals(s.Action, action));
         }
 
-        protected bool InternalContains(Delegate action)
-        {
-            lock (_subscriptions) return _subscriptions.Any(s => Equals(s.Action, action));
-        }
-
         public virtual void Unsubscribe(SubscriptionToken token)
         {
             lock (_subscriptions) _subscriptions.RemoveAll(s => s.Token == token);
-        }
-
-        public virtual bool Contains(SubscriptionToken token)
-        {
-            lock (_subscriptions) return _subscriptions.Any(s => s.Token == token);
         }
     }
 
@@ -140,29 +130,18 @@ namespace Prism.Events
 
         public virtual void Publish() => InternalPublish(null);
         public virtual void Unsubscribe(Action subscriber) => InternalUnsubscribe(subscriber);
-        public virtual bool Contains(Action subscriber) => InternalContains(subscriber);
     }
 
     public class PubSubEvent<TPayload> : EventBase
     {
         public SubscriptionToken Subscribe(Action<TPayload> action) => Subscribe(action, ThreadOption.PublisherThread);
-        public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption) => Subscribe(action, threadOption, false);
-
-        public SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive)
-            => Subscribe(action, threadOption, keepSubscriberReferenceAlive, null);
-
-        public virtual SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive, Predicate<TPayload> filter)
+        public virtual SubscriptionToken Subscribe(Action<TPayload> action, ThreadOption threadOption, bool keepSubscriberReferenceAlive = false)
         {
             if (action == null) throw new ArgumentNullException(nameof(action));
-            return InternalSubscribe(action, payload =>
-            {
-                var value = (TPayload)payload;
-                if (filter == null || filter(value)) action(value);
-            }, threadOption);
+            return InternalSubscribe(action, payload => action((TPayload)payload), threadOption);
         }
 
         public virtual void Publish(TPayload payload) => InternalPublish(payload);
         public virtual void Unsubscribe(Action<TPayload> subscriber) => InternalUnsubscribe(subscriber);
-        public virtual bool Contains(Action<TPayload> subscriber) => InternalContains(subscriber);
     }
 }
