@@ -248,8 +248,17 @@ namespace PelvaZo.Tests
             var card = container.Resolve<ScannerCardViewModel>();
             var parameters = scan.GetScanParameters(_ScanType.SCAN_TYPE_CUSTOM);
             parameters.AddCustomScanPath(folder);
+            // The engine pauses the scan as soon as it has started, before any file is walked.
+            bool paused = false;
+            scan.ScanStateChanged += state =>
+            {
+                if (state == ScanState.InProgress && !paused)
+                {
+                    paused = true;
+                    scan.PauseScan();
+                }
+            };
             scan.StartScan(parameters);
-            scan.PauseScan();
             Assert.Equal(ScanState.Paused, card.ScanState);
             Assert.Equal("Scan paused", card.LastScan);
             Thread.Sleep(100);
