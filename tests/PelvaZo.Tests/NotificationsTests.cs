@@ -110,7 +110,7 @@ namespace PelvaZo.Tests
         }
 
         [Fact]
-        public void NewDownloadsNotifierPostsOnlyForAFileDownloadedWithinItsInterval()
+        public void NewDownloadsNotifierPostsOnlyWhenAFileWasDownloadedWithinItsInterval()
         {
             using var test = NewContainer();
             string home = Environment.GetEnvironmentVariable("HOME");
@@ -119,23 +119,33 @@ namespace PelvaZo.Tests
             Environment.SetEnvironmentVariable("HOME", Path.GetDirectoryName(test.DatabasePath));
             try
             {
-                test.Resolve<INotificationsSettingsService>().Configure();
-                test.Resolve<ScanNewDownloadsNotifier>();
-                var changed = test.Resolve<IEventAggregator>().GetEvent<ScanNewDownloadsSettingsChangedEvent>();
-                changed.Publish((true, TimeSpan.FromSeconds(1), true));
-                Thread.Sleep(1300);
+                var settings = test.Resolve<INotificationsSettingsService>();
+                settings.Configure();
+                var notifier = test.Resolve<ScanNewDownloadsNotifier>();
+                // An hour's interval keeps the notifier's own timer out of the way; the check is run
+                // by hand once its display time has come.
+                test.Resolve<IEventAggregator>().GetEvent<ScanNewDownloadsSettingsChangedEvent>().Publish((true, TimeSpan.FromHours(1), true));
+                void DisplayTimeHasCome() => settings.AddOrUpdate(NotificationType.ScanNewDownloads, s =>
+                {
+                    s.NextDisplayTime = DateTime.UtcNow.AddSeconds(-1);
+                    return s;
+                });
+
+                DisplayTimeHasCome();
+                notifier.LaunchNotifier();
                 Assert.False(Posted(test, NotificationType.ScanNewDownloads));
 
-                changed.Publish((true, TimeSpan.FromSeconds(2), true));
-                Thread.Sleep(300);
                 File.WriteAllText(Path.Combine(downloads, "setup.exe"), "new");
-                WaitFor(() => Posted(test, NotificationType.ScanNewDownloads));
+                DisplayTimeHasCome();
+                notifier.LaunchNotifier();
+                Assert.True(Posted(test, NotificationType.ScanNewDownloads));
             }
             finally
             {
                 Environment.SetEnvironmentVariable("HOME", home);
             }
         }
+
         [Fact]
         public void NotificationCentreListsMarksReadDeletesOneAndDeletesAllOnlyAfterConfirmation()
         {
