@@ -4,6 +4,8 @@ namespace PelvaZo.Services.Enums
     {
         Allowed,
         Disabled,
-        Enabled
+        // "On" is read under both names (the notification settings page reads Allowed, the
+        // downloads notifier Enabled), so both are one value.
+        Enabled = Allowed
     }
 }
