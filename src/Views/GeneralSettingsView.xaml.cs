@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using PelvaZo.ViewModels;
 
 namespace PelvaZo.Views
 {
@@ -7,6 +9,15 @@ namespace PelvaZo.Views
         public GeneralSettingsView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>A password box cannot be bound, so the proxy password is handed on here.</summary>
+        private void OnProxyPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is GeneralSettingsViewModel viewModel)
+            {
+                viewModel.ProxyPassword = ProxyPasswordBox.SecurePassword;
+            }
         }
     }
 }

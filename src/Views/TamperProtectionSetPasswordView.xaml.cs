@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using PelvaZo.ViewModels;
 
 namespace PelvaZo.Views
 {
@@ -7,6 +9,22 @@ namespace PelvaZo.Views
         public TamperProtectionSetPasswordView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>Password boxes cannot be bound, so both passwords are handed on here.</summary>
+        private void OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is TamperProtectionSetPasswordViewModel viewModel)
+            {
+                if (sender == PasswordInput)
+                {
+                    viewModel.Password = PasswordInput.SecurePassword;
+                }
+                else
+                {
+                    viewModel.ConfirmPassword = ConfirmPasswordInput.SecurePassword;
+                }
+            }
         }
     }
 }
