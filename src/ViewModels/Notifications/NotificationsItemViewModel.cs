@@ -99,7 +99,8 @@ namespace PelvaZo.ViewModels.Notifications
             get
             {
                 var today = DateTime.Now.Date;
-                var notificationDate = Date.Date;
+                // Date is stored in UTC: taken to local time before it meets the local today.
+                var notificationDate = Date.ToLocalTime().Date;
                 // Both sides are truncated to midnight, so the difference is a whole number of
                 // days: an item from 23:59 yesterday gives 1 day and lands in Yesterday.
                 var timespan = today - notificationDate;
