@@ -55,7 +55,8 @@ namespace PelvaZo.ViewModels.Notifications
 
         public string Message => GetMessage(_rawNotification.NotificationType);
 
-        public DateTime Date => _rawNotification.TimeStamp;
+        // Stored in UTC; shown and grouped in local time, like the local today it meets.
+        public DateTime Date => _rawNotification.TimeStamp.ToLocalTime();
 
         public bool IsLastItemInGroup
         {
@@ -99,8 +100,7 @@ namespace PelvaZo.ViewModels.Notifications
             get
             {
                 var today = DateTime.Now.Date;
-                // Date is stored in UTC: taken to local time before it meets the local today.
-                var notificationDate = Date.ToLocalTime().Date;
+                var notificationDate = Date.Date;
                 // Both sides are truncated to midnight, so the difference is a whole number of
                 // days: an item from 23:59 yesterday gives 1 day and lands in Yesterday.
                 var timespan = today - notificationDate;
