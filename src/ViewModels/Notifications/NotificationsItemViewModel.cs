@@ -55,7 +55,8 @@ namespace PelvaZo.ViewModels.Notifications
 
         public string Message => GetMessage(_rawNotification.NotificationType);
 
-        public DateTime Date => _rawNotification.TimeStamp;
+        // Stored in UTC; shown and grouped in local time, like the local today it meets.
+        public DateTime Date => _rawNotification.TimeStamp.ToLocalTime();
 
         public bool IsLastItemInGroup
         {
