@@ -34,6 +34,8 @@ namespace PelvaZo
             {
                 _eventAggregator.GetEvent<MainWindowOpenRequested>().Publish(OpenReason.UserAction);
             }
+            // nowindow holds for the start only: a later open request (tray, second start) builds the shell.
+            _noWindow = false;
         }
 
         private void SubscribeHandlers()

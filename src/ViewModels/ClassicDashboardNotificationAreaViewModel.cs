@@ -80,6 +80,13 @@ public class ClassicDashboardNotificationAreaViewModel : BindableBase, INavigati
     
     void SetProperties(int score)
     {
+        // The bands of TrustedAdvisorGauge.GetColorsForScore.
+        State = score switch
+        {
+            <= 69 => SecurityAdvisorEnums.ProtectionState.Poor,
+            <= 79 => SecurityAdvisorEnums.ProtectionState.Fair,
+            _ => SecurityAdvisorEnums.ProtectionState.Good
+        };
     }
 
     void ExecuteViewDetailsCommand(string automationId)

@@ -680,6 +680,11 @@ namespace PelvaZo.ViewModels
             {
                 viewName = "DashboardTeamsView";
             }
+            // The general settings page turns the classic dashboard on in place of any of them.
+            if (_mbSettings.GetModel<ApplicationSettings>().ClassicDashboard)
+            {
+                viewName = "ClassicDashboardView";
+            }
 
             _regionManager.RequestNavigate("MainWindowContentRegion", viewName);
             // Every dashboard navigation, including a refresh after a license change, checks the
@@ -699,7 +704,7 @@ namespace PelvaZo.ViewModels
             var region = _regionManager.Regions["MainWindowContentRegion"];
 
             var activeView = region.ActiveViews.FirstOrDefault();
-            if (activeView is DashboardView or DashboardWithBlogView or DashboardTeamsView)
+            if (activeView is DashboardView or DashboardWithBlogView or DashboardTeamsView or ClassicDashboardView)
             {
                 // The dashboard is deactivated first so that navigating again rebuilds it with the
                 // current license and customizations. Non-dashboard pages are left as they are.

@@ -29,6 +29,8 @@ namespace PelvaZo.ViewModels
 
         public void OnNavigatedFrom(NavigationContext navigationContext)
         {
+            // Leaving the panel closes its tab region's navigation state, as the detection history panel does.
+            _navigationService.TransitionToState(NavigationState.None);
         }
     }
 }
