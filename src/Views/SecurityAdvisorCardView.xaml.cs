@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using PelvaZo.ViewModels;
 
 namespace PelvaZo.Views
 {
@@ -7,6 +8,8 @@ namespace PelvaZo.Views
         public SecurityAdvisorCardView()
         {
             InitializeComponent();
+            // The gauge moves from the score the user last saw to the current one when the card shows.
+            Loaded += (_, _) => (DataContext as SecurityAdvisorCardViewModel)?.UpdateScoreCommand.Execute();
         }
     }
 }

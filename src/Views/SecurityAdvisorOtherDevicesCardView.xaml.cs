@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using Prism.Regions;
 
 namespace PelvaZo.Views
 {
@@ -7,6 +8,8 @@ namespace PelvaZo.Views
         public SecurityAdvisorOtherDevicesCardView()
         {
             InitializeComponent();
+            // Placed straight in the dashboards rather than navigated to, so the card starts and stops with its view.
+            Loaded += (_, _) => (DataContext as INavigationAware)?.OnNavigatedTo(new NavigationContext(null, nameof(SecurityAdvisorOtherDevicesCardView)));
         }
     }
 }
