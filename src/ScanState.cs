@@ -3,8 +3,10 @@ namespace PelvaZo
     /// <summary>
     /// Scan state as reported by the scan service. It carries the engine's scanner states
     /// (START_NEW ... FINISHED), the controller's (Running, Pending, FinishWanted, Finished ...)
-    /// and the dashboard card's (InProgress, Paused, Completed ...). Complete to Failed are the ends
-    /// ScanNotificationModel stops listening at; ScsComplete is the results page's name for Finished.
+    /// and the dashboard card's (InProgress, Paused, Completed ...). Names for one change share a
+    /// value (below), so the service raises each change once and every reader sees it under the
+    /// name it reads. Complete to Failed are the ends ScanNotificationModel stops listening at;
+    /// ScsComplete is the results page's name for Finished.
     /// </summary>
     public enum ScanState
     {
@@ -13,23 +15,23 @@ namespace PelvaZo
         ACTIVE,
         PAUSING_FORCED,
         STOPPING,
-        FINISHED,
         Pending,
         LaunchingScan,
         Running,
-        ScanRunning,
         RemovalWarningScreen,
         FinishWanted,
         Finished,
-        InProgress,
-        Paused,
-        Complete,
-        Interrupted,
         Stopped,
         Failed,
-        Completed,
         ScsCompletedWithThreats,
         ScsError,
-        ScsComplete = Finished
+        ScanRunning = START_NEW,
+        InProgress = START_NEW,
+        Paused = PAUSING_FORCED,
+        FINISHED = Finished,
+        Complete = Finished,
+        Completed = Finished,
+        ScsComplete = Finished,
+        Interrupted = Stopped
     }
 }

@@ -586,7 +586,6 @@ namespace PelvaZo.NotificationFactories
             var navParameters = new NavigationParameters
             {
                 { "telemetryEventProperties", notification.ToNotificationTelemetryEventProperties() },
-                { "notificationIcon", notification.HasDetections ? NotificationIcon.Error : NotificationIcon.Success },
                 { "header", TranslationService.GetValue("NotificationScanComplete") },
             };
 
@@ -628,7 +627,7 @@ namespace PelvaZo.NotificationFactories
                         var scannerPage = (state == ScanState.Completed || state == ScanState.Interrupted) ? Enums.ScannerEnums.ScannerPage.ScanResults : Enums.ScannerEnums.ScannerPage.ThreatsGrid;
                         _eventAggregator.GetEvent<MainWindowOpenRequested>().Publish(
                             OpenReason.DeepLink,
-                            Enums.Enums.PrimaryModalType.None,
+                            Enums.Enums.PrimaryModalType.Scanner,
                             new NavigationParameters 
                             { 
                                 {"tab", Enums.Enums.ScannerTab.ScanStatus}, 
@@ -1012,7 +1011,7 @@ namespace PelvaZo.NotificationFactories
                         { "buttonNamePrimary", "buttonScheduleScan" },
                         { "buttonActionPrimary", new Action(() =>
                             {
-                                _eventAggregator.GetEvent<MainWindowOpenRequested>().Publish(OpenReason.DeepLink, Enums.Enums.PrimaryModalType.None, new NavigationParameters { { "tab", Enums.Enums.ScannerTab.ScanScheduler } });
+                                _eventAggregator.GetEvent<MainWindowOpenRequested>().Publish(OpenReason.DeepLink, Enums.Enums.PrimaryModalType.Scanner, new NavigationParameters { { "tab", Enums.Enums.ScannerTab.ScanScheduler } });
                             })
                         },
                     };

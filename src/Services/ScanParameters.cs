@@ -41,6 +41,8 @@ namespace PelvaZo.Services
 
         public List<string> GetCustomScanPaths() => new(_customScanPaths);
 
+        public void ClearCustomScanPaths() => _customScanPaths.Clear();
+
         // A drive root keeps its separator, so "C:\" stays "C:\".
         private static string Normalize(string path)
         {

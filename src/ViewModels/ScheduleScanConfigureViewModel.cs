@@ -261,8 +261,9 @@ public class ScheduleScanConfigureViewModel : BindableBase, INavigationAware, IR
             _scanParameters.ScanRootkit = ScanForRootkits;
         }
 
-        // Paths are added on every press of Next. Whether AddCustomScanPath drops duplicates is
-        // decided there, not here.
+        // The ticked folders replace the stored ones on every press of Next, so a folder unticked
+        // while creating or editing the schedule leaves it.
+        _scanParameters.ClearCustomScanPaths();
         foreach (var folder in foldersSelected)
         {
             _scanParameters.AddCustomScanPath(folder);

@@ -82,7 +82,7 @@ namespace PelvaZo.Engine
             }
 
             ScanStartedEvent?.Invoke();
-            RaiseState(ScanState.ScanRunning, ScanState.START_NEW, ScanState.InProgress);
+            RaiseState(ScanState.ScanRunning);
             scan.Start();
         }
 
@@ -100,7 +100,7 @@ namespace PelvaZo.Engine
                 _state = ScanState.PAUSING_FORCED;
             }
 
-            RaiseState(ScanState.PAUSING_FORCED, ScanState.Paused);
+            RaiseState(ScanState.PAUSING_FORCED);
         }
 
         /// <summary>Goes on with a paused scan; ignored when none is paused.</summary>
@@ -114,7 +114,7 @@ namespace PelvaZo.Engine
                 }
             }
 
-            RaiseState(ScanState.ScanRunning, ScanState.ACTIVE, ScanState.InProgress);
+            RaiseState(ScanState.ScanRunning);
             _running.Set();
         }
 
@@ -397,10 +397,11 @@ namespace PelvaZo.Engine
             _controller.RecordScan(DateTime.UtcNow);
             if (result == ScanState.Finished)
             {
-                RaiseState(ScanState.Finished, ScanState.FINISHED, ScanState.Complete, ScanState.Completed);
+                RaiseState(ScanState.Finished);
                 if (parameters.AutoClean && report.ReportContent.Detections > 0)
                 {
-                    _cleanService.QueueClean(_ClientType.SCANNER_CLIENT, "Scanner", report.FilePath);
+                    // Reported as the engine's own client, which the scan notifier announces (SCANNER_CLIENT is the GUI's).
+                    _cleanService.QueueClean(_ClientType.ClientTypePro, "Scanner", report.FilePath);
                 }
             }
             else
@@ -410,22 +411,17 @@ namespace PelvaZo.Engine
         }
 
         /// <summary>
-        /// ScanState carries three vocabularies (see ScanState.cs), and each caller reads its own. A
-        /// change is raised once in each vocabulary that names it: the controller's first (the state
-        /// GetScanState returns, which the scanner navigator acts on), the dashboard card's last (the
-        /// state ScanStateOrPhaseChangedEvent keeps).
+        /// ScanState carries three vocabularies (see ScanState.cs) whose names for one change share a
+        /// value, so a change is raised once and each caller reads it under its own name.
         /// </summary>
-        private void RaiseState(params ScanState[] names)
+        private void RaiseState(ScanState state)
         {
             lock (_lock)
             {
-                _state = names[0];
+                _state = state;
             }
 
-            foreach (ScanState name in names)
-            {
-                ScanStateChanged?.Invoke(name);
-            }
+            ScanStateChanged?.Invoke(state);
         }
     }
 }

@@ -199,12 +199,12 @@ namespace PelvaZo.Tests
             manager.Add(prompt);
             Assert.Equal(new[] { scan.ID }, shown);
 
-            // "View scan report" opens the window on the scanner's report, with no modal named None.
+            // "View scan report" opens the window on the scanner panel's report.
             var popup = test.Resolve<SimpleNotificationViewModel>();
             popup.OnNotify(factory.Create(scan).NavigationParameters);
             popup.PrimaryButtonClickedCommand.Execute();
             Assert.Equal(new[] { scan.ID, prompt.ID }, shown);
-            Assert.IsType<MainWindowNavigationPayload>(opened);
+            Assert.Equal(Enums.Enums.PrimaryModalType.Scanner, Assert.IsType<MainWindowOpenEventPayload<Enums.Enums.PrimaryModalType>>(opened).ModalType);
             Assert.Equal(Enums.Enums.ScannerTab.ScanStatus, opened.NavigationParameters.GetValue<Enums.Enums.ScannerTab>("tab"));
 
             // "Always ignore" on a prompt excludes the object from later scans.
