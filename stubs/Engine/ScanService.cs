@@ -400,7 +400,7 @@ namespace PelvaZo.Engine
                 RaiseState(ScanState.Finished);
                 if (parameters.AutoClean && report.ReportContent.Detections > 0)
                 {
-                    // Reported as the engine's own client, which the scan notifier announces (SCANNER_CLIENT is the GUI's).
+                    // Under the engine's own client type (the GUI's end at SCANNER_CLIENT), which the scan notifier announces.
                     _cleanService.QueueClean(_ClientType.ClientTypePro, "Scanner", report.FilePath);
                 }
             }
