@@ -8,6 +8,7 @@ namespace PelvaZo.Extensions
     {
         static partial void RegisterProductEngine(IContainerRegistry containerRegistry)
         {
+            containerRegistry.RegisterSingleton<EngineStore>();
             containerRegistry.RegisterSingleton<IMBAMService, MBAMService>();
             containerRegistry.RegisterSingleton<IPoliciesService, PoliciesService>();
             containerRegistry.RegisterSingleton<IUpdateService, UpdateService>();

@@ -1,4 +1,4 @@
-// Stands in for the protection engine's exploit protection (AE) service (a plain in-memory stand-in).
+// Stands in for the protection engine's exploit protection (AE) service (a plain stand-in whose options, exclusions and protected apps are kept in the engine store).
 using Draberia.Protection.Interop;
 using PelvaZo.Core.Enums;
 using PelvaZo.Services;
@@ -15,10 +15,20 @@ namespace PelvaZo.Engine
             | AeOptionFamily.MSOffice | AeOptionFamily.MediaPlayers | AeOptionFamily.Other);
 
         private readonly object _lock = new();
-        private readonly List<AEExclusionDetails> _exclusions = new();
-        private readonly Dictionary<string, ProtectedApp> _protectedApps = new();
-        /// <summary>Each option starts on for every family it applies to; the attachment option (a plain 0/1) starts off.</summary>
-        private readonly Dictionary<_AeOptionName, int> _options = Enum.GetValues<_AeOptionName>().ToDictionary(name => name, ValidFamilies);
+        private readonly EngineStore _store;
+        private readonly ILicenseService _licenseService;
+        private readonly Kept _state;
+        private readonly List<AEExclusionDetails> _exclusions;
+        private readonly Dictionary<string, ProtectedApp> _protectedApps;
+        private readonly Dictionary<_AeOptionName, int> _options;
+
+        public AEService(EngineStore store, ILicenseService licenseService)
+        {
+            _store = store;
+            _licenseService = licenseService;
+            _state = store.Load<Kept>(nameof(AEService));
+            (_exclusions, _protectedApps, _options) = (_state.Exclusions, _state.ProtectedApps, _state.Options);
+        }
 
         public event Action<_AeState> ProtectionStateChanged;
         public event Action<_AeStatus> ProtectionStatusChanged;
@@ -35,9 +45,10 @@ namespace PelvaZo.Engine
 
         public _AeStatus ProtectionStatus { get; private set; } = _AeStatus.AE_Misconfigured;
 
+        /// <summary>Refused without Premium: the layer stays off and no change is raised.</summary>
         public void StartProtection()
         {
-            if (IsProtectionEnabled) return;
+            if (IsProtectionEnabled || !_licenseService.HasPremiumFeatures) return;
             SetStatus(_AeStatus.AeStatusStarting);
             ProtectionState = _AeState.AeStateOn;
             ProtectionStateChanged?.Invoke(ProtectionState);
@@ -62,12 +73,14 @@ namespace PelvaZo.Engine
             }
         }
 
+        /// <summary>The options come with Premium: without it the engine keeps them as they are.</summary>
         public void SetOption(_AeOptionName name, int value)
         {
             lock (_lock)
             {
-                if (_options[name] == value) return;
+                if (_options[name] == value || !_licenseService.HasPremiumFeatures) return;
                 _options[name] = value;
+                Save();
             }
             OptionChanged?.Invoke(name, value);
         }
@@ -91,6 +104,7 @@ namespace PelvaZo.Engine
             {
                 if (_exclusions.Any(x => string.Equals(x.Path, path, StringComparison.OrdinalIgnoreCase))) return;
                 _exclusions.Add(exclusion);
+                Save();
             }
             ExclusionAdded?.Invoke(exclusion);
         }
@@ -103,6 +117,7 @@ namespace PelvaZo.Engine
                 exclusion = _exclusions.FirstOrDefault(x => x.ID == id);
                 if (exclusion == null) return;
                 _exclusions.Remove(exclusion);
+                Save();
             }
             ExclusionRemoved?.Invoke(exclusion);
         }
@@ -112,6 +127,7 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 _exclusions.Clear();
+                Save();
             }
             ExclusionsCleared?.Invoke();
         }
@@ -131,6 +147,7 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 _protectedApps[app.Id] = app;
+                Save();
             }
         }
 
@@ -141,6 +158,7 @@ namespace PelvaZo.Engine
                 if (_protectedApps.ContainsKey(protectedApp.Id))
                 {
                     _protectedApps[protectedApp.Id] = Copy(protectedApp);
+                    Save();
                 }
             }
         }
@@ -149,6 +167,14 @@ namespace PelvaZo.Engine
         {
             ProtectionStatus = status;
             ProtectionStatusChanged?.Invoke(status);
+        }
+
+        private void Save()
+        {
+            lock (_lock)
+            {
+                _store.Save(nameof(AEService), _state);
+            }
         }
 
         private static ProtectedApp Copy(ProtectedApp app) => new()
@@ -168,5 +194,14 @@ namespace PelvaZo.Engine
             _AeOptionName.AeOptionIeVBScriptPayload or _AeOptionName.AeOptionDisableVBLib => (int)AeOptionFamily.Browsers,
             _ => AllFamilies
         };
+
+        /// <summary>What the engine keeps, with the defaults of a fresh install.</summary>
+        private class Kept
+        {
+            public List<AEExclusionDetails> Exclusions = new();
+            public Dictionary<string, ProtectedApp> ProtectedApps = new();
+            /// <summary>Each option starts on for every family it applies to; the attachment option (a plain 0/1) starts off.</summary>
+            public Dictionary<_AeOptionName, int> Options = Enum.GetValues<_AeOptionName>().ToDictionary(name => name, ValidFamilies);
+        }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the protection engine's ransomware protection (ARW) service (a plain in-memory stand-in).
+// Stands in for the protection engine's ransomware protection (ARW) service (a plain stand-in whose exclusions are kept in the engine store).
 using Draberia.Protection.Interop;
 using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Dto.Notifications;
@@ -11,7 +11,16 @@ namespace PelvaZo.Engine
         private const _ArwState Off = 0;
 
         private readonly object _lock = new();
-        private readonly List<ARWExclusionDetails> _exclusions = new();
+        private readonly EngineStore _store;
+        private readonly ILicenseService _licenseService;
+        private readonly List<ARWExclusionDetails> _exclusions;
+
+        public ARWService(EngineStore store, ILicenseService licenseService)
+        {
+            _store = store;
+            _licenseService = licenseService;
+            _exclusions = store.Load<List<ARWExclusionDetails>>(nameof(ARWService));
+        }
 
         public event Action<_ArwState> ProtectionStateChanged;
         public event Action<_ArwStatus> ProtectionStatusChanged;
@@ -29,9 +38,10 @@ namespace PelvaZo.Engine
 
         public _ArwStatus ProtectionStatus { get; private set; } = _ArwStatus.ARW_Misconfigured;
 
+        /// <summary>Refused without Premium: the layer stays off and no change is raised.</summary>
         public void StartProtection()
         {
-            if (IsProtectionEnabled) return;
+            if (IsProtectionEnabled || !_licenseService.HasPremiumFeatures) return;
             SetStatus(_ArwStatus.ArwStatusStarting);
             ProtectionState = _ArwState.ArwStateOn;
             ProtectionStateChanged?.Invoke(ProtectionState);
@@ -64,6 +74,7 @@ namespace PelvaZo.Engine
                 exclusion = _exclusions.FirstOrDefault(x => x.ID == id);
                 if (exclusion == null) return;
                 _exclusions.Remove(exclusion);
+                _store.Save(nameof(ARWService), _exclusions);
             }
             ExclusionRemoved?.Invoke(exclusion);
         }
@@ -73,6 +84,7 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 _exclusions.Clear();
+                _store.Save(nameof(ARWService), _exclusions);
             }
             ExclusionsCleared?.Invoke();
         }

@@ -1,5 +1,6 @@
-// Stands in for the protection engine's clean service (a plain in-memory stand-in): quarantine moves a
-// threat file into the quarantine folder beside the database, restore puts it back, delete removes it.
+// Stands in for the protection engine's clean service (a plain stand-in that keeps its quarantine list
+// in the engine store): quarantine moves a threat file into the quarantine folder beside the database,
+// restore puts it back, delete removes it.
 using System.IO;
 using Draberia.Protection.Interop;
 using PelvaZo.Data;
@@ -13,15 +14,20 @@ namespace PelvaZo.Engine
     {
         private readonly object _lock = new();
         private readonly HistoryService _history;
+        private readonly EngineStore _store;
+        private readonly Kept _state;
         /// <summary>Oldest first.</summary>
-        private readonly List<QuarantineItemAddedDetails> _items = new();
+        private readonly List<QuarantineItemAddedDetails> _items;
         /// <summary>Threat files that could not be moved: the engine removes them on the next restart.</summary>
         private readonly HashSet<string> _deleteOnReboot = new(StringComparer.OrdinalIgnoreCase);
         private bool _restoring;
 
-        public CleanService(HistoryService history)
+        public CleanService(HistoryService history, EngineStore store)
         {
             _history = history;
+            _store = store;
+            _state = store.Load<Kept>(nameof(CleanService));
+            _items = _state.Items;
         }
 
         public event Action StartupComplete;
@@ -32,7 +38,19 @@ namespace PelvaZo.Engine
         public event Action<RestoreQuarantineItemsCompleteDetails> RestoreQuarantineItemsComplete;
         public event Action MassUnquarantineComplete;
 
-        public bool EnableMassUnquarantine { get; set; }
+        public bool EnableMassUnquarantine
+        {
+            get => _state.EnableMassUnquarantine;
+            set
+            {
+                lock (_lock)
+                {
+                    if (_state.EnableMassUnquarantine == value) return;
+                    _state.EnableMassUnquarantine = value;
+                    Save();
+                }
+            }
+        }
 
         internal static string QuarantineFolder => Path.Combine(Path.GetDirectoryName(AppDbContext.GetDatabasePath()), "Quarantine");
 
@@ -140,6 +158,12 @@ namespace PelvaZo.Engine
                 ItemRemediated?.Invoke(new ItemRemediatedDetails { ClientType = clientType });
             }
 
+            // Saved once the clean's items are added and told: a reader of the list does not wait on the file.
+            lock (_lock)
+            {
+                Save();
+            }
+
             report.ReportContent.ObjectsQuarantined += quarantined;
             report.ReportContent.DetectionsIgnored += ignored;
             _history.Update(report);
@@ -228,14 +252,25 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 _items.Remove(item);
+                Save();
             }
 
             QuarantineItemRemoved?.Invoke(new QuarantineItemRemovedDetails { QuarantineItemId = item.QuarantineItemId });
         }
 
+        // Called under the lock.
+        private void Save() => _store.Save(nameof(CleanService), _state);
+
         private void RaiseCleanState(_CleanState state, _ClientType clientType, int remediated)
         {
             CleanStateChanged?.Invoke(new CleanStateChangeDetails { CleanState = state, ClientType = clientType, NumRemediatedItems = remediated });
+        }
+
+        /// <summary>What the engine keeps, with the defaults of a fresh install.</summary>
+        private class Kept
+        {
+            public List<QuarantineItemAddedDetails> Items = new();
+            public bool EnableMassUnquarantine;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the protection engine's history service: the scan reports (a plain in-memory stand-in).
+// Stands in for the protection engine's history service: the scan reports (a plain stand-in that keeps them in the engine store).
 using System.IO;
 using PelvaZo.Data;
 using PelvaZo.Services;
@@ -13,8 +13,15 @@ namespace PelvaZo.Engine
         internal const string NoAction = "none";
 
         private readonly object _lock = new();
+        private readonly EngineStore _store;
         // Paths are Windows paths: callers may pass them in another case (ScanResultsViewModel upper-cases them).
-        private readonly Dictionary<string, HistoryReport<ReportDetails>> _reports = new(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, HistoryReport<ReportDetails>> _reports;
+
+        public HistoryService(EngineStore store)
+        {
+            _store = store;
+            _reports = store.Load<List<HistoryReport<ReportDetails>>>(nameof(HistoryService)).ToDictionary(r => r.FilePath, StringComparer.OrdinalIgnoreCase);
+        }
 
         public event Action<HistoryReport<ReportSummary>> ReportAdded;
         public event Action<HistoryReport<ReportSummary>> ReportUpdated;
@@ -45,6 +52,8 @@ namespace PelvaZo.Engine
                 {
                     return;
                 }
+
+                Save();
             }
 
             ReportRemoved?.Invoke(Summary(report));
@@ -66,13 +75,25 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 _reports[report.FilePath] = report;
+                Save();
             }
 
             ReportAdded?.Invoke(Summary(report));
         }
 
-        /// <summary>Announces a change the clean service made to a report's detections.</summary>
-        internal void Update(HistoryReport<ReportDetails> report) => ReportUpdated?.Invoke(Summary(report));
+        /// <summary>Saves and announces a change the clean service made to a report's detections.</summary>
+        internal void Update(HistoryReport<ReportDetails> report)
+        {
+            lock (_lock)
+            {
+                Save();
+            }
+
+            ReportUpdated?.Invoke(Summary(report));
+        }
+
+        // Called under the lock.
+        private void Save() => _store.Save(nameof(HistoryService), _reports.Values.ToList());
 
         private static HistoryReport<ReportSummary> Summary(HistoryReport<ReportDetails> report) => new()
         {

@@ -1,4 +1,4 @@
-// Stands in for the protection engine's main service: connection, log level, delayed start and product data (a plain in-memory stand-in).
+// Stands in for the protection engine's main service: connection, log level, delayed start and product data (a plain stand-in whose settings are kept in the engine store).
 using Draberia.Protection.Interop;
 using Microsoft.Extensions.Logging;
 using PelvaZo.Core;
@@ -10,14 +10,17 @@ namespace PelvaZo.Engine
     public class MBAMService : IMBAMService
     {
         private readonly ILogger _logger;
+        private readonly EngineStore _store;
+        private readonly ILicenseService _licenseService;
+        private readonly Kept _state;
         private volatile bool _connected;
-        private _SCLogLevel _logLevel = _SCLogLevel.SC_LOG_LEVEL_INFO;
-        private bool _delayedStart;
-        private int _delayInterval = 15000;
 
-        public MBAMService(ILogger<MBAMService> logger)
+        public MBAMService(ILogger<MBAMService> logger, EngineStore store, ILicenseService licenseService)
         {
             _logger = logger;
+            _store = store;
+            _licenseService = licenseService;
+            _state = store.Load<Kept>(nameof(MBAMService));
         }
 
         public event Action<_SCLogLevel> LogLevelChanged;
@@ -29,9 +32,19 @@ namespace PelvaZo.Engine
 
         public object TryAccessSolsalixController => _connected ? this : throw new SolsalixServiceNotRespondingException();
 
-        public _SCLogLevel LogLevel { get => _logLevel; set => Set(ref _logLevel, value, LogLevelChanged); }
-        public bool DelayedStart { get => _delayedStart; set => Set(ref _delayedStart, value, DelayedStartChanged); }
-        public int DelayInterval { get => _delayInterval; set => Set(ref _delayInterval, value, DelayIntervalChanged); }
+        public _SCLogLevel LogLevel { get => _state.LogLevel; set => Set(ref _state.LogLevel, value, LogLevelChanged); }
+
+        /// <summary>Delayed start comes with Premium: without it the engine keeps the setting as it is.</summary>
+        public bool DelayedStart
+        {
+            get => _state.DelayedStart;
+            set
+            {
+                if (_licenseService.HasPremiumFeatures) Set(ref _state.DelayedStart, value, DelayedStartChanged);
+            }
+        }
+
+        public int DelayInterval { get => _state.DelayInterval; set => Set(ref _state.DelayInterval, value, DelayIntervalChanged); }
 
         public string ProductCode => CommonStrings.ProgramName;
         public string ProductVersion { get; } = typeof(MBAMService).Assembly.GetName().Version?.ToString();
@@ -52,14 +65,23 @@ namespace PelvaZo.Engine
             _logger.LogInformation("ProceedWithUIUpdate({SessionId}): no UI update is pending", sessionId);
         }
 
-        private static void Set<T>(ref T field, T value, Action<T> changed)
+        private void Set<T>(ref T field, T value, Action<T> changed)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
             {
                 return;
             }
             field = value;
+            _store.Save(nameof(MBAMService), _state);
             changed?.Invoke(value);
+        }
+
+        /// <summary>What the engine keeps, with the defaults of a fresh install.</summary>
+        private class Kept
+        {
+            public _SCLogLevel LogLevel = _SCLogLevel.SC_LOG_LEVEL_INFO;
+            public bool DelayedStart;
+            public int DelayInterval = 15000;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the protection engine's web protection (MWAC) service (a plain in-memory stand-in).
+// Stands in for the protection engine's web protection (MWAC) service (a plain stand-in whose settings and exclusions are kept in the engine store).
 using Draberia.Protection.Interop;
 using Microsoft.Extensions.Logging;
 using PelvaZo.Data;
@@ -13,13 +13,19 @@ namespace PelvaZo.Engine
         private const _MwacState Off = 0;
 
         private readonly ILogger<MWACService> _logger;
+        private readonly EngineStore _store;
+        private readonly ILicenseService _licenseService;
         private readonly object _lock = new();
-        private readonly List<MWACExclusionDetails> _exclusions = new();
-        private bool _bfpEnabled;
+        private readonly Kept _state;
+        private readonly List<MWACExclusionDetails> _exclusions;
 
-        public MWACService(ILogger<MWACService> logger)
+        public MWACService(ILogger<MWACService> logger, EngineStore store, ILicenseService licenseService)
         {
             _logger = logger;
+            _store = store;
+            _licenseService = licenseService;
+            _state = store.Load<Kept>(nameof(MWACService));
+            _exclusions = _state.Exclusions;
         }
 
         public event Action<_MwacState> ProtectionStateChanged;
@@ -40,11 +46,12 @@ namespace PelvaZo.Engine
 
         public _MwacStatus ProtectionStatus { get; private set; } = _MwacStatus.MwacStatusDisabled;
 
-        public BFPSettings BFPSettings => new() { IsBFPEnabled = _bfpEnabled };
+        public BFPSettings BFPSettings => new() { IsBFPEnabled = _state.BFPEnabled };
 
+        /// <summary>Refused without Premium: the layer stays off and no change is raised.</summary>
         public void StartProtection()
         {
-            if (IsProtectionEnabled) return;
+            if (IsProtectionEnabled || !_licenseService.HasPremiumFeatures) return;
             ProtectionState = _MwacState.MwacStateOn;
             ProtectionStateChanged?.Invoke(ProtectionState);
             SetStatus(_MwacStatus.MwacStatusStarted);
@@ -58,10 +65,12 @@ namespace PelvaZo.Engine
             SetStatus(_MwacStatus.MwacStatusDisabled);
         }
 
+        /// <summary>Brute-force protection comes with Premium: without it the engine keeps the setting as it is.</summary>
         public void SetBFPEnabled(bool enabled)
         {
-            if (_bfpEnabled == enabled) return;
-            _bfpEnabled = enabled;
+            if (_state.BFPEnabled == enabled || !_licenseService.HasPremiumFeatures) return;
+            _state.BFPEnabled = enabled;
+            Save();
             BFPStateChanged?.Invoke(enabled);
         }
 
@@ -87,6 +96,7 @@ namespace PelvaZo.Engine
             {
                 if (_exclusions.Any(x => x.ExclusionType == type && string.Equals(x.Path, resource, StringComparison.OrdinalIgnoreCase))) return;
                 _exclusions.Add(exclusion);
+                Save();
             }
             ExclusionAdded?.Invoke(exclusion);
         }
@@ -100,6 +110,7 @@ namespace PelvaZo.Engine
                 if (exclusion == null) return;
                 exclusion.ExclusionType = type;
                 exclusion.Path = resource;
+                Save();
             }
             ExclusionUpdated?.Invoke(exclusion);
         }
@@ -112,6 +123,7 @@ namespace PelvaZo.Engine
                 exclusion = _exclusions.FirstOrDefault(x => x.ID == id);
                 if (exclusion == null) return;
                 _exclusions.Remove(exclusion);
+                Save();
             }
             ExclusionRemoved?.Invoke(exclusion);
         }
@@ -121,6 +133,7 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 _exclusions.Clear();
+                Save();
             }
             ExclusionsCleared?.Invoke();
         }
@@ -129,6 +142,21 @@ namespace PelvaZo.Engine
         {
             ProtectionStatus = status;
             ProtectionStatusChanged?.Invoke(status);
+        }
+
+        private void Save()
+        {
+            lock (_lock)
+            {
+                _store.Save(nameof(MWACService), _state);
+            }
+        }
+
+        /// <summary>What the engine keeps, with the defaults of a fresh install.</summary>
+        private class Kept
+        {
+            public List<MWACExclusionDetails> Exclusions = new();
+            public bool BFPEnabled;
         }
     }
 }

@@ -1,22 +1,20 @@
-// Stands in for the protection engine's policies service (a plain in-memory stand-in).
+// Stands in for the protection engine's policies service (a plain stand-in whose settings are kept in the engine store).
 using PelvaZo.Services.Interfaces;
 
 namespace PelvaZo.Engine
 {
     public class PoliciesService : IPoliciesService
     {
-        private string _displayLanguage;
-        private bool _autoStartService = true;
-        private bool _enableContextMenu = true;
-        private bool _notifyWhenFullUpdatesAvailable = true;
-        private bool _showRealTimeNotification = true;
-        private bool _showSystemTrayNotification = true;
-        private uint _closeNotifyTimeout = 120000;
-        private bool _useProxyServer;
-        private bool _proxyNeedAuth;
-        private bool _restrictAccess;
-        private string _password = string.Empty;
-        private uint _protectedAreas;
+        private readonly EngineStore _store;
+        private readonly ILicenseService _licenseService;
+        private readonly Kept _state;
+
+        public PoliciesService(EngineStore store, ILicenseService licenseService)
+        {
+            _store = store;
+            _licenseService = licenseService;
+            _state = store.Load<Kept>(nameof(PoliciesService));
+        }
 
         public event Action<string> DisplayLanguageChanged;
         public event Action<bool> AutoStartServiceChanged;
@@ -31,40 +29,72 @@ namespace PelvaZo.Engine
         public event Action<uint> ProtectedAreasChanged;
         public event Action<bool> TamperProtectionChanged;
 
-        public string DisplayLanguage { get => _displayLanguage; set => Set(ref _displayLanguage, value, DisplayLanguageChanged); }
-        public bool AutoStartService { get => _autoStartService; set => Set(ref _autoStartService, value, AutoStartServiceChanged); }
-        public bool EnableContextMenu { get => _enableContextMenu; set => Set(ref _enableContextMenu, value, EnableContextMenuChanged); }
-        public bool NotifyWhenFullUpdatesAvailable { get => _notifyWhenFullUpdatesAvailable; set => Set(ref _notifyWhenFullUpdatesAvailable, value, NotifyWhenFullUpdatesAvailableChanged); }
-        public bool ShowRealTimeNotification { get => _showRealTimeNotification; set => Set(ref _showRealTimeNotification, value, ShowRealTimeNotificationChanged); }
-        public bool ShowSystemTrayNotification { get => _showSystemTrayNotification; set => Set(ref _showSystemTrayNotification, value, ShowSystemTrayNotificationChanged); }
-        public uint CloseNotifyTimeout { get => _closeNotifyTimeout; set => Set(ref _closeNotifyTimeout, value, CloseNotifyChanged); }
-        public bool UseProxyServer { get => _useProxyServer; set => Set(ref _useProxyServer, value, UseProxyServerChanged); }
-        public string ProxyServer { get; set; } = string.Empty;
-        public uint ProxyPort { get; set; }
-        public bool ProxyNeedAuth { get => _proxyNeedAuth; set => Set(ref _proxyNeedAuth, value, ProxyNeedAuthChanged); }
-        public string ProxyUserName { get; set; } = string.Empty;
-        public string ProxyPassword { get; set; } = string.Empty;
-        public bool RestrictAccess { get => _restrictAccess; set => Set(ref _restrictAccess, value, RestrictAccessChanged); }
-        public uint ProtectedAreas { get => _protectedAreas; set => Set(ref _protectedAreas, value, ProtectedAreasChanged); }
+        public string DisplayLanguage { get => _state.DisplayLanguage; set => Set(ref _state.DisplayLanguage, value, DisplayLanguageChanged); }
+        public bool AutoStartService { get => _state.AutoStartService; set => Set(ref _state.AutoStartService, value, AutoStartServiceChanged); }
+        public bool EnableContextMenu { get => _state.EnableContextMenu; set => Set(ref _state.EnableContextMenu, value, EnableContextMenuChanged); }
+        public bool NotifyWhenFullUpdatesAvailable { get => _state.NotifyWhenFullUpdatesAvailable; set => Set(ref _state.NotifyWhenFullUpdatesAvailable, value, NotifyWhenFullUpdatesAvailableChanged); }
+
+        /// <summary>Real-time notifications come with Premium: without it the engine keeps the setting as it is.</summary>
+        public bool ShowRealTimeNotification
+        {
+            get => _state.ShowRealTimeNotification;
+            set
+            {
+                if (_licenseService.HasPremiumFeatures) Set(ref _state.ShowRealTimeNotification, value, ShowRealTimeNotificationChanged);
+            }
+        }
+
+        public bool ShowSystemTrayNotification { get => _state.ShowSystemTrayNotification; set => Set(ref _state.ShowSystemTrayNotification, value, ShowSystemTrayNotificationChanged); }
+        public uint CloseNotifyTimeout { get => _state.CloseNotifyTimeout; set => Set(ref _state.CloseNotifyTimeout, value, CloseNotifyChanged); }
+        public bool UseProxyServer { get => _state.UseProxyServer; set => Set(ref _state.UseProxyServer, value, UseProxyServerChanged); }
+        public string ProxyServer { get => _state.ProxyServer; set => Set(ref _state.ProxyServer, value, null); }
+        public uint ProxyPort { get => _state.ProxyPort; set => Set(ref _state.ProxyPort, value, null); }
+        public bool ProxyNeedAuth { get => _state.ProxyNeedAuth; set => Set(ref _state.ProxyNeedAuth, value, ProxyNeedAuthChanged); }
+        public string ProxyUserName { get => _state.ProxyUserName; set => Set(ref _state.ProxyUserName, value, null); }
+        public string ProxyPassword { get => _state.ProxyPassword; set => Set(ref _state.ProxyPassword, value, null); }
+        public bool RestrictAccess { get => _state.RestrictAccess; set => Set(ref _state.RestrictAccess, value, RestrictAccessChanged); }
+        public uint ProtectedAreas { get => _state.ProtectedAreas; set => Set(ref _state.ProtectedAreas, value, ProtectedAreasChanged); }
 
         /// <summary>TamperProtectionChanged carries whether a password is now set.</summary>
         public string Password
         {
-            get => _password;
-            set => Set(ref _password, value, password => TamperProtectionChanged?.Invoke(!string.IsNullOrEmpty(password)));
+            get => _state.Password;
+            set => Set(ref _state.Password, value, password => TamperProtectionChanged?.Invoke(!string.IsNullOrEmpty(password)));
         }
 
         /// <summary>No other client has stored its settings with this engine.</summary>
         public string LoadClientData(string clientId) => null;
 
-        private static void Set<T>(ref T field, T value, Action<T> changed)
+        private void Set<T>(ref T field, T value, Action<T> changed)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
             {
                 return;
             }
             field = value;
+            _store.Save(nameof(PoliciesService), _state);
             changed?.Invoke(value);
+        }
+
+        /// <summary>What the engine keeps, with the defaults of a fresh install.</summary>
+        private class Kept
+        {
+            public string DisplayLanguage;
+            public bool AutoStartService = true;
+            public bool EnableContextMenu = true;
+            public bool NotifyWhenFullUpdatesAvailable = true;
+            public bool ShowRealTimeNotification = true;
+            public bool ShowSystemTrayNotification = true;
+            public uint CloseNotifyTimeout = 120000;
+            public bool UseProxyServer;
+            public string ProxyServer = string.Empty;
+            public uint ProxyPort;
+            public bool ProxyNeedAuth;
+            public string ProxyUserName = string.Empty;
+            public string ProxyPassword = string.Empty;
+            public bool RestrictAccess;
+            public string Password = string.Empty;
+            public uint ProtectedAreas;
         }
     }
 }

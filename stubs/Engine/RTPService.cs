@@ -1,4 +1,4 @@
-// Stands in for the protection engine's real-time protection (RTP) service (a plain in-memory stand-in).
+// Stands in for the protection engine's real-time protection (RTP) service (a plain stand-in whose settings and exclusions are kept in the engine store).
 using Draberia.Protection.Interop;
 using Microsoft.Extensions.Logging;
 using PelvaZo.Services.Dto.Models;
@@ -12,17 +12,20 @@ namespace PelvaZo.Engine
         private const _RTPState Off = 0;
 
         private readonly ILogger<RTPService> _logger;
+        private readonly EngineStore _store;
+        private readonly ILicenseService _licenseService;
         private readonly object _lock = new();
-        private readonly List<RTPExclusionDetails> _exclusions = new();
-        private readonly List<string> _gameModeApps = new();
-        private bool _autoClean = true;
-        private bool _enableShuriken = true;
-        private _WACIntegrationSetting _wacIntegration = _WACIntegrationSetting.WACI_ENABLED;
-        private bool _autoGameModeSwitching;
+        private readonly Kept _state;
+        private readonly List<RTPExclusionDetails> _exclusions;
+        private readonly List<string> _gameModeApps;
 
-        public RTPService(ILogger<RTPService> logger)
+        public RTPService(ILogger<RTPService> logger, EngineStore store, ILicenseService licenseService)
         {
             _logger = logger;
+            _store = store;
+            _licenseService = licenseService;
+            _state = store.Load<Kept>(nameof(RTPService));
+            (_exclusions, _gameModeApps) = (_state.Exclusions, _state.GameModeApps);
         }
 
         public event Action<_RTPState> ProtectionStateChanged;
@@ -50,57 +53,63 @@ namespace PelvaZo.Engine
 
         public _RTPStatus Status { get; private set; } = _RTPStatus.RTP_Misconfigured;
 
+        /// <summary>Automatic quarantine comes with Premium: without it the engine keeps the setting as it is (as WacIntegration and AutoGameModeSwitching).</summary>
         public bool AutoClean
         {
-            get => _autoClean;
+            get => _state.AutoClean;
             set
             {
-                if (_autoClean == value) return;
-                _autoClean = value;
+                if (_state.AutoClean == value || !_licenseService.HasPremiumFeatures) return;
+                _state.AutoClean = value;
+                Save();
                 AutoCleanChanged?.Invoke(value);
             }
         }
 
         public bool EnableShuriken
         {
-            get => _enableShuriken;
+            get => _state.EnableShuriken;
             set
             {
-                if (_enableShuriken == value) return;
-                _enableShuriken = value;
+                if (_state.EnableShuriken == value) return;
+                _state.EnableShuriken = value;
+                Save();
                 EnableShurikenChanged?.Invoke(value);
             }
         }
 
-        public _RtpPupPumHandling PUPHandling { get; set; } = _RtpPupPumHandling.PUP_HANDLING_QUARANTINE;
+        public _RtpPupPumHandling PUPHandling { get => _state.PUPHandling; set { _state.PUPHandling = value; Save(); } }
 
-        public _RtpPupPumHandling PUMHandling { get; set; } = _RtpPupPumHandling.PUP_HANDLING_QUARANTINE;
+        public _RtpPupPumHandling PUMHandling { get => _state.PUMHandling; set { _state.PUMHandling = value; Save(); } }
 
         public _WACIntegrationSetting WacIntegration
         {
-            get => _wacIntegration;
+            get => _state.WacIntegration;
             set
             {
-                if (_wacIntegration == value) return;
-                _wacIntegration = value;
+                if (_state.WacIntegration == value || !_licenseService.HasPremiumFeatures) return;
+                _state.WacIntegration = value;
+                Save();
                 WACIntegrationChanged?.Invoke(value);
             }
         }
 
         public bool AutoGameModeSwitching
         {
-            get => _autoGameModeSwitching;
+            get => _state.AutoGameModeSwitching;
             set
             {
-                if (_autoGameModeSwitching == value) return;
-                _autoGameModeSwitching = value;
+                if (_state.AutoGameModeSwitching == value || !_licenseService.HasPremiumFeatures) return;
+                _state.AutoGameModeSwitching = value;
+                Save();
                 AutoGameModeSwitchingChanged?.Invoke(value);
             }
         }
 
+        /// <summary>Refused without Premium: the layer stays off and no change is raised.</summary>
         public void StartProtection()
         {
-            if (IsProtectionEnabled) return;
+            if (IsProtectionEnabled || !_licenseService.HasPremiumFeatures) return;
             SetStatus(_RTPStatus.RTPStatusStarting);
             State = _RTPState.RTPStateOn;
             ProtectionStateChanged?.Invoke(State);
@@ -136,6 +145,7 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 _gameModeApps.Clear();
+                Save();
             }
             GameModeAppsCleared?.Invoke();
         }
@@ -161,6 +171,7 @@ namespace PelvaZo.Engine
             {
                 if (_exclusions.Any(x => x.ExclusionType == exclusion.ExclusionType && string.Equals(x.Path, location, StringComparison.OrdinalIgnoreCase))) return;
                 _exclusions.Add(exclusion);
+                Save();
             }
             ExclusionAdded?.Invoke(exclusion);
         }
@@ -173,6 +184,7 @@ namespace PelvaZo.Engine
                 exclusion = _exclusions.FirstOrDefault(x => x.ID == id);
                 if (exclusion == null) return;
                 _exclusions.Remove(exclusion);
+                Save();
             }
             ExclusionRemoved?.Invoke(exclusion);
         }
@@ -182,6 +194,7 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 _exclusions.Clear();
+                Save();
             }
             ExclusionsCleared?.Invoke();
         }
@@ -190,6 +203,27 @@ namespace PelvaZo.Engine
         {
             Status = status;
             ProtectionStatusChanged?.Invoke(status);
+        }
+
+        private void Save()
+        {
+            lock (_lock)
+            {
+                _store.Save(nameof(RTPService), _state);
+            }
+        }
+
+        /// <summary>What the engine keeps, with the defaults of a fresh install.</summary>
+        private class Kept
+        {
+            public List<RTPExclusionDetails> Exclusions = new();
+            public List<string> GameModeApps = new();
+            public bool AutoClean = true;
+            public bool EnableShuriken = true;
+            public _RtpPupPumHandling PUPHandling = _RtpPupPumHandling.PUP_HANDLING_QUARANTINE;
+            public _RtpPupPumHandling PUMHandling = _RtpPupPumHandling.PUP_HANDLING_QUARANTINE;
+            public _WACIntegrationSetting WacIntegration = _WACIntegrationSetting.WACI_ENABLED;
+            public bool AutoGameModeSwitching;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the protection engine's self-protection (SP) service (a plain in-memory stand-in).
+// Stands in for the protection engine's self-protection (SP) service (a plain in-memory stand-in that enables nothing without Premium).
 using Draberia.Protection.Interop;
 using PelvaZo.Services.Interfaces;
 
@@ -8,6 +8,13 @@ namespace PelvaZo.Engine
     {
         private const _SProtState Off = 0;
 
+        private readonly ILicenseService _licenseService;
+
+        public SPService(ILicenseService licenseService)
+        {
+            _licenseService = licenseService;
+        }
+
         public event Action SPProtectionStateChanged;
         public event Action SPStartModeChanged;
 
@@ -16,13 +23,17 @@ namespace PelvaZo.Engine
 
         public _SpStartMode StartMode { get; private set; } = _SpStartMode.SP_START_NORMAL;
 
-        public void EnableProtection() => SetProtectionState(_SProtState.SPROT_ENABLED);
+        /// <summary>Refused without Premium, as SetStartMode is: nothing changes and nothing is raised.</summary>
+        public void EnableProtection()
+        {
+            if (_licenseService.HasPremiumFeatures) SetProtectionState(_SProtState.SPROT_ENABLED);
+        }
 
         public void DisableProtection() => SetProtectionState(Off);
 
         public void SetStartMode(_SpStartMode startMode)
         {
-            if (StartMode == startMode) return;
+            if (StartMode == startMode || !_licenseService.HasPremiumFeatures) return;
             StartMode = startMode;
             SPStartModeChanged?.Invoke();
         }

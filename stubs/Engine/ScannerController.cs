@@ -1,5 +1,5 @@
 // Stands in for the protection engine's scanner controller: scan settings, scan exclusions and
-// scheduled scans (a plain in-memory stand-in).
+// scheduled scans (a plain stand-in that keeps them in the engine store).
 using Draberia.Protection.Interop;
 using PelvaZo.Services;
 using PelvaZo.Services.Dto.Models;
@@ -9,21 +9,29 @@ namespace PelvaZo.Engine
     public class ScannerController : IScannerController
     {
         private readonly object _lock = new();
-        private readonly List<ScanExclusionDetails> _exclusions = new();
+        private readonly EngineStore _store;
+        private readonly Kept _state;
+        private readonly List<ScanExclusionDetails> _exclusions;
         private readonly Dictionary<string, (ScheduledScan Schedule, ScanParameters Parameters)> _scheduledScans = new();
-        private bool _scanRootkit;
-        private bool _scanArchives = true;
-        private bool _enableShuriken = true;
-        private _ScanPriority _scanPriority = _ScanPriority.NORMAL;
-        private _PupPumHandling _pupHandling = _PupPumHandling.OPTION_QUARANTINE;
-        private _PupPumHandling _pumHandling = _PupPumHandling.OPTION_QUARANTINE;
-        private DateTime? _lastScanTimeUtc;
 
-        /// <summary>A fresh install carries the default daily threat scan.</summary>
-        public ScannerController()
+        /// <summary>Reads back what the engine kept; a fresh install carries the default daily threat scan.</summary>
+        public ScannerController(EngineStore store)
         {
-            var schedule = new ScanSchedule { StartTime = DateTime.Today.AddHours(12), Frequency = _ScheduleFrequency.SCHEDULE_FREQUENCY_DAILY };
-            Store(Guid.NewGuid().ToString(), schedule, CreateScanParameters(_ScanType.SCAN_TYPE_THREAT), true);
+            _store = store;
+            _state = store.Load<Kept>(nameof(ScannerController));
+            _exclusions = _state.Exclusions;
+            if (_state.ScheduledScans == null)
+            {
+                var schedule = new ScanSchedule { StartTime = DateTime.Today.AddHours(12), Frequency = _ScheduleFrequency.SCHEDULE_FREQUENCY_DAILY };
+                Store(Guid.NewGuid().ToString(), schedule, CreateScanParameters(_ScanType.SCAN_TYPE_THREAT), true);
+                return;
+            }
+
+            foreach (SavedScan saved in _state.ScheduledScans)
+            {
+                saved.CustomScanPaths.ForEach(saved.Parameters.AddCustomScanPath);
+                _scheduledScans[saved.Schedule.Id] = (saved.Schedule, saved.Parameters);
+            }
         }
 
         public event Action<bool> ScanRootkitChanged;
@@ -38,12 +46,12 @@ namespace PelvaZo.Engine
         public event Action ScanExclusionsCleared;
         public event Action<string> ScheduledScanAdded;
 
-        public bool ScanRootkit { get => _scanRootkit; set => Set(ref _scanRootkit, value, ScanRootkitChanged); }
-        public bool ScanArchives { get => _scanArchives; set => Set(ref _scanArchives, value, ScanArchivesChanged); }
-        public bool EnableShuriken { get => _enableShuriken; set => Set(ref _enableShuriken, value, EnableShurikenOptionChanged); }
-        public _ScanPriority ScanPriority { get => _scanPriority; set => Set(ref _scanPriority, value, ScanPriorityChanged); }
-        public _PupPumHandling PupHandling { get => _pupHandling; set => Set(ref _pupHandling, value, PUPHandlingChanged); }
-        public _PupPumHandling PumHandling { get => _pumHandling; set => Set(ref _pumHandling, value, PUMHandlingChanged); }
+        public bool ScanRootkit { get => _state.ScanRootkit; set => Set(ref _state.ScanRootkit, value, ScanRootkitChanged); }
+        public bool ScanArchives { get => _state.ScanArchives; set => Set(ref _state.ScanArchives, value, ScanArchivesChanged); }
+        public bool EnableShuriken { get => _state.EnableShuriken; set => Set(ref _state.EnableShuriken, value, EnableShurikenOptionChanged); }
+        public _ScanPriority ScanPriority { get => _state.ScanPriority; set => Set(ref _state.ScanPriority, value, ScanPriorityChanged); }
+        public _PupPumHandling PupHandling { get => _state.PupHandling; set => Set(ref _state.PupHandling, value, PUPHandlingChanged); }
+        public _PupPumHandling PumHandling { get => _state.PumHandling; set => Set(ref _state.PumHandling, value, PUMHandlingChanged); }
 
         public DateTime? GetLastScanTime() => GetLastScanTimeUtc()?.ToLocalTime();
 
@@ -51,7 +59,7 @@ namespace PelvaZo.Engine
         {
             lock (_lock)
             {
-                return _lastScanTimeUtc;
+                return _state.LastScanTimeUtc;
             }
         }
 
@@ -98,6 +106,7 @@ namespace PelvaZo.Engine
                 }
 
                 exclusion.ExclusionType = type;
+                Save();
             }
 
             (isNew ? ScanExclusionAdded : ScanExclusionUpdated)?.Invoke(exclusion);
@@ -115,6 +124,7 @@ namespace PelvaZo.Engine
                 }
 
                 _exclusions.Remove(exclusion);
+                Save();
             }
 
             ScanExclusionRemoved?.Invoke(exclusion);
@@ -125,6 +135,7 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 _exclusions.Clear();
+                Save();
             }
 
             ScanExclusionsCleared?.Invoke();
@@ -177,7 +188,8 @@ namespace PelvaZo.Engine
         {
             lock (_lock)
             {
-                _lastScanTimeUtc = timeUtc;
+                _state.LastScanTimeUtc = timeUtc;
+                Save();
             }
         }
 
@@ -187,6 +199,7 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 _scheduledScans[id] = (ToScheduledScan(id, schedule, parameters.ScanType, isDefault), Copy(parameters));
+                Save();
             }
         }
 
@@ -234,9 +247,38 @@ namespace PelvaZo.Engine
                 }
 
                 field = value;
+                Save();
             }
 
             changed?.Invoke(value);
+        }
+
+        // Called under the lock. The custom paths of a scan's parameters are saved beside them.
+        private void Save()
+        {
+            _state.ScheduledScans = _scheduledScans.Values.Select(s => new SavedScan { Schedule = s.Schedule, Parameters = s.Parameters, CustomScanPaths = s.Parameters.GetCustomScanPaths() }).ToList();
+            _store.Save(nameof(ScannerController), _state);
+        }
+
+        /// <summary>What the engine keeps, with the defaults of a fresh install (no schedules saved yet).</summary>
+        private class Kept
+        {
+            public List<ScanExclusionDetails> Exclusions = new();
+            public List<SavedScan> ScheduledScans;
+            public bool ScanRootkit;
+            public bool ScanArchives = true;
+            public bool EnableShuriken = true;
+            public _ScanPriority ScanPriority = _ScanPriority.NORMAL;
+            public _PupPumHandling PupHandling = _PupPumHandling.OPTION_QUARANTINE;
+            public _PupPumHandling PumHandling = _PupPumHandling.OPTION_QUARANTINE;
+            public DateTime? LastScanTimeUtc;
+        }
+
+        private class SavedScan
+        {
+            public ScheduledScan Schedule;
+            public ScanParameters Parameters;
+            public List<string> CustomScanPaths = new();
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the protection engine's telemetry service (a plain in-memory stand-in).
+// Stands in for the protection engine's telemetry service (a plain stand-in whose setting is kept in the engine store).
 using Microsoft.Extensions.Logging;
 using PelvaZo.Services.Interfaces;
 
@@ -7,25 +7,29 @@ namespace PelvaZo.Engine
     public class TelemetryService : ITelemetryService
     {
         private readonly ILogger _logger;
-        private bool _allowDataCollection = true;
+        private readonly EngineStore _store;
+        private readonly Kept _state;
 
-        public TelemetryService(ILogger<TelemetryService> logger)
+        public TelemetryService(ILogger<TelemetryService> logger, EngineStore store)
         {
             _logger = logger;
+            _store = store;
+            _state = store.Load<Kept>(nameof(TelemetryService));
         }
 
         public event Action<bool> AllowDataCollectionChanged;
 
         public bool AllowDataCollection
         {
-            get => _allowDataCollection;
+            get => _state.AllowDataCollection;
             set
             {
-                if (_allowDataCollection == value)
+                if (_state.AllowDataCollection == value)
                 {
                     return;
                 }
-                _allowDataCollection = value;
+                _state.AllowDataCollection = value;
+                _store.Save(nameof(TelemetryService), _state);
                 AllowDataCollectionChanged?.Invoke(value);
             }
         }
@@ -38,6 +42,12 @@ namespace PelvaZo.Engine
                 _logger.LogInformation("Trace [{Category}] {Operation} {Values} source={Source} correlation={CorrelationId}",
                     category, operation, objValues, source, correlationId);
             }
+        }
+
+        /// <summary>What the engine keeps, with the default of a fresh install.</summary>
+        private class Kept
+        {
+            public bool AllowDataCollection = true;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for the protection engine's update service (a plain in-memory stand-in): a check finds nothing newer than the installed version.
+// Stands in for the protection engine's update service (a plain stand-in whose settings are kept in the engine store): a check finds nothing newer than the installed version.
 using System.Threading;
 using Draberia.Protection.Interop;
 using Microsoft.Extensions.Logging;
@@ -10,17 +10,19 @@ namespace PelvaZo.Engine
     {
         private readonly IMBAMService _mbamService;
         private readonly ILogger _logger;
+        private readonly EngineStore _store;
+        private readonly ILicenseService _licenseService;
+        private readonly Kept _state;
         private readonly object _lock = new object();
         private bool _checking;
-        private bool _autoUpdateDbCls = true;
-        private bool _autoUpdateSdkCtlr = true;
-        private bool _betaChannelUpdates;
-        private uint _updateCheckInterval = 60;
 
-        public UpdateService(IMBAMService mbamService, ILogger<UpdateService> logger)
+        public UpdateService(IMBAMService mbamService, ILogger<UpdateService> logger, EngineStore store, ILicenseService licenseService)
         {
             _mbamService = mbamService;
             _logger = logger;
+            _store = store;
+            _licenseService = licenseService;
+            _state = store.Load<Kept>(nameof(UpdateService));
         }
 
         public event Action<_UpdatePackageType, bool, string> UpdateAvailable;
@@ -32,10 +34,29 @@ namespace PelvaZo.Engine
         public event Action<bool> BetaChannelUpdatesChanged;
         public event Action<uint> UpdateCheckIntervalChanged;
 
-        public bool AutoUpdateDbCls { get => _autoUpdateDbCls; set => Set(ref _autoUpdateDbCls, value, AutoUpdateDbClsChanged); }
-        public bool AutoUpdateSdkCtlr { get => _autoUpdateSdkCtlr; set => Set(ref _autoUpdateSdkCtlr, value, AutoUpdateSdkCtlrChanged); }
-        public bool BetaChannelUpdates { get => _betaChannelUpdates; set => Set(ref _betaChannelUpdates, value, BetaChannelUpdatesChanged); }
-        public uint UpdateCheckInterval { get => _updateCheckInterval; set => Set(ref _updateCheckInterval, value, UpdateCheckIntervalChanged); }
+        /// <summary>Automatic threat-intelligence updates come with Premium: without it the engine keeps the setting as it is.</summary>
+        public bool AutoUpdateDbCls
+        {
+            get => _state.AutoUpdateDbCls;
+            set
+            {
+                if (_licenseService.HasPremiumFeatures) Set(ref _state.AutoUpdateDbCls, value, AutoUpdateDbClsChanged);
+            }
+        }
+
+        public bool AutoUpdateSdkCtlr { get => _state.AutoUpdateSdkCtlr; set => Set(ref _state.AutoUpdateSdkCtlr, value, AutoUpdateSdkCtlrChanged); }
+
+        /// <summary>Beta updates come with Premium, as AutoUpdateDbCls does.</summary>
+        public bool BetaChannelUpdates
+        {
+            get => _state.BetaChannelUpdates;
+            set
+            {
+                if (_licenseService.HasPremiumFeatures) Set(ref _state.BetaChannelUpdates, value, BetaChannelUpdatesChanged);
+            }
+        }
+
+        public uint UpdateCheckInterval { get => _state.UpdateCheckInterval; set => Set(ref _state.UpdateCheckInterval, value, UpdateCheckIntervalChanged); }
 
         public bool IsComponentUpdateInProgress
         {
@@ -106,14 +127,24 @@ namespace PelvaZo.Engine
             UpdateProgress?.Invoke(_UpdatePackageType.Update_NONE, _UpdatePhase.UpdatePhase_COMPLETE, 1, 1, 0);
         }
 
-        private static void Set<T>(ref T field, T value, Action<T> changed)
+        private void Set<T>(ref T field, T value, Action<T> changed)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
             {
                 return;
             }
             field = value;
+            _store.Save(nameof(UpdateService), _state);
             changed?.Invoke(value);
+        }
+
+        /// <summary>What the engine keeps, with the defaults of a fresh install.</summary>
+        private class Kept
+        {
+            public bool AutoUpdateDbCls = true;
+            public bool AutoUpdateSdkCtlr = true;
+            public bool BetaChannelUpdates;
+            public uint UpdateCheckInterval = 60;
         }
     }
 }

@@ -43,7 +43,7 @@ namespace PelvaZo.Tests
 
             container.Resolve<IARWService>().StartProtection();
 
-            Assert.Contains(nameof(page.Status), raised);
+            Assert.Empty(raised); // the free engine refuses the start: nothing changes
             Assert.Equal(RtpStatus.Unlicensed, page.Status);
             Assert.True(page.IsFree);
             Assert.False(settings.RansomwareProtection || settings.MalwareProtection || settings.WebProtection || settings.ExploitProtection);

@@ -51,7 +51,7 @@ namespace PelvaZo.Tests
             container.Resolve<IRTPService>().StartProtection();
             RunScan(container, NewFolder(container, "empty"));
 
-            Assert.Contains(nameof(RealTimeProtectionCardViewModel.Status), changed);
+            Assert.DoesNotContain(nameof(RealTimeProtectionCardViewModel.Status), changed); // the free engine refuses the start
             WaitFor(() => card.ScanState == ScanState.Completed);
             Assert.True(card.ShowAdvancedScanButton);
             Assert.Equal("Last scan: today", card.LastScan);
