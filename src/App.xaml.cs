@@ -887,7 +887,8 @@ namespace PelvaZo
         
         private void OnNotificationAutomationCommand((AutomationCommand, NotificationAutomationTarget) payload)
         {
-            Container.Resolve<IAutomationCommandManager>().ExecuteAutomationCommand(payload.Item1, payload.Item2);
+            // HandleNotificationAction asks for the target's sample notification, which the manager makes for TriggerNotification only.
+            Container.Resolve<IAutomationCommandManager>().ExecuteAutomationCommand(AutomationCommand.TriggerNotification, payload.Item2);
         }
 
         /// <summary>

@@ -308,9 +308,8 @@ public class AutomationCommandManager : IAutomationCommandManager
         // Find the notification
         var interfaceType = typeof(IRawNotification);
         // Scans only the assembly that declares the notification interface; classes in other
-        // assemblies are never found.
-        var founds = typeof(PelvaZo.Services.Dto.Notifications.IRawNotification).Assembly
-            .GetTypes()
+        // assemblies are never found, nor types that do not load (WPF ones where WPF is missing).
+        var founds = PelvaZo.Data.AppDbContext.LoadableTypes(typeof(PelvaZo.Services.Dto.Notifications.IRawNotification).Assembly)
             .Where(type => type.IsClass && interfaceType.IsAssignableFrom(type))
             .ToList()
             .SelectMany(x => x.GetConstructors())

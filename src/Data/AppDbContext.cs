@@ -180,7 +180,7 @@ namespace PelvaZo.Data
 
         // Types that need WPF or Windows Forms do not load where those are missing (tests); they
         // are never notifications.
-        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        internal static IEnumerable<Type> LoadableTypes(Assembly assembly)
         {
             try
             {

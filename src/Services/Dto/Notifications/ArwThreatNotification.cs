@@ -1,3 +1,6 @@
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
+
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class ArwThreatNotification : RawNotification
@@ -10,6 +13,10 @@ namespace PelvaZo.Services.Dto.Notifications
         /// stoppedOnly marks a threat that was stopped but not quarantined (ArwStopped); a
         /// quarantined one is ArwBlocked.
         /// </summary>
+        [AutomationNotificationTarget(NotificationAutomationTarget.ArwThreat)]
+        [AutomationNotificationSetupParameter("rootTelemetry", "ARWBlockedNotification")]
+        [AutomationNotificationSetupParameter("details", typeof(ARWThreatDetails))]
+        [AutomationNotificationSetupParameter("stoppedOnly", false)]
         public ArwThreatNotification(string rootTelemetry, ARWThreatDetails details, bool stoppedOnly)
             : base(rootTelemetry, stoppedOnly ? NotificationType.ArwStopped : NotificationType.ArwBlocked)
         {

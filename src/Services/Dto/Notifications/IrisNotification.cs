@@ -2,6 +2,8 @@ using System.ComponentModel.DataAnnotations.Schema;
 using PelvaZo.Iris.Extensions;
 using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Iris.Models.ControlStatementChain;
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Services.Dto.Notifications
 {
@@ -14,6 +16,10 @@ namespace PelvaZo.Services.Dto.Notifications
         private IrisNotification()
         {
         }
+
+        [AutomationNotificationTarget(NotificationAutomationTarget.Iris)]
+
+        [AutomationNotificationSetupParameter("message", typeof(Message))]
 
         public IrisNotification(Message message) : base("IrisNotification", NotificationType.IrisMessage)
         {

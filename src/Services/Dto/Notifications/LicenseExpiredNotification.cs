@@ -1,4 +1,6 @@
 using PelvaZo.Services.Dto.Models;
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Services.Dto.Notifications
 {
@@ -12,6 +14,10 @@ namespace PelvaZo.Services.Dto.Notifications
         /// Trial reminders are the ones shown to the user directly (showUserDirect); paid-licence
         /// reminders are not. A negative timeRemaining means the licence has already expired.
         /// </summary>
+        [AutomationNotificationTarget(NotificationAutomationTarget.LicenseExpired)]
+        [AutomationNotificationSetupParameter("rootTelemetry", "LicenseNotification")]
+        [AutomationNotificationSetupParameter("timeRemaining", typeof(TimeSpan))]
+        [AutomationNotificationSetupParameter("showUserDirect", false)]
         public LicenseExpiredNotification(string rootTelemetry, TimeSpan timeRemaining, bool showUserDirect)
             : base(rootTelemetry, showUserDirect ? NotificationType.LicenseTrialNotificationExperiment : NotificationType.LicenseNotification_Experiment)
         {

@@ -1,3 +1,6 @@
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
+
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class MwacActionPromptedNotification : RawNotification
@@ -5,6 +8,12 @@ namespace PelvaZo.Services.Dto.Notifications
         private MwacActionPromptedNotification()
         {
         }
+
+        [AutomationNotificationTarget(NotificationAutomationTarget.MwacActionPrompted)]
+
+        [AutomationNotificationSetupParameter("rootTelemetry", "GeneralBlockNotification")]
+
+        [AutomationNotificationSetupParameter("details", typeof(MwacActionPromptedDetails))]
 
         public MwacActionPromptedNotification(string rootTelemetry, MwacActionPromptedDetails details)
             : base(rootTelemetry, GetThreatNotificationType(details.ThreatName))

@@ -1,3 +1,6 @@
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
+
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class QuarantineItemAddedNotification : RawNotification
@@ -5,6 +8,12 @@ namespace PelvaZo.Services.Dto.Notifications
         private QuarantineItemAddedNotification()
         {
         }
+
+        [AutomationNotificationTarget(NotificationAutomationTarget.QuarantineItemAdded)]
+
+        [AutomationNotificationSetupParameter("rootTelemetry", "RTPBlockedNotification")]
+
+        [AutomationNotificationSetupParameter("details", typeof(QuarantineItemAddedDetails))]
 
         public QuarantineItemAddedNotification(string rootTelemetry, QuarantineItemAddedDetails details)
             : base(rootTelemetry, GetThreatNotificationType(details.ThreatName))

@@ -1,3 +1,6 @@
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
+
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class RtpActionPromptedNotification : RawNotification
@@ -5,6 +8,12 @@ namespace PelvaZo.Services.Dto.Notifications
         private RtpActionPromptedNotification()
         {
         }
+
+        [AutomationNotificationTarget(NotificationAutomationTarget.RtpActionPrompted)]
+
+        [AutomationNotificationSetupParameter("rootTelemetry", "GeneralBlockNotification")]
+
+        [AutomationNotificationSetupParameter("details", typeof(RTPActionPromptedDetails))]
 
         public RtpActionPromptedNotification(string rootTelemetry, RTPActionPromptedDetails details)
             : base(rootTelemetry, GetThreatNotificationType(details.ThreatName))

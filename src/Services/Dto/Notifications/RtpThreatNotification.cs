@@ -1,3 +1,6 @@
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
+
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class RtpThreatNotification : RawNotification
@@ -9,6 +12,10 @@ namespace PelvaZo.Services.Dto.Notifications
         /// <summary>
         /// quarantined is false for a threat blocked without quarantine (a script or command line).
         /// </summary>
+        [AutomationNotificationTarget(NotificationAutomationTarget.RtpThreat)]
+        [AutomationNotificationSetupParameter("rootTelemetry", "RTPBlockedNotification")]
+        [AutomationNotificationSetupParameter("details", typeof(RTPThreatDetails))]
+        [AutomationNotificationSetupParameter("quarantined", true)]
         public RtpThreatNotification(string rootTelemetry, RTPThreatDetails details, bool quarantined)
             : base(rootTelemetry, GetThreatNotificationType(details.ThreatName))
         {

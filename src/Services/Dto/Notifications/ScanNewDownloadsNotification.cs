@@ -1,7 +1,12 @@
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
+
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class ScanNewDownloadsNotification : RawNotification
     {
+        [AutomationNotificationTarget(NotificationAutomationTarget.ScanNewDownloads)]
+        [AutomationNotificationSetupParameter("rootTelemetry", "ScanNewDownloadsNotification")]
         public ScanNewDownloadsNotification(string rootTelemetry) : base(rootTelemetry, NotificationType.ScanNewDownloads)
         {
         }

@@ -1,7 +1,15 @@
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
+
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class ScanNotification : RawNotification
     {
+        [AutomationNotificationTarget(NotificationAutomationTarget.Scan)]
+        [AutomationNotificationSetupParameter("rootTelemetry", "ScanCompleteNotification")]
+        [AutomationNotificationSetupParameter("hasDetections", false)]
+        [AutomationNotificationSetupParameter("autoClean", false)]
+        [AutomationNotificationSetupParameter("pupOrPumOnly", false)]
         public ScanNotification(string rootTelemetry, bool hasDetections, bool autoClean, bool pupOrPumOnly) : base(rootTelemetry, NotificationType.Scan)
         {
             HasDetections = hasDetections;

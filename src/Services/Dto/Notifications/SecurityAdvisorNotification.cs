@@ -1,7 +1,12 @@
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
+
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class SecurityAdvisorNotification : RawNotification
     {
+        [AutomationNotificationTarget(NotificationAutomationTarget.SecurityAdvisor)]
+        [AutomationNotificationSetupParameter("rootTelemetry", "SecurityAdvisorNotification")]
         public SecurityAdvisorNotification(string rootTelemetry) : base(rootTelemetry, NotificationType.SecurityAdvisor)
         {
         }

@@ -1,10 +1,15 @@
 using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Enums;
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class TrialLifecycleNotification : RawNotification
     {
+        [AutomationNotificationTarget(NotificationAutomationTarget.TrialLifecycle)]
+        [AutomationNotificationSetupParameter("rootTelemetry", "day2TrialLifecycleMessage")]
+        [AutomationNotificationSetupParameter("lifecycleNotificationType", LifecycleNotificationType.Day2)]
         public TrialLifecycleNotification(string rootTelemetry, LifecycleNotificationType lifecycleNotificationType) : base(rootTelemetry, NotificationType.LifecycleModule)
         {
             LifecycleNotificationType = lifecycleNotificationType;

@@ -1,9 +1,14 @@
 using Draberia.Protection.Interop;
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class VpnConnectionNotification : RawNotification
     {
+        [AutomationNotificationTarget(NotificationAutomationTarget.VpnConnection)]
+        [AutomationNotificationSetupParameter("rootTelemetry", "notificationVPNConnected")]
+        [AutomationNotificationSetupParameter("connectionState", _VPNConnectionState.VPNConnectionStateConnected)]
         public VpnConnectionNotification(string rootTelemetry, _VPNConnectionState connectionState) : base(rootTelemetry, NotificationType.Vpn)
         {
             ConnectionState = connectionState;

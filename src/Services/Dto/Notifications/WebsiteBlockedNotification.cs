@@ -1,3 +1,6 @@
+using PelvaZo.Views.Views;
+using static PelvaZo.Enums.Enums;
+
 namespace PelvaZo.Services.Dto.Notifications
 {
     public class WebsiteBlockedNotification : RawNotification
@@ -5,6 +8,12 @@ namespace PelvaZo.Services.Dto.Notifications
         private WebsiteBlockedNotification()
         {
         }
+
+        [AutomationNotificationTarget(NotificationAutomationTarget.WebsiteBlocked)]
+
+        [AutomationNotificationSetupParameter("rootTelemetry", "WebsiteBlockedNotification")]
+
+        [AutomationNotificationSetupParameter("details", typeof(WebsiteBlockedNotificationDetails))]
 
         public WebsiteBlockedNotification(string rootTelemetry, WebsiteBlockedNotificationDetails details) : base(rootTelemetry, NotificationType.WebsiteBlocked)
         {
