@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Security;
 using Draberia.Protection.Interop;
 using PelvaZo.Automation;
@@ -21,13 +20,13 @@ using Prism.Services.Dialogs;
 using Xunit;
 using static PelvaZo.Enums.Enums;
 using static PelvaZo.Tests.TestEvents;
+using static PelvaZo.Tests.ScanningTests;
 
 namespace PelvaZo.Tests
 {
     /// <summary>What the engine keeps for the user across a restart (a second container on the same database), and what it refuses in the free state.</summary>
     public class EngineStateTests
     {
-        private static readonly string TestString = string.Concat(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$", "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!", "$H+H*");
 
         public EngineStateTests() => SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
 
@@ -189,16 +188,6 @@ namespace PelvaZo.Tests
             Assert.Equal(Enum.GetValues<NotificationAutomationTarget>().Length, added.Select(n => n.GetType()).Distinct().Count());
             Assert.Contains(added, n => n is RtpThreatNotification);
             Assert.Contains(centre.Notifications, n => n.Id == added.OfType<RtpThreatNotification>().Single().ID);
-        }
-
-        private static void WaitFor(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(30), "timed out");
-                Thread.Sleep(20);
-            }
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using Draberia.Protection.Interop;
 using PelvaZo.Core.Events;
 using PelvaZo.Core.Interfaces;
@@ -17,13 +16,12 @@ using Prism.Regions;
 using Xunit;
 using static PelvaZo.Enums.Enums;
 using static PelvaZo.Tests.TestEvents;
+using static PelvaZo.Tests.ScanningTests;
 
 namespace PelvaZo.Tests
 {
     public class ScannerPagesTests
     {
-        // The anti-malware test string, joined at run time like the engine stand-in does.
-        private static readonly string TestString = string.Concat(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$", "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!", "$H+H*");
 
         public ScannerPagesTests() => SynchronizationContext.SetSynchronizationContext(null);
 
@@ -193,39 +191,5 @@ namespace PelvaZo.Tests
         }
 
         private static IEnumerable<DirectoryModel> Nodes(DirectoryModel node) => node.Children.SelectMany(Nodes).Prepend(node);
-
-        /// <summary>A folder with a sibling, so that checking it in a folder tree does not check its parent too.</summary>
-        private static string NewFolder(TestContainer container, string name)
-        {
-            string parent = Path.GetDirectoryName(container.DatabasePath);
-            Directory.CreateDirectory(Path.Combine(parent, "sibling"));
-            return Directory.CreateDirectory(Path.Combine(parent, name)).FullName;
-        }
-
-        private static string WriteTestFile(string folder, string name)
-        {
-            string path = Path.Combine(folder, name);
-            File.WriteAllText(path, TestString);
-            return path;
-        }
-
-        private static void RunScan(TestContainer container, string folder)
-        {
-            var scan = container.Resolve<IScanService>();
-            var parameters = scan.GetScanParameters(_ScanType.SCAN_TYPE_CUSTOM);
-            parameters.AddCustomScanPath(folder);
-            scan.StartScan(parameters);
-            WaitFor(() => scan.GetScanState() == ScanState.Finished);
-        }
-
-        private static void WaitFor(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(30), "timed out");
-                Thread.Sleep(20);
-            }
-        }
     }
 }

@@ -25,7 +25,7 @@ namespace PelvaZo.Tests
     public class ScanningTests
     {
         // The anti-malware test string, joined at run time like the engine stand-in does.
-        private static readonly string TestString = string.Concat(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$", "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!", "$H+H*");
+        internal static readonly string TestString = string.Concat(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$", "EICAR-STANDARD-ANTIVIRUS-TEST-FILE!", "$H+H*");
 
         public ScanningTests() => SynchronizationContext.SetSynchronizationContext(new InlineContext());
 
@@ -292,7 +292,7 @@ namespace PelvaZo.Tests
         private static string Folder(TestContainer container) => Path.GetDirectoryName(container.DatabasePath);
 
         /// <summary>A folder with a sibling, so that checking it in a folder tree does not check its parent too.</summary>
-        private static string NewFolder(TestContainer container, string name)
+        internal static string NewFolder(TestContainer container, string name)
         {
             Directory.CreateDirectory(Path.Combine(Folder(container), "sibling"));
             return Directory.CreateDirectory(Path.Combine(Folder(container), name)).FullName;
@@ -306,14 +306,14 @@ namespace PelvaZo.Tests
             scan.ScanStateChanged += state => changed.Publish((state, scan.GetScanPhase()));
         }
 
-        private static string WriteTestFile(string folder, string name)
+        internal static string WriteTestFile(string folder, string name)
         {
             string path = Path.Combine(folder, name);
             File.WriteAllText(path, TestString);
             return path;
         }
 
-        private static void RunScan(TestContainer container, string folder)
+        internal static void RunScan(TestContainer container, string folder)
         {
             var scan = container.Resolve<IScanService>();
             var parameters = scan.GetScanParameters(_ScanType.SCAN_TYPE_CUSTOM);
@@ -322,7 +322,7 @@ namespace PelvaZo.Tests
             WaitFor(() => scan.GetScanState() == ScanState.Finished);
         }
 
-        private static void WaitFor(Func<bool> done)
+        internal static void WaitFor(Func<bool> done)
         {
             var clock = Stopwatch.StartNew();
             while (!done())
