@@ -1,4 +1,5 @@
-// Stands in for the protection engine's VPN service (a plain in-memory stand-in).
+// Stands in for the protection engine's VPN service (a plain stand-in whose settings, rules and
+// chosen servers are kept in the engine store).
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
@@ -19,26 +20,20 @@ namespace PelvaZo.Engine
         private const int TransitionMilliseconds = 300;
 
         private readonly ILicenseService _licenseService;
+        private readonly EngineStore _store;
+        private readonly Kept _kept;
         private readonly object _lock = new();
-        private readonly List<ConnectionRule> _rules = new();
         private _VPNConnectionState _state = _VPNConnectionState.VPNConnectionStateDisconnected;
-        private _VPNConnectionMode _connectionMode = _VPNConnectionMode.VPNConnectionModeDefault;
-        private _VPNDriverType _driverType = _VPNDriverType.VPNDRIVERTYPE_WIREGUARD_NT;
-        private bool _autoConnect;
-        private bool _autoConnectInsecureNetworks;
-        private bool _allowLocalTraffic = true;
-        private bool _killSwitchEnabled;
-        private string _dnsServerOverride = "";
-        private string _exitRegion;
-        private string _entryRegion;
         private int _transition;
         private int _serverNumber;
         private int _pauseSecondsLeft;
         private Timer _pauseTimer;
 
-        public VPNService(ILicenseService licenseService)
+        public VPNService(ILicenseService licenseService, EngineStore store)
         {
             _licenseService = licenseService;
+            _store = store;
+            _kept = store.Load<Kept>(nameof(VPNService));
             Locations = new List<CountryModel>
             {
                 Country("us", ("us-new-york", 40.71, -74.01), ("us-chicago", 41.88, -87.63), ("us-los-angeles", 34.05, -118.24)),
@@ -49,7 +44,7 @@ namespace PelvaZo.Engine
                 Country("jp", ("jp-tokyo", 35.68, 139.69)),
                 Country("au", ("au-sydney", -33.87, 151.21))
             };
-            _exitRegion = Locations[0].Cities[0].Id;
+            _kept.ExitRegion ??= Locations[0].Cities[0].Id;
         }
 
         public event Action<_VPNConnectionState, _VPNStatusCode> ConnectionStateChanged;
@@ -77,19 +72,20 @@ namespace PelvaZo.Engine
         /// <summary>Default mode has no entry server; multihop picks one (manual keeps the chosen one).</summary>
         public _VPNConnectionMode ConnectionMode
         {
-            get { lock (_lock) return _connectionMode; }
+            get { lock (_lock) return _kept.ConnectionMode; }
             set
             {
                 string exit, entry;
                 bool changed;
                 lock (_lock)
                 {
-                    _connectionMode = value;
-                    exit = _exitRegion;
-                    entry = EntryFor(value, exit, _entryRegion);
-                    changed = entry != _entryRegion;
-                    _entryRegion = entry;
+                    _kept.ConnectionMode = value;
+                    exit = _kept.ExitRegion;
+                    entry = EntryFor(value, exit, _kept.EntryRegion);
+                    changed = entry != _kept.EntryRegion;
+                    _kept.EntryRegion = entry;
                 }
+                Save();
                 if (changed)
                 {
                     SelectedServerRegionChanged?.Invoke(exit, entry);
@@ -99,43 +95,43 @@ namespace PelvaZo.Engine
 
         public _VPNDriverType VPNDriverType
         {
-            get => _driverType;
-            set => Set(ref _driverType, value, VPNDriverTypeChanged);
+            get => _kept.DriverType;
+            set => Set(ref _kept.DriverType, value, VPNDriverTypeChanged);
         }
 
         public bool AutoConnect
         {
-            get => _autoConnect;
-            set => Set(ref _autoConnect, value, AutoConnectChanged);
+            get => _kept.AutoConnect;
+            set => Set(ref _kept.AutoConnect, value, AutoConnectChanged);
         }
 
         public bool AutoConnectInsecureNetworks
         {
-            get => _autoConnectInsecureNetworks;
-            set => Set(ref _autoConnectInsecureNetworks, value, AutoConnectInsecureNetworksChanged);
+            get => _kept.AutoConnectInsecureNetworks;
+            set => Set(ref _kept.AutoConnectInsecureNetworks, value, AutoConnectInsecureNetworksChanged);
         }
 
         public bool AllowLocalTraffic
         {
-            get => _allowLocalTraffic;
-            set => Set(ref _allowLocalTraffic, value, AllowLocalTrafficChanged);
+            get => _kept.AllowLocalTraffic;
+            set => Set(ref _kept.AllowLocalTraffic, value, AllowLocalTrafficChanged);
         }
 
         public bool KillSwitchEnabled
         {
-            get => _killSwitchEnabled;
-            set => Set(ref _killSwitchEnabled, value, KillSwitchEnabledChanged);
+            get => _kept.KillSwitchEnabled;
+            set => Set(ref _kept.KillSwitchEnabled, value, KillSwitchEnabledChanged);
         }
 
         public string DNSServerOverride
         {
-            get => _dnsServerOverride;
-            set => Set(ref _dnsServerOverride, value ?? "", DNSServerOverrideChanged);
+            get => _kept.DnsServerOverride;
+            set => Set(ref _kept.DnsServerOverride, value ?? "", DNSServerOverrideChanged);
         }
 
         public List<ConnectionRule> ConnectionRules
         {
-            get { lock (_lock) return _rules.ToList(); }
+            get { lock (_lock) return _kept.Rules.ToList(); }
         }
 
         public List<CountryModel> Locations { get; }
@@ -207,7 +203,7 @@ namespace PelvaZo.Engine
             lock (_lock)
             {
                 bool connected = _state == _VPNConnectionState.VPNConnectionStateConnected;
-                int city = Cities().FindIndex(c => c.Id == _exitRegion);
+                int city = Cities().FindIndex(c => c.Id == _kept.ExitRegion);
                 if (addressType == _VPNIPAddressType.VPNIPAddressTypeVPN)
                 {
                     return connected ? $"10.8.{city}.{2 + _serverNumber % 250}" : "";
@@ -220,8 +216,8 @@ namespace PelvaZo.Engine
         {
             lock (_lock)
             {
-                exitServerRegion = _exitRegion;
-                entryServerRegion = _entryRegion;
+                exitServerRegion = _kept.ExitRegion;
+                entryServerRegion = _kept.EntryRegion;
             }
         }
 
@@ -235,9 +231,10 @@ namespace PelvaZo.Engine
             string entry;
             lock (_lock)
             {
-                _exitRegion = exitServerRegion;
-                entry = _entryRegion = EntryFor(_connectionMode, exitServerRegion, GetCityLocation(entryServerRegion)?.Id);
+                _kept.ExitRegion = exitServerRegion;
+                entry = _kept.EntryRegion = EntryFor(_kept.ConnectionMode, exitServerRegion, GetCityLocation(entryServerRegion)?.Id);
             }
+            Save();
             SelectedServerRegionChanged?.Invoke(exitServerRegion, entry);
             RefreshServer();
         }
@@ -250,7 +247,7 @@ namespace PelvaZo.Engine
         {
             lock (_lock)
             {
-                return _rules.Count(r => r.RuleAction == ruleAction);
+                return _kept.Rules.Count(r => r.RuleAction == ruleAction);
             }
         }
 
@@ -259,9 +256,10 @@ namespace PelvaZo.Engine
             List<ConnectionRule> rules;
             lock (_lock)
             {
-                _rules.Add(connectionRule);
-                rules = _rules.ToList();
+                _kept.Rules.Add(connectionRule);
+                rules = _kept.Rules.ToList();
             }
+            Save();
             ConnectionRulesListChanged?.Invoke(rules);
         }
 
@@ -270,13 +268,14 @@ namespace PelvaZo.Engine
             List<ConnectionRule> rules;
             lock (_lock)
             {
-                if (_rules.RemoveAll(r => r.RuleAction == connectionRule.RuleAction && r.RuleType == connectionRule.RuleType
+                if (_kept.Rules.RemoveAll(r => r.RuleAction == connectionRule.RuleAction && r.RuleType == connectionRule.RuleType
                     && string.Equals(r.Target, connectionRule.Target, StringComparison.OrdinalIgnoreCase)) == 0)
                 {
                     return;
                 }
-                rules = _rules.ToList();
+                rules = _kept.Rules.ToList();
             }
+            Save();
             ConnectionRulesListChanged?.Invoke(rules);
         }
 
@@ -387,7 +386,31 @@ namespace PelvaZo.Engine
                 return;
             }
             field = value;
+            Save();
             changed?.Invoke(value);
+        }
+
+        private void Save()
+        {
+            lock (_lock)
+            {
+                _store.Save(nameof(VPNService), _kept);
+            }
+        }
+
+        /// <summary>What the engine keeps: the settings, the connection rules and the chosen servers, with the defaults of a fresh install.</summary>
+        private class Kept
+        {
+            public _VPNConnectionMode ConnectionMode = _VPNConnectionMode.VPNConnectionModeDefault;
+            public _VPNDriverType DriverType = _VPNDriverType.VPNDRIVERTYPE_WIREGUARD_NT;
+            public bool AutoConnect;
+            public bool AutoConnectInsecureNetworks;
+            public bool AllowLocalTraffic = true;
+            public bool KillSwitchEnabled;
+            public string DnsServerOverride = "";
+            public string ExitRegion;
+            public string EntryRegion;
+            public List<ConnectionRule> Rules = new();
         }
 
         private static string LocalAddress() => NetworkInterface.GetAllNetworkInterfaces()

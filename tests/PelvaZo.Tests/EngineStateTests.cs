@@ -27,7 +27,6 @@ namespace PelvaZo.Tests
     /// <summary>What the engine keeps for the user across a restart (a second container on the same database), and what it refuses in the free state.</summary>
     public class EngineStateTests
     {
-
         public EngineStateTests() => SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
 
         private static T Open<T>(TestContainer test, NavigationParameters parameters = null) where T : INavigationAware
@@ -55,6 +54,8 @@ namespace PelvaZo.Tests
             (scans.ScanForRootkits, scans.ScanArchives, scans.EnableContextMenu) = (true, false, false);
             var notifications = Open<NotificationSettingsViewModel>(first);
             (notifications.ShowSystemTrayNotification, notifications.CloseNotificationsAfterSelection) = (false, 0);
+            var vpn = Open<VPNSettingsViewModel>(first);
+            (vpn.IsAutoConnectUntrustedNetworks, vpn.IsTrustLocalDevices) = (true, false);
             var tree = Open<TamperProtectionViewModel>(first);
             tree.TreeModel.Single(n => n.Mask == (uint)TamperProtectionMask.Registry).IsChecked = true;
             tree.NextCommand.Execute();
@@ -72,6 +73,8 @@ namespace PelvaZo.Tests
             Assert.Equal((true, false, false), (scans.ScanForRootkits, scans.ScanArchives, scans.EnableContextMenu));
             notifications = Open<NotificationSettingsViewModel>(second);
             Assert.Equal((false, 0), (notifications.ShowSystemTrayNotification, notifications.CloseNotificationsAfterSelection));
+            vpn = Open<VPNSettingsViewModel>(second);
+            Assert.Equal((true, false), (vpn.IsAutoConnectUntrustedNetworks, vpn.IsTrustLocalDevices));
             Assert.True(Open<TamperProtectionViewModel>(second).TreeModel.Single(n => n.Mask == (uint)TamperProtectionMask.Registry).IsChecked);
 
             // The password dialog of the restarted program takes the password set before.
