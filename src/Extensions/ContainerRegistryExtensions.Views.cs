@@ -63,11 +63,11 @@ namespace PelvaZo.Extensions
             containerRegistry.RegisterForNavigation<AboutView>();
             containerRegistry.RegisterForNavigation<AdvancedExploitProtectionSettingsView>();
             containerRegistry.RegisterForNavigation<AllowListView>();
-            // PrimaryModalType.DetectionHistory opens the tabbed panel on the tab its "tab" parameter names.
+            // PrimaryModalType.DetectionHistory and EventLog open the tabbed panel on the tab its "tab" parameter names.
             containerRegistry.RegisterForNavigation<DetectionHistoryPanelView>("DetectionHistoryView");
+            containerRegistry.RegisterForNavigation<DetectionHistoryPanelView>("EventLogView");
             containerRegistry.RegisterForNavigation<DetectionHistoryPanelView>();
             containerRegistry.RegisterForNavigation<DeviceSummaryView>();
-            containerRegistry.RegisterForNavigation<EventLogView>();
             containerRegistry.RegisterForNavigation<HelpView>();
             containerRegistry.RegisterForNavigation<MySubscriptionView>();
             containerRegistry.RegisterForNavigation<NotificationsView, NotificationsViewModel>();

@@ -23,6 +23,7 @@ public class ClassicDashboardNotificationAreaViewModel : BindableBase, INavigati
     private readonly ITrustedAdvisorScoreService _trustedAdvisorScoreService;
     DelegateCommand<string> _viewDetailsCommand;
     SecurityAdvisorEnums.ProtectionState _state;
+    int _score;
 
     public ClassicDashboardNotificationAreaViewModel(
         IEventAggregator eventAggregator,
@@ -71,6 +72,13 @@ public class ClassicDashboardNotificationAreaViewModel : BindableBase, INavigati
         set => SetProperty(ref _state, value);
     }
 
+    /// <summary>The protection score, which places the gauge's pointer.</summary>
+    public int Score
+    {
+        get => _score;
+        set => SetProperty(ref _score, value);
+    }
+
     public DelegateCommand<string> ViewDetailsCommand => _viewDetailsCommand ??= new DelegateCommand<string>(ExecuteViewDetailsCommand);
 
     void Init(int score)
@@ -80,6 +88,7 @@ public class ClassicDashboardNotificationAreaViewModel : BindableBase, INavigati
     
     void SetProperties(int score)
     {
+        Score = score;
         // The bands of TrustedAdvisorGauge.GetColorsForScore.
         State = score switch
         {

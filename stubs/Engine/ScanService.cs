@@ -168,7 +168,7 @@ namespace PelvaZo.Engine
         {
             lock (_lock)
             {
-                return _details == null ? null : new ScanDetails
+                return _details == null ? new ScanDetails() : new ScanDetails
                 {
                     NumThreatsDetected = _details.NumThreatsDetected,
                     NumObjectsScanned = _details.NumObjectsScanned,

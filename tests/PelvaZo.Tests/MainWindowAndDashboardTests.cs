@@ -1,11 +1,18 @@
+using PelvaZo.Core.Events;
 using PelvaZo.Data.Extensions;
+using PelvaZo.Events;
+using PelvaZo.Interfaces;
 using PelvaZo.Services.Interfaces;
+using PelvaZo.Services.Iris.Interfaces;
+using PelvaZo.Services.Iris.Models.ControlStatementChain;
 using PelvaZo.ViewModels;
+using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using Prism.Services.Dialogs;
 using Xunit;
 using static PelvaZo.Core.SecurityAdvisorEnums;
+using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Tests
 {
@@ -18,6 +25,12 @@ namespace PelvaZo.Tests
 
         private sealed class ClassicDashboardPage
         {
+        }
+
+        /// <summary>Stands in for a panel's view (WPF): the regions read only its DataContext.</summary>
+        private sealed class Page<T>(T dataContext)
+        {
+            public T DataContext { get; } = dataContext;
         }
 
         /// <summary>Runs what is posted to the UI thread at once, on the calling thread.</summary>
@@ -83,6 +96,59 @@ namespace PelvaZo.Tests
             Assert.Equal(100, seen[^1].Score);
             Assert.All(seen, s => Assert.Equal(s.Score >= 80 ? ProtectionState.Good : s.Score >= 70 ? ProtectionState.Fair : ProtectionState.Poor, s.State));
             Assert.Equal(new[] { ProtectionState.Poor, ProtectionState.Fair, ProtectionState.Good }, seen.Select(s => s.State).Distinct());
+        }
+    
+        [Fact]
+        public void ScannerPanelsReportsTabOpensTheScanReportsPage()
+        {
+            using var test = NewContainer(r => r.RegisterForNavigation<Page<ScannerViewModel>>("ScannerView"));
+            var regions = AddRegions(test, "MainWindowPrimaryModalRegion", "ScannerContentRegion");
+            var pages = regions["ScannerContentRegion"];
+            foreach (string page in new[] { "ScanSelectView", "ScanReportsView" })
+            {
+                pages.Add(page, page);
+            }
+            var window = test.Resolve<MainWindowViewModel>();
+
+            test.Resolve<IEventAggregator>().GetEvent<DisplayPrimaryModalEvent>().Publish(PrimaryModalType.Scanner);
+            var scanner = Assert.IsType<Page<ScannerViewModel>>(Assert.Single(regions["MainWindowPrimaryModalRegion"].ActiveViews)).DataContext;
+            Assert.Equal(("ScanSelectView", (int)ScannerTab.ScanStatus), (pages.ActiveViews.Single(), scanner.SelectedTabIndex));
+
+            scanner.SelectedTabIndex = (int)ScannerTab.ScanReports;
+            Assert.Equal("ScanReportsView", pages.ActiveViews.Single());
+            Assert.True(window.IsPrimaryModalDisplayed);
+        }
+
+        [Fact]
+        public void ShowQuarantineMessageActionOpensTheDetectionHistoryPanelOnItsQuarantineTab()
+        {
+            using var test = NewContainer(r => r.RegisterForNavigation<Page<DetectionHistoryPanelViewModel>>("EventLogView"));
+            var regions = AddRegions(test, "MainWindowPrimaryModalRegion", "DetectionHistoryContentRegion");
+            foreach (string page in new[] { "QuarantinedItemsView", "DetectionHistoryPageView" })
+            {
+                regions["DetectionHistoryContentRegion"].Add(page, page);
+            }
+            var events = test.Resolve<IEventAggregator>();
+            // What App does with a request to open the window on a primary modal (it needs WPF).
+            events.GetEvent<MainWindowOpenRequested>().Subscribe(p => events.GetEvent<DisplayPrimaryModalEvent>()
+                .Publish(((IMainWindowOpenEventPayload<PrimaryModalType>)p).ModalType, p.NavigationParameters));
+            test.Resolve<MainWindowViewModel>();
+
+            test.Resolve<IIrisCommandService>().Execute(new Message { Id = "m1" }, new CallToAction { Action = "cta-show-quarantine" });
+
+            var panel = Assert.IsType<Page<DetectionHistoryPanelViewModel>>(Assert.Single(regions["MainWindowPrimaryModalRegion"].ActiveViews)).DataContext;
+            Assert.Equal((int)DetectionHistoryTab.QuarantinedItems, panel.SelectedTabIndex);
+            Assert.Equal("QuarantinedItemsView", regions["DetectionHistoryContentRegion"].ActiveViews.Single());
+        }
+
+        private static IRegionCollection AddRegions(TestContainer test, params string[] names)
+        {
+            var regions = test.Resolve<IRegionManager>().Regions;
+            foreach (string name in names)
+            {
+                regions.Add(new Region(name));
+            }
+            return regions;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace PelvaZo.Services.Interfaces
         ScanState GetScanState();
         _ScanPhase GetScanPhase();
         _ScanType GetScanType();
-        /// <summary>Counts of the current or last scan; null when there is none.</summary>
+        /// <summary>Counts of the current or last scan; zero objects and zero threats before the first scan.</summary>
         ScanDetails GetScanDetails();
         /// <summary>Threats are numbered from 0 to ScanDetails.NumThreatsDetected - 1.</summary>
         ScanThreatDetails GetThreatDetails(uint id);
