@@ -65,11 +65,12 @@ namespace PelvaZo.Engine
             SetStatus(_AeStatus.AE_Misconfigured);
         }
 
+        /// <summary>Reads as off (0) without Premium, whatever is kept.</summary>
         public int GetOption(_AeOptionName name)
         {
             lock (_lock)
             {
-                return _options[name];
+                return _licenseService.HasPremiumFeatures ? _options[name] : 0;
             }
         }
 

@@ -34,10 +34,10 @@ namespace PelvaZo.Engine
 
         public _SCLogLevel LogLevel { get => _state.LogLevel; set => Set(ref _state.LogLevel, value, LogLevelChanged); }
 
-        /// <summary>Delayed start comes with Premium: without it the engine keeps the setting as it is.</summary>
+        /// <summary>Delayed start comes with Premium: without it the engine keeps the setting as it is and reads it as off.</summary>
         public bool DelayedStart
         {
-            get => _state.DelayedStart;
+            get => _state.DelayedStart && _licenseService.HasPremiumFeatures;
             set
             {
                 if (_licenseService.HasPremiumFeatures) Set(ref _state.DelayedStart, value, DelayedStartChanged);

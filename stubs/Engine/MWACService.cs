@@ -46,7 +46,8 @@ namespace PelvaZo.Engine
 
         public _MwacStatus ProtectionStatus { get; private set; } = _MwacStatus.MwacStatusDisabled;
 
-        public BFPSettings BFPSettings => new() { IsBFPEnabled = _state.BFPEnabled };
+        /// <summary>Reads as off without Premium, whatever is kept.</summary>
+        public BFPSettings BFPSettings => new() { IsBFPEnabled = _state.BFPEnabled && _licenseService.HasPremiumFeatures };
 
         /// <summary>Refused without Premium: the layer stays off and no change is raised.</summary>
         public void StartProtection()

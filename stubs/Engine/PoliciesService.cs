@@ -34,10 +34,10 @@ namespace PelvaZo.Engine
         public bool EnableContextMenu { get => _state.EnableContextMenu; set => Set(ref _state.EnableContextMenu, value, EnableContextMenuChanged); }
         public bool NotifyWhenFullUpdatesAvailable { get => _state.NotifyWhenFullUpdatesAvailable; set => Set(ref _state.NotifyWhenFullUpdatesAvailable, value, NotifyWhenFullUpdatesAvailableChanged); }
 
-        /// <summary>Real-time notifications come with Premium: without it the engine keeps the setting as it is.</summary>
+        /// <summary>Real-time notifications come with Premium: without it the engine keeps the setting as it is and reads it as off.</summary>
         public bool ShowRealTimeNotification
         {
-            get => _state.ShowRealTimeNotification;
+            get => _state.ShowRealTimeNotification && _licenseService.HasPremiumFeatures;
             set
             {
                 if (_licenseService.HasPremiumFeatures) Set(ref _state.ShowRealTimeNotification, value, ShowRealTimeNotificationChanged);

@@ -53,10 +53,10 @@ namespace PelvaZo.Engine
 
         public _RTPStatus Status { get; private set; } = _RTPStatus.RTP_Misconfigured;
 
-        /// <summary>Automatic quarantine comes with Premium: without it the engine keeps the setting as it is (as WacIntegration and AutoGameModeSwitching).</summary>
+        /// <summary>Automatic quarantine comes with Premium: without it the engine keeps the setting as it is and reads it as off (as WacIntegration and AutoGameModeSwitching).</summary>
         public bool AutoClean
         {
-            get => _state.AutoClean;
+            get => _state.AutoClean && _licenseService.HasPremiumFeatures;
             set
             {
                 if (_state.AutoClean == value || !_licenseService.HasPremiumFeatures) return;
@@ -84,7 +84,7 @@ namespace PelvaZo.Engine
 
         public _WACIntegrationSetting WacIntegration
         {
-            get => _state.WacIntegration;
+            get => _licenseService.HasPremiumFeatures ? _state.WacIntegration : _WACIntegrationSetting.WACI_DISABLED;
             set
             {
                 if (_state.WacIntegration == value || !_licenseService.HasPremiumFeatures) return;
@@ -96,7 +96,7 @@ namespace PelvaZo.Engine
 
         public bool AutoGameModeSwitching
         {
-            get => _state.AutoGameModeSwitching;
+            get => _state.AutoGameModeSwitching && _licenseService.HasPremiumFeatures;
             set
             {
                 if (_state.AutoGameModeSwitching == value || !_licenseService.HasPremiumFeatures) return;

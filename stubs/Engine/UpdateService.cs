@@ -34,10 +34,10 @@ namespace PelvaZo.Engine
         public event Action<bool> BetaChannelUpdatesChanged;
         public event Action<uint> UpdateCheckIntervalChanged;
 
-        /// <summary>Automatic threat-intelligence updates come with Premium: without it the engine keeps the setting as it is.</summary>
+        /// <summary>Automatic threat-intelligence updates come with Premium: without it the engine keeps the setting as it is and reads it as off.</summary>
         public bool AutoUpdateDbCls
         {
-            get => _state.AutoUpdateDbCls;
+            get => _state.AutoUpdateDbCls && _licenseService.HasPremiumFeatures;
             set
             {
                 if (_licenseService.HasPremiumFeatures) Set(ref _state.AutoUpdateDbCls, value, AutoUpdateDbClsChanged);
@@ -49,7 +49,7 @@ namespace PelvaZo.Engine
         /// <summary>Beta updates come with Premium, as AutoUpdateDbCls does.</summary>
         public bool BetaChannelUpdates
         {
-            get => _state.BetaChannelUpdates;
+            get => _state.BetaChannelUpdates && _licenseService.HasPremiumFeatures;
             set
             {
                 if (_licenseService.HasPremiumFeatures) Set(ref _state.BetaChannelUpdates, value, BetaChannelUpdatesChanged);

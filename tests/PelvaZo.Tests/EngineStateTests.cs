@@ -162,14 +162,35 @@ namespace PelvaZo.Tests
 
             (page.MalwareProtection, page.WebProtection, page.RansomwareProtection, page.ExploitProtection) = (true, true, true, true);
             page.BruteForceProtection = true;
-            page.AutomaticallyQuarantineMalware = false;
 
             Assert.False(test.Resolve<IRTPService>().IsProtectionEnabled || test.Resolve<IMWACService>().IsProtectionEnabled
                 || test.Resolve<IARWService>().IsProtectionEnabled || test.Resolve<IAEService>().IsProtectionEnabled);
             Assert.Equal(_RTPStatus.RTP_Misconfigured, test.Resolve<IRTPService>().Status);
             Assert.False(test.Resolve<IMWACService>().BFPSettings.IsBFPEnabled);
-            Assert.True(test.Resolve<IRTPService>().AutoClean);
             Assert.False(page.MalwareProtection || page.WebProtection || page.RansomwareProtection || page.ExploitProtection || page.BruteForceProtection);
+        }
+
+        [Fact]
+        public void PremiumOptionsKeptInTheStateFileReadOffInTheFreeState()
+        {
+            using var test = new TestContainer();
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(test.DatabasePath), "EngineState.json"), """
+                {
+                  "MWACService": { "BFPEnabled": true },
+                  "RTPService": { "AutoClean": true, "WacIntegration": 1, "AutoGameModeSwitching": true },
+                  "UpdateService": { "AutoUpdateDbCls": true, "BetaChannelUpdates": true },
+                  "MBAMService": { "DelayedStart": true },
+                  "PoliciesService": { "ShowRealTimeNotification": true },
+                  "AEService": { "Options": { "AE_Option_Block_Untrusted_Attachments": 1 } }
+                }
+                """);
+
+            var (rtp, update) = (test.Resolve<IRTPService>(), test.Resolve<IUpdateService>());
+            Assert.False(test.Resolve<IMWACService>().BFPSettings.IsBFPEnabled || rtp.AutoClean || rtp.AutoGameModeSwitching
+                || update.AutoUpdateDbCls || update.BetaChannelUpdates || test.Resolve<IMBAMService>().DelayedStart
+                || test.Resolve<IPoliciesService>().ShowRealTimeNotification);
+            Assert.Equal(_WACIntegrationSetting.WACI_DISABLED, rtp.WacIntegration);
+            Assert.Equal(0, test.Resolve<IAEService>().GetOption(_AeOptionName.AE_Option_Block_Untrusted_Attachments));
         }
 
         [Fact]
