@@ -69,8 +69,8 @@ namespace PelvaZo.ViewModels
         {
             ScanPhase = UiUtils.ToLocalizedScanPhaseString(_scanService.GetScanPhase());
             ScanDetails details = _scanService.GetScanDetails();
-            ItemsScanned = details?.NumObjectsScanned ?? 0;
-            ThreatsFound = details?.NumThreatsDetected ?? 0;
+            ItemsScanned = details.NumObjectsScanned;
+            ThreatsFound = details.NumThreatsDetected;
         }
     }
 }

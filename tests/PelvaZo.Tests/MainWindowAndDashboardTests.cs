@@ -60,11 +60,7 @@ namespace PelvaZo.Tests
                 r.RegisterForNavigation<ClassicDashboardPage>("ClassicDashboardView");
             });
             // The main window's regions; its pages (WPF) are stood in for by the two above.
-            var regions = test.Resolve<IRegionManager>().Regions;
-            foreach (var name in new[] { "MainWindowContentRegion", "NavigationBarRegion", "MainWindowPrimaryModalRegion", "MainWindowSecondaryModalRegion", "MainWindowTertiaryModalRegion" })
-            {
-                regions.Add(new Region(name));
-            }
+            var regions = AddRegions(test, "MainWindowContentRegion", "NavigationBarRegion", "MainWindowPrimaryModalRegion", "MainWindowSecondaryModalRegion", "MainWindowTertiaryModalRegion");
             var content = regions["MainWindowContentRegion"];
             test.Resolve<MainWindowViewModel>();
             var navigationBar = test.Resolve<MainNavigationBarViewModel>();
