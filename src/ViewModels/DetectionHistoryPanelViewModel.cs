@@ -163,15 +163,15 @@ namespace PelvaZo.ViewModels
             }
 
             // Index 2 and any negative index fall to the Settings lock. The allow list tab checks
-            // AllowList and ScanHistory here, unlike its entry in _tamperProtectionTabChecks.
+            // AllowList and Exclusions here, as its entry in _tamperProtectionTabChecks does.
             var tabTamperLocks = tabIndex switch
             {
                 (int)DetectionHistoryTab.QuarantinedItems => new uint[] { (uint)TamperProtectionAreaMask.Quarantine },
-                (int)DetectionHistoryTab.AllowList => new uint[] { (uint)TamperProtectionAreaMask.AllowList, (uint)TamperProtectionAreaMask.ScanHistory },
+                (int)DetectionHistoryTab.AllowList => new uint[] { (uint)TamperProtectionAreaMask.AllowList, (uint)TamperProtectionAreaMask.Exclusions },
                 _ => new uint[] { (uint)TamperProtectionAreaMask.Settings },
             };
             // All stops at the first locked mask. At most one lock check runs past an unlocked
-            // area, and later masks are not checked. For the allow list tab, ScanHistory is
+            // area, and later masks are not checked. For the allow list tab, Exclusions is
             // checked only when AllowList is not locked.
             if (tabTamperLocks.All((mask) => !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, mask)))
             {

@@ -229,16 +229,16 @@ namespace PelvaZo.ViewModels
         private void RestoreByIdArray(string[] ids)
         {
             _itemsRestored = 0;
-            // The total comes from the selection counter, not from ids.Length. For example, with 3
-            // of 5 rows ticked the text starts as 0 of 3.
-            _totalItemsToRestore = _quarantineItemsSelected;
+            // The total is the number of ids. For example, with 3 of 5 rows ticked the text starts
+            // as 0 of 3.
+            _totalItemsToRestore = ids.Length;
             RestoreProgressText = GetRestoreProgressString();
             IsRestoring = true;
 
-            // If the start fails, IsRestoring is left true here and only the complete event sets
-            // it back to false.
+            // If the start fails, no complete event follows, so IsRestoring is set back here.
             if (!_cleanService.StartRestoreQuarantineItems(_ClientType.CLIENTTYPE_GUI, "PelvaZo", ids))
             {
+                IsRestoring = false;
                 var buttonParams = new DialogParameters
                 {
                     {"header", TranslationService.GetValue("Error")},
@@ -289,11 +289,11 @@ namespace PelvaZo.ViewModels
             {
                 CheckAll = null;
             }
-            else if (_quarantineItemsSelected == 0 && _checkAll == null)
+            else if (_quarantineItemsSelected == 0 && _checkAll != false)
             {
                 CheckAll = false;
             }
-            else if (_quarantineItemsSelected == _quarantinedItems.Count && _checkAll == null)
+            else if (_quarantineItemsSelected == _quarantinedItems.Count && _checkAll != true)
             {
                 CheckAll = true;
             }

@@ -331,12 +331,17 @@ namespace PelvaZo.ViewModels
 
         /// <summary>
         /// Only the first threat of the report is shown. Each case sets just the fields of its
-        /// type; the rest keep whatever value they already held.
+        /// type; the rest keep whatever value they already held. A report without threats fills
+        /// only its date here.
         /// </summary>
         private void UpdateSummary(ReportDetails report)
         {
-            var currentThreat = report.Threats[0];
+            var currentThreat = report.Threats.FirstOrDefault();
             Date = report.DetectionLocalDateTime;
+            if (currentThreat == null)
+            {
+                return;
+            }
             Threat = currentThreat.ThreatName;
             Action = currentThreat.MainTrace.ActionTaken;
 

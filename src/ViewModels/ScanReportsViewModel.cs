@@ -267,17 +267,18 @@ public class ScanReportsViewModel : BindableBase, IAsyncNavigationAware
 
     private void OnReportRemoved(HistoryReport<ReportSummary> report)
     {
-        // The set check lets events for reports that were never shown, or already removed, pass
-        // without touching the collection.
-        if (_displayedReports.Contains(report.FilePath))
+        _uiContext.Send(x =>
         {
-            _uiContext.Send(x =>
+            // The set check, made on the UI thread like every change of the set, lets events for
+            // reports that were never shown, or already removed, pass without touching the
+            // collection.
+            if (_displayedReports.Contains(report.FilePath))
             {
                 // First is safe here only while the set and the collection hold the same paths,
                 // which every add and remove keeps in step.
                 _scanReports.Remove(_scanReports.First(data => data.ReportPath == report.FilePath));
                 _displayedReports.Remove(report.FilePath);
-            }, null);
-        }
+            }
+        }, null);
     }
 }

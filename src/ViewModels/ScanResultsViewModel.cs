@@ -134,7 +134,7 @@ namespace PelvaZo.ViewModels
                     // The report path is upper-cased before use, so the same value goes to the
                     // history lookup and later to the report modal; any other consumer of
                     // _reportPath sees the upper-case form.
-                    _reportPath = _scanService.GetIntermediateScanResults().ToUpper();
+                    _reportPath = _scanService.GetIntermediateScanResults().ToUpperInvariant();
                     lastReport = await _historyService.GetReportDetailsAsync(_reportPath);
                     UpdateUI(lastReport);
                     HasLastScan = true;

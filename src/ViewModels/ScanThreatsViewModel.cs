@@ -183,6 +183,11 @@ namespace PelvaZo.ViewModels
         private async void OnSaveToTxtCommand()
         {
             var report = await _historyService.GetReportDetailsAsync(_reportPath);
+            // A report no longer in the history has nothing to save.
+            if (report == null)
+            {
+                return;
+            }
             var saveDialogResult = _detectionReportSaver.ShowSaveDialog(report.Type, report.ReportContent.DetectionDateTime);
             if (saveDialogResult.DialogResult == DialogResult.OK)
             {

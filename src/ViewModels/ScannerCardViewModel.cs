@@ -61,10 +61,10 @@ namespace PelvaZo.ViewModels
             // bound properties.
             _eventAggregator.GetEvent<ScanStateOrPhaseChangedEvent>().Subscribe(scan =>
             {
-                // _scanPhase is assigned after the ScanState setter has already raised LastScan,
-                // so the in-progress text can show the previous phase until the next notification.
-                ScanState = scan.ScanState;
+                // _scanPhase is assigned before the ScanState setter raises LastScan, so the
+                // in-progress text shows the phase of this notification.
                 _scanPhase = scan.ScanPhase;
+                ScanState = scan.ScanState;
             }, ThreadOption.UIThread);
 
             // Seeds the state once so the card is correct before the first change event arrives;
@@ -250,12 +250,13 @@ namespace PelvaZo.ViewModels
             // the future gives a negative count and falls into the "today" case.
             var dateDifference = (now.Date - lastScan.Date);
             // A calendar month count, for example now March 2 and last scan January 31 gives 2
-            // months ago, even though only 30 days have passed.
+            // months ago, even though only 30 days have passed. Within one month (the 1st to the
+            // 31st) the count is 0, so the days are shown.
             var monthDifference = (now.Year - lastScan.Year) * 12 + now.Month - lastScan.Month;
             var lastScanAgoText =
                 dateDifference.TotalDays <= 0 ? TranslationService.GetValue("Today") :
                 dateDifference.TotalDays == 1 ? TranslationService.GetValue("Yesterday") :
-                dateDifference.TotalDays < 30 ? string.Format(TranslationService.GetValue("XDaysAgo"),
+                dateDifference.TotalDays < 30 || monthDifference == 0 ? string.Format(TranslationService.GetValue("XDaysAgo"),
                     Math.Floor(dateDifference.TotalDays)) :
                 monthDifference == 1 ? TranslationService.GetValue("MoreThanOneMonthAgo") :
                 string.Format(TranslationService.GetValue("MoreThanXMonthsAgo"), monthDifference);

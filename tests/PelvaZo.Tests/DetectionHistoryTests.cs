@@ -5,6 +5,7 @@ using PelvaZo.Engine;
 using PelvaZo.Events;
 using PelvaZo.Interfaces;
 using PelvaZo.Services;
+using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Interfaces;
 using PelvaZo.UICommon;
 using PelvaZo.ViewModels;
@@ -75,6 +76,45 @@ namespace PelvaZo.Tests
             Assert.False(page.IsRestoring);
             Assert.False(page.QuarantinedItems.Single().IsSelected);
             Assert.Equal("a new file in its place", File.ReadAllText(threat));
+        }
+
+        [Fact]
+        public void ARefusedRestoreEndsAndTheProgressCountsTheRestoredRows()
+        {
+            using var container = new TestContainer(r => r.RegisterInstance<IDialogService>(_dialogs));
+            TestFile(container, "a.txt");
+            TestFile(container, "b.txt");
+            ScanAndQuarantine(container, 2);
+            var clean = container.Resolve<ICleanService>();
+            var page = container.Resolve<QuarantinedItemsViewModel>();
+            void Tick(QuarantinedItemModel row)
+            {
+                row.IsSelected = true;
+                page.CheckboxStateCommand.Execute(true);
+            }
+
+            // The ticked item is deleted elsewhere while the user confirms: the engine refuses the restore.
+            var deleted = page.QuarantinedItems[0];
+            Tick(deleted);
+            _dialogs.Answering = (_, _) =>
+            {
+                clean.DeleteQuarantineItems(_ClientType.CLIENTTYPE_GUI, "PelvaZo", new[] { deleted.Id }, out _, out _);
+                return null;
+            };
+            page.RestoreCommand.Execute("buttonRestore");
+            _dialogs.Answering = null;
+            Assert.Equal("dialogRestoreQuarantinedItemsError", _dialogs.Ids.Last());
+            Assert.False(page.IsRestoring);
+
+            // All rows deleted, then a new one quarantined and restored: the progress counts that one.
+            page.CheckAll = true;
+            page.DeleteCommand.Execute("buttonDelete");
+            TestFile(container, "c.txt");
+            ScanAndQuarantine(container, 1);
+            Tick(page.QuarantinedItems.Single());
+            page.RestoreCommand.Execute("buttonRestore");
+            WaitFor(() => !page.IsRestoring);
+            Assert.Equal("1 of 1 items restored", page.RestoreProgressText);
         }
 
         // The save dialog's answer (FileDialogResult) holds a Windows Forms type, which does not load
@@ -148,6 +188,17 @@ namespace PelvaZo.Tests
             await report.OnNavigatedToAsync(new NavigationContext(null, "RTPReportView", opened[0].NavigationParameters));
             Assert.Equal(("Report: Malware blocked", "Trojan.Test", blocked, 7), (report.Title, report.Threat, report.Location, report.ID));
             Assert.Equal(("rtp-1.json", "Malware details"), (report.LogFile, report.DetailsHeader));
+
+            // A report the engine filed without threats opens with its date and details.
+            string empty = Path.Combine(Path.GetDirectoryName(container.DatabasePath), "Reports", "rtp-2.json");
+            var detected = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+            typeof(HistoryService).GetMethod("Add", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(container.Resolve<HistoryService>(), new object[]
+            {
+                new HistoryReport<ReportDetails> { FilePath = empty, Type = _CCHistoryLogType.Malware, ReportContent = new ReportDetails { Id = "rtp-2", DetectionDateTime = detected } }
+            });
+            report = container.Resolve<RTPReportViewModel>();
+            await report.OnNavigatedToAsync(new NavigationContext(null, "RTPReportView", new NavigationParameters { { "filePath", empty }, { "rootTelemetry", "DetectionHistory" } }));
+            Assert.Equal((detected.ToLocalTime(), (string)null, "rtp-2.json", "Malware details"), (report.Date, report.Threat, report.LogFile, report.DetailsHeader));
         }
 
         [Fact]
@@ -163,12 +214,17 @@ namespace PelvaZo.Tests
             }
             string Shown() => (string)region.ActiveViews.Single();
             var policies = container.Resolve<IPoliciesService>();
-            (policies.RestrictAccess, policies.Password, policies.ProtectedAreas) = (true, "secret", (uint)TamperProtectionAreaMask.Quarantine);
+            (policies.RestrictAccess, policies.Password, policies.ProtectedAreas) = (true, "secret", (uint)(TamperProtectionAreaMask.Quarantine | TamperProtectionAreaMask.ScanHistory));
             var panel = container.Resolve<DetectionHistoryPanelViewModel>();
             try
             {
                 panel.OnNavigatedTo(new NavigationContext(null, "DetectionHistoryView", new NavigationParameters { { "tab", DetectionHistoryTab.History } }));
                 Assert.Equal("DetectionHistoryPageView", Shown());
+
+                // The allow list tab asks for its own lock only: a locked scan history leaves it open.
+                panel.SelectedTabIndex = (int)DetectionHistoryTab.AllowList;
+                panel.CheckTamperProtectionCommand.Execute((int)DetectionHistoryTab.AllowList);
+                Assert.Equal(("AllowListView", 0), (Shown(), _dialogs.Shown.Count));
 
                 // A wrong password keeps the quarantine tab locked: the panel moves to the allow list.
                 _dialogs.Answer = ButtonResult.Cancel;

@@ -40,6 +40,19 @@ namespace PelvaZo.Tests
             var changed = new List<string>();
             rtpCard.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
             Assert.Equal("Start your first scan", card.LastScan);
+            // Each change of a running scan's phase shows the phase it brings.
+            var texts = new List<string>();
+            card.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(ScannerCardViewModel.LastScan))
+                {
+                    texts.Add(card.LastScan);
+                }
+            };
+            var stateOrPhase = container.Resolve<IEventAggregator>().GetEvent<ScanStateOrPhaseChangedEvent>();
+            stateOrPhase.Publish((ScanState.InProgress, _ScanPhase.StartupItems));
+            stateOrPhase.Publish((ScanState.InProgress, _ScanPhase.FileSystem));
+            Assert.Equal(new[] { "Scanning startup items...", "Scanning files..." }, texts);
             Assert.False(advisor.HasFirstScan);
             Assert.False(rtpCard.IsLicensed);
             Assert.True(rtpCard.ShowPremiumBadge);
