@@ -451,13 +451,13 @@ public class AddVPNConnectionRuleViewModel : BindableBase, INavigationAware, IRe
             };
 
             // BackgroundWorker raises this on the thread that started it, so Processes can be
-            // filled from here. A result of any other type leaves the list empty.
+            // filled from here. An error or a result of any other type leaves the list empty.
             _backgroundWorker.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs e) =>
             {
                 IsLoading = false;
                 _backgroundWorker!.Dispose();
                 _backgroundWorker = null;
-                if (e.Result is List<ProcessDetailsWithIcon> proccesses)
+                if (e.Error == null && e.Result is List<ProcessDetailsWithIcon> proccesses)
                 {
                     foreach (ProcessDetailsWithIcon process in proccesses)
                     {

@@ -91,10 +91,10 @@ namespace PelvaZo.ViewModels
       try
       {
         using (HttpClient client = new())
-        using (var fileContents = client.GetStreamAsync(_environmentService.SupportToolUrl))
+        using (var fileContents = await client.GetStreamAsync(_environmentService.SupportToolUrl))
         using (FileStream output = new(destinationPath, FileMode.OpenOrCreate))
         {
-          await fileContents.Result.CopyToAsync(output);
+          await fileContents.CopyToAsync(output);
         }
 
         IsDownloading = false;
@@ -103,6 +103,11 @@ namespace PelvaZo.ViewModels
       catch (Exception e)
       {
         _logger.Error(e, "Error downloading Support Tool. Showing error dialog.");
+        // A download cut off partway (still downloading) is not kept, so it is never launched as the tool.
+        if (IsDownloading && File.Exists(destinationPath))
+        {
+          File.Delete(destinationPath);
+        }
 
         IsDownloading = false;
         ShowDownloadErrorDialog();

@@ -48,7 +48,13 @@ namespace PelvaZo.ViewModels
 
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
-            ConnectionMode = _vpnService.ConnectionMode;
+            // The selection shown depends on the mode, so a mode changed since the last visit sets it again.
+            if (ConnectionMode != _vpnService.ConnectionMode)
+            {
+                ConnectionMode = _vpnService.ConnectionMode;
+                ResetLocationsStates();
+                SetCurrentLocation();
+            }
         }
 
         public void OnNavigatedFrom(NavigationContext navigationContext) {}

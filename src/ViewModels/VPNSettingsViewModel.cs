@@ -140,15 +140,15 @@ public class VPNSettingsViewModel : BindableBase, INavigationAware
                     {"automationID", $"dialogVpnAutoConnectConfirmation"}
                 };
 
-                // On Cancel nothing is written and no change notification is raised here, so a
-                // bound checkbox can keep showing the unconfirmed state until the service raises
-                // AutoConnectChanged.
+                // On Cancel nothing is written, and the notification raised after the answer
+                // snaps a bound checkbox back to the service value.
                 _dialogService.ShowDialog("SimpleDialog", dialogParameters, r =>
                 {
                     if (r.Result == ButtonResult.OK)
                     {
                         _vpnService.AutoConnect = value;
                     }
+                    RaisePropertyChanged(nameof(IsAutoConnectOnLaunch));
                 });
             }
             else
@@ -198,10 +198,10 @@ public class VPNSettingsViewModel : BindableBase, INavigationAware
                     if (r.Result == ButtonResult.OK)
                     {
                         _vpnService.KillSwitchEnabled = value;
-                        // This notification also fires if the service raises
-                        // KillSwitchEnabledChanged, so the view may be notified twice.
-                        RaisePropertyChanged(nameof(IsKillSwitch));
                     }
+                    // Raised on Cancel too. This notification also fires if the service raises
+                    // KillSwitchEnabledChanged, so the view may be notified twice.
+                    RaisePropertyChanged(nameof(IsKillSwitch));
                 });
             }
             else
@@ -263,8 +263,8 @@ public class VPNSettingsViewModel : BindableBase, INavigationAware
     {
         get
         {
-            // No change notification is raised here when the value is set. The displayed index
-            // updates only after the service raises VPNDriverTypeChanged.
+            // The displayed index updates when the service raises VPNDriverTypeChanged and after
+            // the answer to the NT driver confirmation, so a refusal snaps the list back.
             return _driverTypeIndexes[_vpnService.VPNDriverType];
         }
         set
@@ -296,6 +296,7 @@ public class VPNSettingsViewModel : BindableBase, INavigationAware
                     {
                         _vpnService.VPNDriverType = selectedDriverType;
                     }
+                    RaisePropertyChanged(nameof(TunnelDriverIndex));
                 });
             }
             else

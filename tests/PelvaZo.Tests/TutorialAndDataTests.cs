@@ -111,18 +111,26 @@ namespace PelvaZo.Tests
             Assert.Equal(1, primaryClosed);
             Assert.True(test.Resolve<LearnViewModel>().IsNavigationTarget(null));
 
-            // The support tool download is refused: the error dialog is shown and the page closes.
+            // The support tool download is refused, then cut off: each time the error dialog is
+            // shown, the page closes and no file is left to be launched as the tool next time.
             using var server = new Server(HttpStatusCode.NotFound);
+            using var cutOff = new Server(HttpStatusCode.OK, cutOff: true);
             string home = Environment.GetEnvironmentVariable("HOME");
             Environment.SetEnvironmentVariable("HOME", Path.GetDirectoryName(test.DatabasePath));
-            Environment.SetEnvironmentVariable(EnvironmentService.SupportToolUrlVariable, server.Url + "supporttool");
             try
             {
-                Directory.CreateDirectory(test.Resolve<IOSFacilities>().GetDownloadsFolderLocation());
+                string tool = Path.Combine(test.Resolve<IOSFacilities>().GetDownloadsFolderLocation(), "MB-SupportTool.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(tool));
                 Assert.True(closed.Wait(TimeSpan.FromSeconds(5)));
-                test.Resolve<SELTANIAConfirmationViewModel>().YesCommand.Execute("btnYes");
-                Assert.True(closed.Wait(TimeSpan.FromSeconds(15)));
-                Assert.Equal("dialogDownloadSupportToolError", ((DialogParameters)dialogs.Single())["automationID"]);
+                foreach (string url in new[] { server.Url, cutOff.Url })
+                {
+                    Environment.SetEnvironmentVariable(EnvironmentService.SupportToolUrlVariable, url + "supporttool");
+                    test.Resolve<SELTANIAConfirmationViewModel>().YesCommand.Execute("btnYes");
+                    Assert.True(closed.Wait(TimeSpan.FromSeconds(15)));
+                    Assert.False(File.Exists(tool), url);
+                }
+
+                Assert.Equal(new[] { "dialogDownloadSupportToolError", "dialogDownloadSupportToolError" }, dialogs.Select(d => ((DialogParameters)d)["automationID"]));
             }
             finally
             {
@@ -215,13 +223,14 @@ namespace PelvaZo.Tests
         }
 
         /// <summary>
-        /// The servers behind the engine on a free local port, answering every request with one status.
+        /// The servers behind the engine on a free local port, answering every request with one status
+        /// (or with a body cut off partway).
         /// </summary>
         private sealed class Server : IDisposable
         {
             private readonly HttpListener _listener = new();
 
-            public Server(HttpStatusCode status)
+            public Server(HttpStatusCode status, bool cutOff = false)
             {
                 var probe = new TcpListener(IPAddress.Loopback, 0);
                 probe.Start();
@@ -237,7 +246,18 @@ namespace PelvaZo.Tests
                         var context = await _listener.GetContextAsync();
                         Requests.Add((context.Request.Url.AbsolutePath, new StreamReader(context.Request.InputStream).ReadToEnd()));
                         context.Response.StatusCode = (int)status;
-                        context.Response.Close();
+                        if (cutOff)
+                        {
+                            // The answer promises two bytes and the connection drops after one.
+                            context.Response.ContentLength64 = 2;
+                            context.Response.OutputStream.Write(new byte[1]);
+                            context.Response.Abort();
+                        }
+                        else
+                        {
+                            context.Response.Close();
+                        }
+
                         Received.Release();
                     }
                 });

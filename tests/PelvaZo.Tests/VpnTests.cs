@@ -216,6 +216,13 @@ namespace PelvaZo.Tests
             Assert.True(vpn.AllowLocalTraffic);
             Assert.Equal((_VPNConnectionMode.VPNConnectionModeDefault, _VPNDriverType.VPNDRIVERTYPE_WIREGUARD_NT), (vpn.ConnectionMode, vpn.VPNDriverType));
             Assert.Empty(vpn.ConnectionRules);
+
+            // Refusing the kill switch keeps it off, and the toggle is told to show it off again.
+            dialogs.Answer = ButtonResult.Cancel;
+            changed.Clear();
+            settings.IsKillSwitch = true;
+            Assert.False(vpn.KillSwitchEnabled);
+            Assert.Contains(nameof(VPNSettingsViewModel.IsKillSwitch), changed);
         }
 
         private static PelvaZo.Core.Models.VPN.CityModel City(VPNServerSelectionViewModel selection, string id) => selection.Locations.SelectMany(c => c.Cities).Single(c => c.Id == id);
