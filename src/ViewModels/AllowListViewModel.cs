@@ -600,31 +600,39 @@ namespace PelvaZo.ViewModels
 
         private void ClearExclusionsByControllerType(ProtectionControllerType type)
         {
-            // Snapshot of the rows, because rows are removed from _allowList while iterating.
-            foreach (var listItem in _allowList.ToList())
-            {
-                // ToList snapshots the children so removing inside the loop does not invalidate
-                // the enumeration.
-                foreach (var child in listItem.Children.ToList())
+            // Like the insert, the whole walk runs on the UI context, so the rows and their
+            // children only change there even when the Cleared event arrives off the UI thread.
+            _uiContext.Send(x => {
+                // Snapshot of the rows, because rows are removed from _allowList while iterating.
+                foreach (var listItem in _allowList.ToList())
                 {
-                    if (child.ControllerType == type)
+                    // ToList snapshots the children so removing inside the loop does not invalidate
+                    // the enumeration.
+                    foreach (var child in listItem.Children.ToList())
                     {
-                        // Removes the first child of this controller type rather than child
-                        // itself; as the loop visits every matching child, all of them end up
-                        // removed regardless of order.
-                        var exclusion = listItem.Children.FirstOrDefault(x => x.ControllerType == type);
-                        listItem.Children.Remove(exclusion);
+                        if (child.ControllerType == type)
+                        {
+                            // Removes the first child of this controller type rather than child
+                            // itself; as the loop visits every matching child, all of them end up
+                            // removed regardless of order.
+                            var exclusion = listItem.Children.FirstOrDefault(x => x.ControllerType == type);
+                            listItem.Children.Remove(exclusion);
+                        }
+                    }
+                    // Checked for every row, after its children are filtered; a row empties only when
+                    // all its exclusions came from the cleared controller.
+                    if (listItem.Children.Count == 0)
+                    {
+                        _allowList.Remove(listItem);
+                    }
+                    // A removed head hands its row to the first exclusion left at its location.
+                    else if (!listItem.Children.Contains(listItem))
+                    {
+                        listItem.Children[0].Children = listItem.Children;
+                        _allowList[_allowList.IndexOf(listItem)] = listItem.Children[0];
                     }
                 }
-                // Checked for every row, after its children are filtered; a row empties only when
-                // all its exclusions came from the cleared controller.
-                if (listItem.Children.Count == 0)
-                {
-                    _uiContext.Send(x => {
-                        _allowList.Remove(listItem);
-                    }, null);
-                }
-            }
+            }, null);
         }
         /// <summary>
         /// Searches every row's children rather than rows directly, which finds a grouped exclusion
@@ -633,27 +641,33 @@ namespace PelvaZo.ViewModels
         /// </summary>
         private void RemoveItemByID(string id)
         {
-            foreach (var listItem in _allowList.ToList())
-            {
-                foreach (var child in listItem.Children.ToList())
+            // Runs on the UI context for the same reason as ClearExclusionsByControllerType.
+            _uiContext.Send(x => {
+                foreach (var listItem in _allowList.ToList())
                 {
-                    if (child.ID == id)
+                    foreach (var child in listItem.Children.ToList())
                     {
-                        // Looks the child up again by ID; if IDs repeat within a group, each
-                        // matching pass removes one, so duplicates are all removed.
-                        var exclusion = listItem.Children.FirstOrDefault(x => x.ID == child.ID);
-                        listItem.Children.Remove(exclusion);
+                        if (child.ID == id)
+                        {
+                            // Looks the child up again by ID; if IDs repeat within a group, each
+                            // matching pass removes one, so duplicates are all removed.
+                            var exclusion = listItem.Children.FirstOrDefault(x => x.ID == child.ID);
+                            listItem.Children.Remove(exclusion);
+                        }
+                    }
+                    if (listItem.Children.Count == 0)
+                    {
+                        _allowList.Remove(listItem);
+                    }
+                    // When the head is removed but siblings remain, the first sibling takes over
+                    // the row, so it shows and edits an exclusion that still exists.
+                    else if (!listItem.Children.Contains(listItem))
+                    {
+                        listItem.Children[0].Children = listItem.Children;
+                        _allowList[_allowList.IndexOf(listItem)] = listItem.Children[0];
                     }
                 }
-                // When the head is removed but siblings remain, the row stays and keeps showing
-                // the removed head's ID, Type and controller.
-                if (listItem.Children.Count == 0)
-                {
-                    _uiContext.Send(x => {
-                        _allowList.Remove(listItem);
-                    }, null);
-                }
-            }
+            }, null);
         }
         #endregion
     }

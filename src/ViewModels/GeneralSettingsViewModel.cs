@@ -178,7 +178,7 @@ namespace PelvaZo.ViewModels
         /// <summary>
         /// Restore Default Settings Command
         /// </summary>
-        public DelegateCommand<string> RestoreDefaultSettingsCommand { get { return _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand<string>(ExecuteRestoreDefaultSettingsCommand, _ => !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 4u))); } }
+        public DelegateCommand<string> RestoreDefaultSettingsCommand { get { return _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand<string>(ExecuteRestoreDefaultSettingsCommand)); } }
 
         #endregion Commands
 
@@ -438,8 +438,9 @@ namespace PelvaZo.ViewModels
                 if (value)
                 {
                     // Enabling waits for confirmation, and the service is written only when the
-                    // user presses OK. The checkbox is refreshed by the BetaChannelUpdatesChanged
-                    // handler, not here. Disabling applies at once, without asking.
+                    // user presses OK. The checkbox is refreshed once the dialog closes, so a
+                    // cancelled or refused change unchecks it. Disabling applies at once, without
+                    // asking.
                     var parameters = new DialogParameters
                     {
                         { "title", TranslationService.GetValue("EnableBetaUpdatesTitle") },
@@ -459,6 +460,7 @@ namespace PelvaZo.ViewModels
                         {
                             _updateService.BetaChannelUpdates = true;
                         }
+                        RaisePropertyChanged(nameof(BetaUpdates));
                     });
                 }
                 else
@@ -588,6 +590,7 @@ namespace PelvaZo.ViewModels
             // These are the properties whose getters include IsUserLicensed, so each must be
             // re-evaluated when the license state changes.
             RaisePropertyChanged(nameof(IsUserLicensed));
+            RaisePropertyChanged(nameof(UpdateThreatIntelligence));
             RaisePropertyChanged(nameof(DelayedStart));
             RaisePropertyChanged(nameof(SelfProtection));
             RaisePropertyChanged(nameof(SelfProtectionEarlyStart));
@@ -654,6 +657,12 @@ namespace PelvaZo.ViewModels
         /// <param name="automationId">The ID to be used for automation</param>
         private void ExecuteRestoreDefaultSettingsCommand(string automationId)
         {
+            // The tamper lock is checked here rather than in CanExecute, so the password dialog
+            // shows only when the user asks for the restore.
+            if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 4u))
+            {
+                return;
+            }
             var parameters = new DialogParameters
                 {
                     { "header", TranslationService.GetValue("ResetSettingsConfirmationTitle") },

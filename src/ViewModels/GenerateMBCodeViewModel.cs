@@ -307,7 +307,9 @@ namespace PelvaZo.ViewModels
 				isCancelled = true;
 			}
 
-			if (!isCancelled)
+			// A cancel that lands while the UI update is pending ends the loop without an exception,
+			// so the token is checked again here.
+			if (!isCancelled && !cancellationToken.IsCancellationRequested)
 			{
 				// On a natural end this fills the bar, zeroes the time, disables copying and marks
 				// the code expired.

@@ -85,7 +85,7 @@ namespace PelvaZo.ViewModels
       set => SetProperty(ref _familyType, value);
     }
 
-    public bool AddEnabled => ApplicationFile.Length > 0 && ApplicationName.Length > 0;
+    public bool AddEnabled => !string.IsNullOrEmpty(ApplicationFile) && !string.IsNullOrEmpty(ApplicationName);
 
     public _AeAppFamilyId[] Families => _familyTypes;
 
@@ -127,20 +127,22 @@ namespace PelvaZo.ViewModels
 
     private void OnConfirmCommand(string automationId)
     {
-      _applicationModel.ApplicationName = ApplicationName;
-      _applicationModel.FileName = ApplicationFile;
-      _applicationModel.ProgramType = Family;
-      _applicationModel.Protected = true;
+      // The entered values are checked on a copy, so the shared list entry changes only once they are accepted.
+      var edited = new ProtectedApplicationDataModel { Id = _applicationModel.Id, ApplicationName = ApplicationName, FileName = ApplicationFile };
       _eventAggregator.GetEvent<CloseSecondaryModalEvent>().Publish();
 
-      var appIsHidden = IsAppHidden(_applicationModel);
+      var appIsHidden = IsAppHidden(edited);
 
-      if (appIsHidden || IsAppAlreadyInList(_applicationModel))
+      if (appIsHidden || IsAppAlreadyInList(edited))
       {
         ShowAlreadyProtectedDialog(appIsHidden);
       }
       else
       {
+        _applicationModel.ApplicationName = ApplicationName;
+        _applicationModel.FileName = ApplicationFile;
+        _applicationModel.ProgramType = Family;
+        _applicationModel.Protected = true;
         if (_editMode)
         {
           var protectedApp = _aeService.GetProtectedApp(_applicationModel.Id);

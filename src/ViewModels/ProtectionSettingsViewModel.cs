@@ -84,10 +84,11 @@ namespace PelvaZo.ViewModels
             _rtpService.ProtectionStatusChanged += rtp => RaisePropertyChanged(nameof(MalwareProtection));
             _arwService.ProtectionStateChanged += arw => RaisePropertyChanged(nameof(RansomwareProtection));
             _arwService.ProtectionStatusChanged += arw => RaisePropertyChanged(nameof(RansomwareProtection));
-            // Exploit protection events go through OnProtectionStateChange, so the attachment
-            // option is re-synced as well as refreshed.
+            // Exploit protection state changes go through OnProtectionStateChange, so the attachment
+            // option is re-synced as well as refreshed; a status change only refreshes, and leaves
+            // the user's option alone.
             _aeService.ProtectionStateChanged += ae => OnProtectionStateChange();
-            _aeService.ProtectionStatusChanged += ae => OnProtectionStateChange();
+            _aeService.ProtectionStatusChanged += ae => RaisePropertyChanged(nameof(ExploitProtection));
             _aeService.OptionChanged += OnOptionChanged;
 
             // Mass unquarantine always follows the auto-clean value, and both bound properties are
@@ -261,14 +262,10 @@ namespace PelvaZo.ViewModels
         
         private DelegateCommand<string> _restoreDefaultSettingsCommand;
         /// <summary>
-        /// CanExecute runs the tamper lock check, which can show the password dialog whenever the
-        /// command's state is queried.
+        /// The tamper lock check runs when the command is executed, so the password dialog shows
+        /// only when the user asks for the restore, not whenever the command's state is queried.
         /// </summary>
-        public DelegateCommand<string> RestoreDefaultSettingsCommand => _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand<string>(ExecuteRestoreDefaultSettingsCommand, obj =>
-        {
-            //Disabled when tamper protection is enabled
-            return !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, TpCategoryBitmaskSettings);
-        }));
+        public DelegateCommand<string> RestoreDefaultSettingsCommand => _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand<string>(ExecuteRestoreDefaultSettingsCommand));
 
         private void ExecutePremiumUpsellCommand(string automationID)
         {
@@ -282,6 +279,11 @@ namespace PelvaZo.ViewModels
 
         private void ExecuteRestoreDefaultSettingsCommand(string automationId)
         {
+            //Refused while tamper protection stays locked
+            if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, TpCategoryBitmaskSettings))
+            {
+                return;
+            }
             var automationIdForDialog = "dialogRestoreDefaultSettingsConfirmation";
             var dialogParameters = new DialogParameters
             {
@@ -424,6 +426,7 @@ namespace PelvaZo.ViewModels
             set
             {
                 bool doIt = true;
+                bool turnOffBruteForceProtection = false;
 
                 // Brute-force blocking counts as on only when the user is licensed, so an
                 // unlicensed user never sees this confirmation.
@@ -443,13 +446,14 @@ namespace PelvaZo.ViewModels
                         {"automationID", "dialogTurnOffWebProtection"}
                     };
 
-                    // Confirming turns brute-force blocking off through its setter before web
-                    // protection is stopped below. Cancelling leaves both unchanged.
+                    // Confirming turns brute-force blocking off through its setter once the tamper
+                    // check below has passed, before web protection is stopped. Cancelling leaves
+                    // both unchanged.
                     _dialogService.ShowDialog("SimpleDialog", dialogParameters, r =>
                     {
                         if (r.Result == ButtonResult.OK)
                         {
-                            BruteForceProtection = false;
+                            turnOffBruteForceProtection = true;
                         }
                         else
                         {
@@ -462,6 +466,10 @@ namespace PelvaZo.ViewModels
                 // only after the user has agreed.
                 if (doIt == true && TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, TpCategoryBitmaskSettings) == false)
                 {
+                    if (turnOffBruteForceProtection)
+                    {
+                        BruteForceProtection = false;
+                    }
                     var protectionSettingsViewSelectedTab = WebProtectionStatus();
                     // The service is stopped only from Running and started only from
                     // Misconfigured. Any other status makes the request do nothing, and the getter
@@ -750,7 +758,7 @@ namespace PelvaZo.ViewModels
         #endregion
 
         /// <summary>
-        /// Runs on every exploit protection state or status change. It copies the attachment option
+        /// Runs on every exploit protection state change. It copies the attachment option
         /// from ExploitProtection, which is also false when the user is unlicensed. So stopping
         /// protection, or losing the licence, clears the option, and starting it sets the option
         /// on.

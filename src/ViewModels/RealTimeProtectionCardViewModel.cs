@@ -150,6 +150,7 @@ namespace PelvaZo.ViewModels
         private void RaiseLicensePropertiesChanged()
         {
             RaisePropertyChanged(nameof(IsLicensed));
+            RaisePropertyChanged(nameof(Status));
             RaisePropertyChanged(nameof(ShowPremiumBadge));
             RaisePropertyChanged(nameof(ShowPremiumPlusBadge));
             RaisePropertyChanged(nameof(ShowLockBadge));

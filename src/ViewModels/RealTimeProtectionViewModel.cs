@@ -17,7 +17,8 @@ namespace PelvaZo.ViewModels
 {
     /// <summary>
     /// KeepAlive is false, so the region discards this page when it is left and a fresh instance is
-    /// built on the next visit, subscribing to the services again.
+    /// built on the next visit. It listens to the services from OnNavigatedTo to OnNavigatedFrom,
+    /// so a discarded page is not held by them.
     /// </summary>
     public class RealTimeProtectionViewModel : BindableBase, INavigationAware, IRegionMemberLifetime
     {
@@ -64,18 +65,6 @@ namespace PelvaZo.ViewModels
             _osFacilities = osFacilities;
             _cartUrlService = cartUrlService;
             _amplitudeService = amplitudeService;
-
-            _mwacService.ProtectionStateChanged += status => RaisePropertyChanged(nameof(Status));
-            _mwacService.ProtectionStatusChanged += status => RaisePropertyChanged(nameof(Status));
-            _rtpService.ProtectionStateChanged += status => RaisePropertyChanged(nameof(Status));
-            _rtpService.ProtectionStatusChanged += status => RaisePropertyChanged(nameof(Status));
-            _arwService.ProtectionStateChanged += status => RaisePropertyChanged(nameof(Status));
-            _arwService.ProtectionStatusChanged += status => RaisePropertyChanged(nameof(Status));
-            _aeService.ProtectionStateChanged += status => RaisePropertyChanged(nameof(Status));
-            _aeService.ProtectionStatusChanged += status => RaisePropertyChanged(nameof(Status));
-            // Status depends on the license as well as on protection state, so a premium change
-            // must refresh it along with IsFree.
-            _licenseService.LicenseStatePremiumChanged += _ => { RaisePropertyChanged(nameof(Status)); RaisePropertyChanged(nameof(IsFree)); };
         }
 
         public RtpStatus Status => UiUtils.GetRtpUiStatus(_licenseService, _rtpService, _arwService, _mwacService, _aeService);
@@ -99,6 +88,16 @@ namespace PelvaZo.ViewModels
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
             _amplitudeService.AddEvent("Show RealTimeProtection");
+
+            _mwacService.ProtectionStateChanged += OnProtectionChanged;
+            _mwacService.ProtectionStatusChanged += OnProtectionChanged;
+            _rtpService.ProtectionStateChanged += OnProtectionChanged;
+            _rtpService.ProtectionStatusChanged += OnProtectionChanged;
+            _arwService.ProtectionStateChanged += OnProtectionChanged;
+            _arwService.ProtectionStatusChanged += OnProtectionChanged;
+            _aeService.ProtectionStateChanged += OnProtectionChanged;
+            _aeService.ProtectionStatusChanged += OnProtectionChanged;
+            _licenseService.LicenseStatePremiumChanged += OnLicenseStatePremiumChanged;
         }
 
         public bool IsNavigationTarget(NavigationContext navigationContext)
@@ -110,6 +109,28 @@ namespace PelvaZo.ViewModels
         public void OnNavigatedFrom(NavigationContext navigationContext)
         {
             _amplitudeService.AddEvent("Close RealTimeProtection");
+
+            _mwacService.ProtectionStateChanged -= OnProtectionChanged;
+            _mwacService.ProtectionStatusChanged -= OnProtectionChanged;
+            _rtpService.ProtectionStateChanged -= OnProtectionChanged;
+            _rtpService.ProtectionStatusChanged -= OnProtectionChanged;
+            _arwService.ProtectionStateChanged -= OnProtectionChanged;
+            _arwService.ProtectionStatusChanged -= OnProtectionChanged;
+            _aeService.ProtectionStateChanged -= OnProtectionChanged;
+            _aeService.ProtectionStatusChanged -= OnProtectionChanged;
+            _licenseService.LicenseStatePremiumChanged -= OnLicenseStatePremiumChanged;
+        }
+
+        private void OnProtectionChanged<T>(T status) => RaisePropertyChanged(nameof(Status));
+
+        /// <summary>
+        /// Status depends on the license as well as on protection state, so a premium change must
+        /// refresh it along with IsFree.
+        /// </summary>
+        private void OnLicenseStatePremiumChanged(_LicenseStateEnum license)
+        {
+            RaisePropertyChanged(nameof(Status));
+            RaisePropertyChanged(nameof(IsFree));
         }
 
         private void OnCloseClicked(string automationId)

@@ -115,11 +115,11 @@ public class ScanAndDetectionsSettingsViewModel : BindableBase, INavigationAware
         _configureAllowListCommand ??= new DelegateCommand(ExecuteConfigureAllowListCommand);
 
     /// <summary>
-    /// CanExecute is evaluated through TamperProtectionLock, which receives the dialog service as
-    /// well as the area.
+    /// The tamper lock is checked when the command is executed, not in CanExecute, so the password
+    /// dialog shows only when the user asks for the restore.
     /// </summary>
     public DelegateCommand<string> RestoreDefaultSettingsCommand =>
-        _restoreDefaultSettingsCommand ??= new DelegateCommand<string>(ExecuteRestoreDefaultSettingsCommand, _ => !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesScans));
+        _restoreDefaultSettingsCommand ??= new DelegateCommand<string>(ExecuteRestoreDefaultSettingsCommand);
 
     public string AllowListStatus
     {
@@ -199,6 +199,12 @@ public class ScanAndDetectionsSettingsViewModel : BindableBase, INavigationAware
     /// </summary>
     private void ExecuteRestoreDefaultSettingsCommand(string automationId)
     {
+        // A locked scan settings area stops the restore from being offered.
+        if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesScans))
+        {
+            return;
+        }
+
         const string dialogName = "dialogRestoreDefaultSettingsConfirmation";
 
         var dialogParameters = new DialogParameters

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Draberia.Protection.Interop;
 using PelvaZo.Core.Enums;
@@ -57,19 +58,46 @@ namespace PelvaZo.Tests
         }
 
         [Fact]
+        public void AClosedRealTimeProtectionPageIsLetGo()
+        {
+            using var container = new TestContainer();
+            var closed = OpenAndClose(container);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.False(closed.IsAlive); // the services the page listened to no longer hold it
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference OpenAndClose(TestContainer container)
+        {
+            var page = container.Resolve<RealTimeProtectionViewModel>();
+            page.OnNavigatedTo(Navigation());
+            page.OnNavigatedFrom(null);
+            return new WeakReference(page);
+        }
+
+        [Fact]
         public void ProtectingAnApplicationNeedsBothFieldsAndRefusesOneAlreadyProtected()
         {
             var dialogs = new AnsweringDialogs { Answer = ButtonResult.OK };
             using var container = new TestContainer(r => r.RegisterInstance<IDialogService>(dialogs));
-            var page = container.Resolve<ProtectApplicationViewModel>();
             var existing = new ProtectedApplicationDataModel { Id = "1", ApplicationName = "Editor", FileName = "editor.exe" };
-            page.OnNavigatedTo(Navigation(new NavigationParameters
+            var viewer = new ProtectedApplicationDataModel { Id = "3", ApplicationName = "Viewer", FileName = "viewer.exe", Protected = true };
+            ProtectApplicationViewModel Open(ProtectedApplicationDataModel application, bool editMode = false)
             {
-                { "protectedApplication", new ProtectedApplicationDataModel { Id = "2", ApplicationName = "", FileName = "" } },
-                { "userApplications", new ObservableCollection<ProtectedApplicationDataModel> { existing } },
-                { "defaultApplications", new ObservableCollection<ProtectedApplicationDataModel>() },
-                { "hiddenApplications", new List<ProtectedApp>() }
-            }));
+                var page = container.Resolve<ProtectApplicationViewModel>();
+                page.OnNavigatedTo(Navigation(new NavigationParameters
+                {
+                    { "protectedApplication", application },
+                    { "userApplications", new ObservableCollection<ProtectedApplicationDataModel> { existing, viewer } },
+                    { "defaultApplications", new ObservableCollection<ProtectedApplicationDataModel>() },
+                    { "hiddenApplications", new List<ProtectedApp>() },
+                    { "editMode", editMode }
+                }));
+                return page;
+            }
+            Assert.False(Open(new ProtectedApplicationDataModel()).AddEnabled); // a new application: no name or file yet
+            var page = Open(new ProtectedApplicationDataModel { Id = "2", ApplicationName = "", FileName = "" });
             Assert.False(page.AddEnabled);
 
             page.ApplicationName = "Another editor";
@@ -80,6 +108,13 @@ namespace PelvaZo.Tests
             var (name, parameters) = Assert.Single(dialogs.Shown);
             Assert.Equal("SimpleDialog", name);
             Assert.Equal("dialogApplicationAlreadyProtected", parameters.GetValue<string>("automationID"));
+
+            // An application edited onto another one's file is refused the same way, and its entry is left as the engine keeps it.
+            var edit = Open(viewer, editMode: true);
+            edit.ApplicationFile = "editor.exe";
+            edit.ConfirmCommand.Execute("buttonSave");
+            Assert.Equal(2, dialogs.Shown.Count);
+            Assert.Equal(("Viewer", "viewer.exe"), (viewer.ApplicationName, viewer.FileName));
         }
 
         [Fact]
@@ -141,6 +176,53 @@ namespace PelvaZo.Tests
 
             var scanner = list.AllowList.Single().Children.Single(c => c.ControllerType == ProtectionControllerType.Scanner);
             Assert.Equal(file, scanner.Location);
+
+            // So does an application entry of the same path, updated in web protection.
+            Save(container.Resolve<AllowList_AddApplicationViewModel>(), file);
+            var application = list.AllowList.Single().Children.Single(c => c.ControllerType == ProtectionControllerType.MWAC);
+            container.Resolve<IMWACService>().UpdateExclusion(application.ID, _MwacExclusionType.File, file + ".bak");
+            Assert.Equal(file + ".bak", application.Location);
+        }
+
+        /// <summary>A UI thread that is busy while it runs what is sent to it.</summary>
+        private sealed class BusyUiContext : SynchronizationContext
+        {
+            public object Busy { get; } = new();
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                lock (Busy)
+                {
+                    d(state);
+                }
+            }
+        }
+
+        [Fact]
+        public void AnExclusionRemovedOffTheUiThreadLeavesTheRowsToTheUiThread()
+        {
+            var ui = new BusyUiContext();
+            SynchronizationContext.SetSynchronizationContext(ui);
+            using var container = new TestContainer();
+            var list = container.Resolve<AllowListViewModel>();
+            list.OnNavigatedTo(Navigation());
+            var folder = Directory.CreateTempSubdirectory("allow").FullName;
+            Save(container.Resolve<AllowList_AddFileOrFolderViewModel>(), folder);
+            var row = list.AllowList.Single();
+            var scanner = container.Resolve<IScannerController>();
+            var id = row.Children.Single(c => c.ControllerType == ProtectionControllerType.Scanner).ID;
+
+            // The engine reports the removal on its own thread while the UI thread is busy: the row waits for it.
+            Task removal;
+            lock (ui.Busy)
+            {
+                removal = Task.Run(() => scanner.RemoveScanExclusion(id));
+                Assert.False(removal.Wait(500));
+                Assert.Equal(2, row.Children.Count);
+            }
+            removal.Wait();
+            Assert.Equal(ProtectionControllerType.RTP, list.AllowList.Single().Children.Single().ControllerType);
+            Directory.Delete(folder);
         }
 
         [Fact]

@@ -122,13 +122,21 @@ namespace PelvaZo.Tests
             Assert.Equal(SettingsPage.ScansDetections, shell.SettingsNavigationPage);
             Assert.Equal(2, _dialogs.Shown.Count);
 
-            // Once the unlock period is over the lock asks again; without a password nothing asks.
+            // Once the unlock period is over the lock asks again when a restore is asked for, not when its
+            // button is drawn; without a password nothing asks.
             TamperProtectionUtils.ProtectionActivationDateTime = DateTime.Now.AddMinutes(-6);
             _typed = string.Empty;
-            Assert.False(Open<ScanAndDetectionsSettingsViewModel>().RestoreDefaultSettingsCommand.CanExecute(null));
+            _policies.ProtectedAreas |= (uint)TamperProtectionArea.PreferencesHardening;
+            var restores = new[] { Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand, Open<ScanAndDetectionsSettingsViewModel>().RestoreDefaultSettingsCommand,
+                Open<ProtectionSettingsViewModel>().RestoreDefaultSettingsCommand };
+            Assert.All(restores, restore => Assert.True(restore.CanExecute(null)));
+            Assert.Equal(2, _dialogs.Shown.Count);
+            Assert.All(restores, restore => restore.Execute(null));
+            Assert.Equal(Enumerable.Repeat("TamperProtectionPasswordDialog", 3), _dialogs.Names.Skip(2));
             TamperProtectionUtils.ResetTamperProtectionConfig(_policies);
-            Assert.True(Open<ScanAndDetectionsSettingsViewModel>().RestoreDefaultSettingsCommand.CanExecute(null));
-            Assert.Equal(3, _dialogs.Shown.Count);
+            _dialogs.Answer = ButtonResult.Cancel;
+            Assert.All(restores, restore => restore.Execute(null));
+            Assert.Equal(Enumerable.Repeat("SimpleDialog", 3), _dialogs.Names.Skip(5));
         }
 
         [Fact]
@@ -274,7 +282,9 @@ namespace PelvaZo.Tests
             Assert.Null(rebuilt.BlockAll);
             Assert.True(rebuilt.TreeModel.Single(n => n.Mask == (uint)TamperProtectionMask.Registry).IsChecked);
             _typed = "wrong";
-            Assert.False(Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand.CanExecute(null));
+            _dialogs.Answer = ButtonResult.Cancel;
+            var restore = Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand;
+            restore.Execute(null);
             Assert.Equal(new[] { "TamperProtectionPasswordDialog" }, _dialogs.Names);
 
             // A new password replaces the old one and locks again at once.
@@ -282,9 +292,10 @@ namespace PelvaZo.Tests
             change.Password = change.ConfirmPassword = Secure("changed");
             change.SaveCommand.Execute("save");
             _typed = "secret";
-            Assert.False(Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand.CanExecute(null));
+            restore.Execute(null);
             _typed = "changed";
-            Assert.True(Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand.CanExecute(null));
+            restore.Execute(null);
+            Assert.Equal(new[] { "TamperProtectionPasswordDialog", "TamperProtectionPasswordDialog", "TamperProtectionPasswordDialog", "SimpleDialog" }, _dialogs.Names);
         }
     }
 }
