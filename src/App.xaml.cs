@@ -324,13 +324,13 @@ namespace PelvaZo
 
         private void OnExitUIRequested(ExitCodes exitCode)
         {
-            _singleInstanceService.Dispose();
             // Exits only when the tamper-protection prompt passes and the assistant stops the
-            // service. Otherwise the UI keeps running.
+            // service. Otherwise the UI keeps running, and keeps its single-instance server.
             if (!TamperProtectionUtils.TamperProtectionLock(Container.Resolve<IPoliciesService>(),
                 Container.Resolve<IDialogService>(), Bits.TAMPERPROTECTION_EXIT)
             && _osFacilities.RunDraberiaAssistant("--StopService"))
             {
+                _singleInstanceService.Dispose();
                 _logger.Info($"{CommonStrings.ProgramName} shutting down.");
                 ExitApp(exitCode);
             }
@@ -580,9 +580,9 @@ namespace PelvaZo
                         // These two automation events need to be handled in a specific way
                         if (automationCommand == AutomationCommand.HandleSilentActivationError)
                         {
-                            // Expects the return code as the third token. Enum.Parse throws when
-                            // it is not a _ReturnCode name.
-                            HandleSilentActivationError(args[2]);
+                            // Expects the return code as the third token. When it is missing or
+                            // not a _ReturnCode, nothing is shown.
+                            HandleSilentActivationError(args.ElementAtOrDefault(2));
                             return;
                         }
 
@@ -641,11 +641,16 @@ namespace PelvaZo
 
         private void HandleSilentActivationError(string returnCode)
         {
+            if (!Enum.TryParse(returnCode, out _ReturnCode code))
+            {
+                return;
+            }
+
             var navParam = new NavigationParameters
             {
                 {
                     "silentActivationError",
-                    Enum.Parse<_ReturnCode>(returnCode)
+                    code
                 }
             };
 
@@ -734,12 +739,19 @@ namespace PelvaZo
         private void IrisTimer_Tick(object sender, EventArgs e)
         {
             // The timer is stopped while IrisService runs on a worker thread and restarted only
-            // after Execute returns, so runs never overlap. The first run comes 5 seconds after
+            // after Execute returns or fails, so runs never overlap. The first run comes 5 seconds after
             // start, and each later one a minute after the previous run ends.
             _irisTimer.Stop();
             var asyncTask = new Task(() =>
             {
-                Container.Resolve<IIrisService>().Execute();
+                try
+                {
+                    Container.Resolve<IIrisService>().Execute();
+                }
+                catch (Exception exception)
+                {
+                    _logger.Error(exception, "Iris service run failed.");
+                }
                 _irisTimer.Interval = TimeSpan.FromMinutes(1);
                 _irisTimer.Start();
             });
@@ -756,7 +768,8 @@ namespace PelvaZo
             var allRegions = _regionManager.Regions.Reverse().ToList();
             foreach (var region in allRegions)
             {
-                foreach (UserControl view in _regionManager.Regions[region.Name].ActiveViews)
+                // A copy, because Deactivate below removes the view from ActiveViews.
+                foreach (UserControl view in _regionManager.Regions[region.Name].ActiveViews.ToList())
                 {
                     // The in-app cart view skips OnNavigatedFrom and keeps its DataContext, but it
                     // is still deactivated.

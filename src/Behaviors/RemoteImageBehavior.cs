@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -39,6 +40,8 @@ namespace PelvaZo.Behaviors
                         if (!(s is RemoteImageBehavior behavior)) return;
                         if (!(e.NewValue is string url)) return;
                         if (string.IsNullOrWhiteSpace(url)) return;
+                        // Before the behavior is attached, OnAttached loads the url.
+                        if (behavior.AssociatedObject == null) return;
 
                         if (!behavior.TryLoadLocalImage(url))
                         {
@@ -83,11 +86,14 @@ namespace PelvaZo.Behaviors
 
                 response.EnsureSuccessStatusCode();
 
-                var xamlContent = await response.Content.ReadAsStreamAsync();
+                var xamlContent = await response.Content.ReadAsStringAsync();
+                // The downloaded markup may only build drawing objects, never other types.
+                if (!IsDrawingOnly(xamlContent))
+                    throw new InvalidDataException("The image markup holds more than drawing objects.");
 
                 await Dispatcher.InvokeAsync(() =>
                 {
-                    var drawingImage = (DrawingImage) XamlReader.Load(xamlContent);
+                    var drawingImage = (DrawingImage) XamlReader.Parse(xamlContent);
                     AssociatedObject.Source = drawingImage;
                 });
             }
@@ -95,6 +101,24 @@ namespace PelvaZo.Behaviors
             {
                 _logger?.Warning(e, $"Failed to retrieve image from url: [{imageUrl}]");
             }
+        }
+
+        /// <summary>
+        /// True when every object the markup builds is a System.Windows.Media type (drawings,
+        /// geometries, brushes, pens, transforms) and it uses no XAML directive beyond collection
+        /// items and initialization text, so loading it can create nothing else.
+        /// </summary>
+        private static bool IsDrawingOnly(string xaml)
+        {
+            using var reader = new System.Xaml.XamlXmlReader(new StringReader(xaml), XamlReader.GetWpfSchemaContext());
+            while (reader.Read())
+            {
+                if (reader.NodeType == System.Xaml.XamlNodeType.StartObject && reader.Type.UnderlyingType?.Namespace != typeof(DrawingImage).Namespace
+                    || reader.NodeType == System.Xaml.XamlNodeType.StartMember && reader.Member.IsDirective
+                        && reader.Member != System.Xaml.XamlLanguage.Items && reader.Member != System.Xaml.XamlLanguage.Initialization)
+                    return false;
+            }
+            return true;
         }
 
         private bool TryLoadLocalImage(string imageUrl)

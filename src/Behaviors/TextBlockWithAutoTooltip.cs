@@ -29,10 +29,10 @@ namespace PelvaZo.Behaviors
 		);
 
 		/// <summary>
-		/// The handler is registered for every TextBlock, not just this type, so any TextBlock gets
-		/// IsTextTrimmed updated when the mouse enters it.
+		/// The handler is registered once, for every TextBlock, not just this type, so any TextBlock
+		/// gets IsTextTrimmed updated when the mouse enters it.
 		/// </summary>
-		public TextBlockWithAutoTooltip()
+		static TextBlockWithAutoTooltip()
 		{
 			// Register the RoutedEventHandler function
 			EventManager.RegisterClassHandler(typeof(TextBlock), MouseEnterEvent, new RoutedEventHandler(OnTextBlockMouseEnter));

@@ -44,6 +44,7 @@ namespace PelvaZo.Behaviors
 			base.OnDetaching();
 			WeakEventManager<FrameworkElement, RoutedEventArgs>.RemoveHandler(AssociatedObject, "Loaded", Loaded);
 			WeakEventManager<FrameworkElement, RoutedEventArgs>.RemoveHandler(AssociatedObject, "Unloaded", Unloaded);
+			SystemEvents.TimeChanged -= OnTimeChanged;
 		}
 
 		private void Loaded(object sender, RoutedEventArgs e)

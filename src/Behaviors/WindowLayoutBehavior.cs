@@ -60,6 +60,12 @@ namespace PelvaZo.Behaviors
             SystemEvents.DisplaySettingsChanged += OnDisplaySettingsChanged;
         }
 
+        protected override void OnDetaching()
+        {
+            SystemEvents.DisplaySettingsChanged -= OnDisplaySettingsChanged;
+            base.OnDetaching();
+        }
+
         private void OnSourceInitialized(object sender, EventArgs e)
         {
             if (sender is not Window window)
@@ -74,6 +80,9 @@ namespace PelvaZo.Behaviors
 
         private void Closing(object sender, CancelEventArgs e)
         {
+            // SystemEvents holds a static reference to this handler. Unsubscribing here, before
+            // any early return, lets the behavior be released once the window closes.
+            SystemEvents.DisplaySettingsChanged -= OnDisplaySettingsChanged;
             // Without the handle, which is set in SourceInitialized, the placement cannot be read,
             // so nothing is stored.
             if (sender is not Window window || WindowLayoutService == null || OsFacilities == null || _windowHandle == IntPtr.Zero)
@@ -104,9 +113,6 @@ namespace PelvaZo.Behaviors
             };
             _logger.LogDebug($"Closing window: Top = [{currentPlacement.Top}] Left = [{currentPlacement.Left}] Width = [{currentPlacement.Width}] Height = [{currentPlacement.Height}] Maximized = [{currentPlacement.Maximized}]");
             WindowLayoutService.SetCurrentWindowLayout(layoutToStore);
-            // SystemEvents holds a static reference to this handler. Unsubscribing here lets the
-            // behavior be released once the window closes.
-            SystemEvents.DisplaySettingsChanged -= OnDisplaySettingsChanged;
         }
 
         private void PositionWindow(Window window, bool isRepositioning = false)

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 
@@ -85,8 +86,10 @@ namespace PelvaZo.Helpers
             TreeViewItem treeViewItem = VisualUpwardSearch<TreeViewItem>(e.OriginalSource as DependencyObject) as TreeViewItem;
 
             // Only items with children are toggled here; leaf items keep the default selection
-            // behaviour.
-            if (treeViewItem != null && treeViewItem.Items.Count > 0)
+            // behaviour. A click on the item's own expander arrow is left to the arrow, which
+            // toggles it too.
+            if (treeViewItem != null && treeViewItem.Items.Count > 0
+                && (VisualUpwardSearch<ToggleButton>(e.OriginalSource as DependencyObject) as ToggleButton)?.TemplatedParent != treeViewItem)
             {
                 BringIntoView(treeViewItem);
             }

@@ -418,7 +418,7 @@ namespace PelvaZo.NotificationFactories
                 { "buttonNameSecondary", "buttonAlwaysIgnore" },
                 { "buttonActionSecondary", new Action(() =>
                     {
-                        _mwacService.SendReply(notification.MessageId, _MWACAction.MWAC_ACTION_TERMINATE);
+                        _mwacService.SendReply(notification.MessageId, _MWACAction.MWAC_ACTION_IGNORE);
                     })
                 },
                 { "buttonTextTertiary", TranslationService.GetValue("IgnoreOnce") },
@@ -484,7 +484,7 @@ namespace PelvaZo.NotificationFactories
                 { "buttonNameTertiary", "buttonIgnoreOnce" },
                 { "buttonActionTertiary", new Action(() =>
                     {
-                        _rtpService.SendReply(notification.MessageId, _RTPAction.RTP_ACTION_REBOOT);
+                        _rtpService.SendReply(notification.MessageId, _RTPAction.RTP_ACTION_ALLOW);
                     })
                 },
             };

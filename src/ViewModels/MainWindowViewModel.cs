@@ -258,6 +258,8 @@ namespace PelvaZo.ViewModels
             // The flag is cleared before deactivating, so the telemetry check below already sees
             // this modal as closed.
             IsPrimaryModalDisplayed = false;
+            // The notifications centre is a primary modal, so it closes with it.
+            IsNotificationsCenterDisplayed = false;
             
             var activeView = _regionManager.Regions["MainWindowPrimaryModalRegion"].ActiveViews.FirstOrDefault();
             if (activeView != null)
@@ -277,9 +279,6 @@ namespace PelvaZo.ViewModels
             }
             
             IsSecondaryModalDisplayed = false;
-            // Closing the secondary modal also clears the notifications-centre flag, which is set
-            // when a primary modal opens.
-            IsNotificationsCenterDisplayed = false;
             
             var activeView = _regionManager.Regions["MainWindowSecondaryModalRegion"].ActiveViews.FirstOrDefault();
             if (activeView != null)

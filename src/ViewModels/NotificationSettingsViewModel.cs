@@ -84,36 +84,6 @@ namespace PelvaZo.ViewModels
             _amplitudeService = amplitudeService;
             _logger = loggerFactory.CreateLogger<NotificationSettingsViewModel>();
 
-            _licenseService.LicenseStatePremiumChanged += OnLicenseStatePremiumChanged;
-            // These handlers only re-raise the bound property, so changes made outside this page
-            // also show up in the view.
-            _rtpService.AutoGameModeSwitchingChanged += _ => RaisePropertyChanged(nameof(PlayMode));
-            _policiesService.CloseNotifyChanged += _ => RaisePropertyChanged(nameof(CloseNotificationsAfterSelection));
-            _policiesService.ShowRealTimeNotificationChanged += _ => RaisePropertyChanged(nameof(ShowRealTimeNotification));
-            _policiesService.ShowSystemTrayNotificationChanged += _ => RaisePropertyChanged(nameof(ShowSystemTrayNotification));
-            _rtpService.GameModeAppAdded += _ =>
-            {
-                _playModeCount++;
-                RaisePropertyChanged(nameof(PlayModeCount));
-            };
-
-            _rtpService.GameModeAppRemoved += _ =>
-            {
-                _playModeCount--;
-                RaisePropertyChanged(nameof(PlayModeCount));
-            };
-
-            _rtpService.GameModeAppsCleared += () =>
-            {
-                _playModeCount = 0;
-                RaisePropertyChanged(nameof(PlayModeCount));
-            };
-
-            _eventAggregator.GetEvent<SecurityAdvisorNotificationSettingChanged>().Subscribe(() =>
-            {
-                RaisePropertyChanged(nameof(SecurityAdvisorNotification));
-            });
-
             // Creates an empty ScanSettings model up front, because several getters below
             // dereference GetModel<ScanSettings>() with no null check.
             if (_mbSettings.GetModel<ScanSettings>() == null)
@@ -122,7 +92,7 @@ namespace PelvaZo.ViewModels
             }
 
             // Seeds the count once. After that it is kept up to date only through the add, remove
-            // and clear events below, never re-read from the service.
+            // and clear events handled while the page is shown, never re-read from the service.
             var gameModeAppIDs = rtpService.GetGameModeAppIDs();
             if (gameModeAppIDs != null)
             {
@@ -140,10 +110,22 @@ namespace PelvaZo.ViewModels
 
         /// <summary>
         /// Reloads the downloads settings on every navigation, because the constructor does not
-        /// read them.
+        /// read them. The handlers are added here and removed in OnNavigatedFrom, so the page
+        /// listens to the services only while it is shown.
         /// </summary>
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
+            _licenseService.LicenseStatePremiumChanged += OnLicenseStatePremiumChanged;
+            // These handlers only re-raise the bound property, so changes made outside this page
+            // also show up in the view.
+            _rtpService.AutoGameModeSwitchingChanged += OnAutoGameModeSwitchingChanged;
+            _policiesService.CloseNotifyChanged += OnCloseNotifyChanged;
+            _policiesService.ShowRealTimeNotificationChanged += OnShowRealTimeNotificationChanged;
+            _policiesService.ShowSystemTrayNotificationChanged += OnShowSystemTrayNotificationChanged;
+            _rtpService.GameModeAppAdded += OnGameModeAppAdded;
+            _rtpService.GameModeAppRemoved += OnGameModeAppRemoved;
+            _rtpService.GameModeAppsCleared += OnGameModeAppsCleared;
+            _eventAggregator.GetEvent<SecurityAdvisorNotificationSettingChanged>().Subscribe(OnSecurityAdvisorNotificationSettingChanged);
             InitializeScanNewDownloads();
         }
 
@@ -151,6 +133,15 @@ namespace PelvaZo.ViewModels
 
         public void OnNavigatedFrom(NavigationContext navigationContext)
         {
+            _licenseService.LicenseStatePremiumChanged -= OnLicenseStatePremiumChanged;
+            _rtpService.AutoGameModeSwitchingChanged -= OnAutoGameModeSwitchingChanged;
+            _policiesService.CloseNotifyChanged -= OnCloseNotifyChanged;
+            _policiesService.ShowRealTimeNotificationChanged -= OnShowRealTimeNotificationChanged;
+            _policiesService.ShowSystemTrayNotificationChanged -= OnShowSystemTrayNotificationChanged;
+            _rtpService.GameModeAppAdded -= OnGameModeAppAdded;
+            _rtpService.GameModeAppRemoved -= OnGameModeAppRemoved;
+            _rtpService.GameModeAppsCleared -= OnGameModeAppsCleared;
+            _eventAggregator.GetEvent<SecurityAdvisorNotificationSettingChanged>().Unsubscribe(OnSecurityAdvisorNotificationSettingChanged);
         }
 
         /// <summary>
@@ -368,6 +359,34 @@ namespace PelvaZo.ViewModels
             // other combination shows it.
             ShowScanNewDownloads = !scanNewDownloadsSettings.Enabled ||
                                    scanNewDownloadsSettings.Value != FeatureStatus.Disabled;
+        }
+
+        private void OnAutoGameModeSwitchingChanged(bool _) => RaisePropertyChanged(nameof(PlayMode));
+
+        private void OnCloseNotifyChanged(uint _) => RaisePropertyChanged(nameof(CloseNotificationsAfterSelection));
+
+        private void OnShowRealTimeNotificationChanged(bool _) => RaisePropertyChanged(nameof(ShowRealTimeNotification));
+
+        private void OnShowSystemTrayNotificationChanged(bool _) => RaisePropertyChanged(nameof(ShowSystemTrayNotification));
+
+        private void OnSecurityAdvisorNotificationSettingChanged() => RaisePropertyChanged(nameof(SecurityAdvisorNotification));
+
+        private void OnGameModeAppAdded(string _)
+        {
+            _playModeCount++;
+            RaisePropertyChanged(nameof(PlayModeCount));
+        }
+
+        private void OnGameModeAppRemoved(string _)
+        {
+            _playModeCount--;
+            RaisePropertyChanged(nameof(PlayModeCount));
+        }
+
+        private void OnGameModeAppsCleared()
+        {
+            _playModeCount = 0;
+            RaisePropertyChanged(nameof(PlayModeCount));
         }
 
         private void OnConfigureCommandClicked()

@@ -38,12 +38,11 @@ namespace PelvaZo.Views
         }
 
         /// <summary>
-        /// Reading this getter casts the stored object to double, so it fails while a TimeSpan is
-        /// stored.
+        /// An object like its property, so a bound TimeSpan can be read and set here.
         /// </summary>
-        public double SecondsValue
+        public object SecondsValue
         {
-            get => (double)GetValue(SecondsValueProperty);
+            get => GetValue(SecondsValueProperty);
             set => SetValue(SecondsValueProperty, value);
         }
 
@@ -62,8 +61,9 @@ namespace PelvaZo.Views
                 cpa.ArcSeg.Size = new Size(arcRadius, arcRadius);
 
                 // angle / 360 = percentage / 100, -> angle = percentage / 100 * 360
-                // then subtracted from 90 so that the arc begins at the top
-                double arcAngleDegrees = (90 - ((double)e.NewValue / 100 * 360));
+                // then subtracted from 90 so that the arc begins at the top; 100 stops just short
+                // of the start point, since an arc that ends where it starts draws nothing
+                double arcAngleDegrees = (90 - (Math.Min((double)e.NewValue, 99.99) / 100 * 360));
                 double arcAngle = arcAngleDegrees * Math.PI / 180;
 
                 // Screen Y grows downward, so the sine is subtracted to put positive angles above

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Draberia.Protection.Interop;
 using PelvaZo.Core.Events;
@@ -20,6 +21,7 @@ using PelvaZo.Services.Notifications;
 using PelvaZo.Tray.Interfaces;
 using PelvaZo.TrayNotifications.ViewModels;
 using PelvaZo.ViewModels.Notifications;
+using Prism.Commands;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
@@ -49,6 +51,18 @@ namespace PelvaZo.Tests
             }
 
             Assert.True(condition());
+        }
+
+        // The stand-ins block no exploit and quarantine nothing by themselves: the test raises their
+        // events as the engine does.
+        private static void Raise<T>(object service, string eventName, T details)
+            => ((Action<T>)service.GetType().GetField(eventName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(service))?.Invoke(details);
+
+        // The engine stand-in writes each prompt answer it gets to the program's log.
+        private static string Log(TestContainer test)
+        {
+            using var stream = new FileStream(Directory.GetFiles(Path.GetDirectoryName(test.DatabasePath), "ui*.log").Single(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            return new StreamReader(stream).ReadToEnd();
         }
 
         private static List<string> Recorded(TestContainer test, string eventType) => test.Resolve<IAmplitudeRepository>()
@@ -144,6 +158,54 @@ namespace PelvaZo.Tests
             {
                 Environment.SetEnvironmentVariable("HOME", home);
             }
+        }
+
+        [Fact]
+        public void AnExploitBlockedAgainIsNotifiedOnceItsEntryHasSeenThreeEvents()
+        {
+            using var test = NewContainer();
+            test.Resolve<ProtectionNotificationModel>();
+            var (ae, clean) = (test.Resolve<IAEService>(), test.Resolve<ICleanService>());
+            int Shown() => test.Resolve<INotificationsService>().GetRawNotifications(n => n.NotificationType == NotificationType.ExploitBlocked).Count();
+
+            // The same exploit four times: the first notifies, the next two are held back, the fourth notifies again.
+            for (int i = 0; i < 4; i++)
+            {
+                Raise(ae, "ExploitBlocked", new ExploitBlockNotificationDetails { AppDisplayName = "Word", BlockedFileName = "/apps/word.exe" });
+            }
+            Assert.Equal(2, Shown());
+
+            // Quarantine events of a blocked exploit count too, however many there are.
+            Raise(ae, "ExploitBlocked", new ExploitBlockNotificationDetails { AppDisplayName = "Reader", BlockedFileName = "/apps/reader.exe" });
+            Raise(clean, "QuarantineItemAdded", new QuarantineItemAddedDetails { ThreatName = "Exploit.Payload", ObjectPath = "/apps/reader.exe" });
+            Raise(clean, "QuarantineItemAdded", new QuarantineItemAddedDetails { ThreatName = "Exploit.Payload", ObjectPath = "/apps/reader.exe" });
+            Raise(ae, "ExploitBlocked", new ExploitBlockNotificationDetails { AppDisplayName = "Reader", BlockedFileName = "/apps/reader.exe" });
+            Raise(ae, "ExploitBlocked", new ExploitBlockNotificationDetails { AppDisplayName = "Reader", BlockedFileName = "/apps/reader.exe" });
+            Assert.Equal(4, Shown());
+            Assert.Equal(4, test.Resolve<INotificationsService>().GetRawNotifications().Count());
+        }
+
+        [Fact]
+        public void PromptButtonsAnswerTheEngineWithTheChoiceTheyName()
+        {
+            using var test = NewContainer();
+            var factory = test.Resolve<ICustomTrayNotificationsFactory>();
+            void Click(IRawNotification prompt, Func<SimpleNotificationViewModel, DelegateCommand> button)
+            {
+                var popup = test.Resolve<SimpleNotificationViewModel>();
+                popup.OnNotify(factory.Create(prompt).NavigationParameters);
+                button(popup).Execute();
+            }
+
+            Click(new RtpActionPromptedNotification("GeneralBlockNotification", new RTPActionPromptedDetails { MessageId = 1, ThreatName = "PUP.Optional.Bar", ObjectName = "/tmp/bar.exe" }), p => p.TertiaryButtonClickedCommand);
+            Click(new MwacActionPromptedNotification("GeneralBlockNotification", new MwacActionPromptedDetails { MessageId = 2, ThreatName = "PUP.Optional.Web", ObjectName = "/tmp/web.exe" }), p => p.SecondaryButtonClickedCommand);
+            Click(new MwacActionPromptedNotification("GeneralBlockNotification", new MwacActionPromptedDetails { MessageId = 3, ThreatName = "PUP.Optional.Web", ObjectName = "/tmp/web.exe" }), p => p.TertiaryButtonClickedCommand);
+
+            // Ignore once lets the object through; always ignore on a web prompt ignores it, it does not terminate it.
+            string log = Log(test);
+            Assert.Contains("RTP prompt 1 answered with \"RTP_ACTION_ALLOW\"", log);
+            Assert.Contains("Web protection prompt 2 answered with \"MWAC_ACTION_IGNORE\"", log);
+            Assert.Contains("Web protection prompt 3 answered with \"MWAC_ACTION_IGNORE\"", log);
         }
 
         [Fact]

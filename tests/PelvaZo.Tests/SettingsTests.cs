@@ -216,6 +216,34 @@ namespace PelvaZo.Tests
                 restored.ScanReminderOption, restored.MarketingNotifications, restored.CloseNotificationsAfterSelection, restored.EnableScanNewDownloads));
         }
 
+        [Fact]
+        public void NotificationSettingsPageFollowsTheServicesOnlyWhileItIsShown()
+        {
+            _test.Resolve<INotificationsSettingsService>().Configure();
+            var page = Open<NotificationSettingsViewModel>();
+            var raised = new List<string>();
+            page.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+            void ChangeOutsideThePage()
+            {
+                raised.Clear();
+                _policies.ShowSystemTrayNotification = !_policies.ShowSystemTrayNotification;
+                _test.Resolve<IRTPService>().ClearGameModeApps();
+            }
+
+            ChangeOutsideThePage();
+            Assert.Equal(new[] { nameof(page.ShowSystemTrayNotification), nameof(page.PlayModeCount) }, raised);
+
+            // Left for another page, the discarded page no longer reacts.
+            page.OnNavigatedFrom(new NavigationContext(null, "GeneralSettingsView"));
+            ChangeOutsideThePage();
+            Assert.Empty(raised);
+
+            // Asked for again while it is still the page in the region, it follows them again.
+            page.OnNavigatedTo(new NavigationContext(null, nameof(NotificationSettingsViewModel)));
+            ChangeOutsideThePage();
+            Assert.Equal(new[] { nameof(page.ShowSystemTrayNotification), nameof(page.PlayModeCount) }, raised);
+        }
+
         private void SetOverride(bool enabled, FeatureStatus value)
         {
             using var db = _test.Resolve<IDbContextFactory<AppDbContext>>().CreateDbContext();

@@ -114,11 +114,12 @@ public class ProtectionNotificationModel
             // Entries live only until the third exploit event hits them; removal does not show a
             // notification, so the next matching event after removal is the one that notifies
             // again.
-            if (existingDetection.TimesTriedToShow == 2)
+            if (existingDetection.TimesTriedToShow >= 2)
             {
                 _detections.Remove(existingDetection);
             }
 
+            existingDetection.TimesTriedToShow++;
             return;
         }
 

@@ -138,7 +138,8 @@ public class ScanNewDownloadsNotifier
     {
         try
         {
-            var filePaths = Directory.EnumerateFiles(directory, "*", SearchOption.AllDirectories);
+            // Subfolders that cannot be read are skipped, so the rest is still walked.
+            var filePaths = Directory.EnumerateFiles(directory, "*", new EnumerationOptions { RecurseSubdirectories = true, AttributesToSkip = 0 });
 
             foreach (var filePath in filePaths)
             {

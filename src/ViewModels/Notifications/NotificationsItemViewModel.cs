@@ -35,10 +35,14 @@ namespace PelvaZo.ViewModels.Notifications
             _notificationsManager = notificationsManager;
             _notificationAction = notificationAction;
 
-            // Re-raises Date when the system clock changes so bindings that depend on the date
-            // re-evaluate; the subscription is never removed here, so it lives as long as the
-            // aggregator keeps it.
-            eventAggregator.GetEvent<SystemTimeChangedEvent>().Subscribe(() => RaisePropertyChanged(nameof(Date)));
+            // Re-raises Date and its group when the system clock changes so bindings that depend on
+            // the date re-evaluate; the subscription is never removed here, so it lives as long as
+            // the aggregator keeps it.
+            eventAggregator.GetEvent<SystemTimeChangedEvent>().Subscribe(() =>
+            {
+                RaisePropertyChanged(nameof(Date));
+                RaisePropertyChanged(nameof(NotificationGroup));
+            });
 
             // Read state is copied once from the raw notification; later changes arrive only
             // through the IsRead setter from the parent list.

@@ -450,9 +450,10 @@ public partial class TrustedAdvisorGauge : UserControl
         {
             animation.Completed -= onCompleted;
             // Removing the animation returns Score to its base value. The animation ended on that
-            // same value, so nothing visibly jumps.
-            BeginAnimation(ScoreProperty, null);
+            // same value, so nothing visibly jumps; a value set meanwhile animates from here, as
+            // the flag is cleared first.
             _isAnimationInProgress = false;
+            BeginAnimation(ScoreProperty, null);
         };
 
         animation.Completed += onCompleted;
