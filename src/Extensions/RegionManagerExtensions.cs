@@ -1,3 +1,4 @@
+using Prism.Common;
 using Prism.Regions;
 
 namespace PelvaZo.Extensions
@@ -6,6 +7,8 @@ namespace PelvaZo.Extensions
     {
         /// <summary>
         /// Removes the views shown in the named region; a region that does not exist is left alone.
+        /// Each view's view model is told it is left first, as navigating away would tell it, so
+        /// it lets go of the services it listens to.
         /// </summary>
         public static void RemoveActiveViewByRegionName(this IRegionManager regionManager, string regionName)
         {
@@ -17,6 +20,7 @@ namespace PelvaZo.Extensions
             var region = regionManager.Regions[regionName];
             foreach (var view in region.ActiveViews.ToList())
             {
+                MvvmHelpers.ViewAndViewModelAction<INavigationAware>(view, n => n.OnNavigatedFrom(null));
                 region.Remove(view);
             }
         }

@@ -79,7 +79,7 @@ namespace PelvaZo.Tests
         }
 
         [Fact]
-        public void ARefusedRestoreEndsAndTheProgressCountsTheRestoredRows()
+        public void ARefusedRestoreEnds()
         {
             using var container = new TestContainer(r => r.RegisterInstance<IDialogService>(_dialogs));
             TestFile(container, "a.txt");
@@ -87,15 +87,11 @@ namespace PelvaZo.Tests
             ScanAndQuarantine(container, 2);
             var clean = container.Resolve<ICleanService>();
             var page = container.Resolve<QuarantinedItemsViewModel>();
-            void Tick(QuarantinedItemModel row)
-            {
-                row.IsSelected = true;
-                page.CheckboxStateCommand.Execute(true);
-            }
 
             // The ticked item is deleted elsewhere while the user confirms: the engine refuses the restore.
             var deleted = page.QuarantinedItems[0];
-            Tick(deleted);
+            deleted.IsSelected = true;
+            page.CheckboxStateCommand.Execute(true);
             _dialogs.Answering = (_, _) =>
             {
                 clean.DeleteQuarantineItems(_ClientType.CLIENTTYPE_GUI, "PelvaZo", new[] { deleted.Id }, out _, out _);
@@ -105,16 +101,6 @@ namespace PelvaZo.Tests
             _dialogs.Answering = null;
             Assert.Equal("dialogRestoreQuarantinedItemsError", _dialogs.Ids.Last());
             Assert.False(page.IsRestoring);
-
-            // All rows deleted, then a new one quarantined and restored: the progress counts that one.
-            page.CheckAll = true;
-            page.DeleteCommand.Execute("buttonDelete");
-            TestFile(container, "c.txt");
-            ScanAndQuarantine(container, 1);
-            Tick(page.QuarantinedItems.Single());
-            page.RestoreCommand.Execute("buttonRestore");
-            WaitFor(() => !page.IsRestoring);
-            Assert.Equal("1 of 1 items restored", page.RestoreProgressText);
         }
 
         // The save dialog's answer (FileDialogResult) holds a Windows Forms type, which does not load

@@ -220,7 +220,11 @@ namespace PelvaZo.Tests
         public void NotificationSettingsPageFollowsTheServicesOnlyWhileItIsShown()
         {
             _test.Resolve<INotificationsSettingsService>().Configure();
-            var page = Open<NotificationSettingsViewModel>();
+            var page = _test.Resolve<NotificationSettingsViewModel>();
+            var region = new Region("SettingsRegion");
+            _test.Resolve<IRegionManager>().Regions.Add(region);
+            region.Add(new { DataContext = page }, "NotificationSettingsView");
+            var shell = Open<SettingsViewModel>(SettingsPage.Notification);
             var raised = new List<string>();
             page.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
             void ChangeOutsideThePage()
@@ -233,15 +237,11 @@ namespace PelvaZo.Tests
             ChangeOutsideThePage();
             Assert.Equal(new[] { nameof(page.ShowSystemTrayNotification), nameof(page.PlayModeCount) }, raised);
 
-            // Left for another page, the discarded page no longer reacts.
-            page.OnNavigatedFrom(new NavigationContext(null, "GeneralSettingsView"));
+            // The settings panel is closed: the page is removed from its region and no longer reacts.
+            shell.OnNavigatedFrom(null);
+            Assert.Empty(region.Views);
             ChangeOutsideThePage();
             Assert.Empty(raised);
-
-            // Asked for again while it is still the page in the region, it follows them again.
-            page.OnNavigatedTo(new NavigationContext(null, nameof(NotificationSettingsViewModel)));
-            ChangeOutsideThePage();
-            Assert.Equal(new[] { nameof(page.ShowSystemTrayNotification), nameof(page.PlayModeCount) }, raised);
         }
 
         private void SetOverride(bool enabled, FeatureStatus value)

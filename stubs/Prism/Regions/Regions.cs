@@ -230,10 +230,7 @@ namespace Prism.Regions
 
         // Calls the action on the view and on its DataContext when they implement INavigationAware.
         private static void Notify(object view, Action<INavigationAware> action)
-        {
-            if (view is INavigationAware own) action(own);
-            if (DataContextOf(view) is INavigationAware viewModel && !ReferenceEquals(viewModel, view)) action(viewModel);
-        }
+            => Prism.Common.MvvmHelpers.ViewAndViewModelAction(view, action);
 
         // The view's DataContext, read by reflection so that no WPF type is needed here.
         internal static object DataContextOf(object view)
