@@ -78,8 +78,9 @@ namespace PelvaZo.ViewModels
       var downloadsFolderLocation = _osFacilities.GetDownloadsFolderLocation();
       var destinationPath = Path.Join(downloadsFolderLocation, SELTANIA_FILENAME);
 
-      //If file already exists in output directory, just launch it
-      if (File.Exists(destinationPath))
+      //If a file signed by a trusted publisher already exists in output directory, just launch it;
+      //any other file of that name is replaced by a new download
+      if (File.Exists(destinationPath) && _osFacilities.IsSignedByTrustedPublisher(destinationPath))
       {
         _osFacilities.LaunchProcess(destinationPath, "", ProcessWindowStyle.Hidden);
         _eventAggregator.GetEvent<CloseSecondaryModalEvent>().Publish();
@@ -92,9 +93,15 @@ namespace PelvaZo.ViewModels
       {
         using (HttpClient client = new())
         using (var fileContents = await client.GetStreamAsync(_environmentService.SupportToolUrl))
-        using (FileStream output = new(destinationPath, FileMode.OpenOrCreate))
+        using (FileStream output = new(destinationPath, FileMode.Create))
         {
           await fileContents.CopyToAsync(output);
+        }
+
+        // Only a download signed by a trusted publisher is launched; any other is removed below.
+        if (!_osFacilities.IsSignedByTrustedPublisher(destinationPath))
+        {
+          throw new InvalidDataException("The downloaded support tool is not signed by a trusted publisher.");
         }
 
         IsDownloading = false;
@@ -103,7 +110,7 @@ namespace PelvaZo.ViewModels
       catch (Exception e)
       {
         _logger.Error(e, "Error downloading Support Tool. Showing error dialog.");
-        // A download cut off partway (still downloading) is not kept, so it is never launched as the tool.
+        // A download cut off partway, or not signed, is removed while IsDownloading is still set, so it is never launched as the tool.
         if (IsDownloading && File.Exists(destinationPath))
         {
           File.Delete(destinationPath);

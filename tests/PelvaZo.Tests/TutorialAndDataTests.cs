@@ -121,6 +121,8 @@ namespace PelvaZo.Tests
             {
                 string tool = Path.Combine(test.Resolve<IOSFacilities>().GetDownloadsFolderLocation(), "MB-SupportTool.exe");
                 Directory.CreateDirectory(Path.GetDirectoryName(tool));
+                // A file of that name already there, signed by no trusted publisher, is not launched.
+                File.WriteAllText(tool, "not the tool");
                 Assert.True(closed.Wait(TimeSpan.FromSeconds(5)));
                 foreach (string url in new[] { server.Url, cutOff.Url })
                 {

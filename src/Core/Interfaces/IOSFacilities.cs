@@ -29,6 +29,7 @@ namespace PelvaZo.Core.Interfaces
         void WriteRegistryValue(string name, string value);
         void OpenUrl(Uri url);
         void LaunchProcess(string path, string arguments, ProcessWindowStyle windowStyle = ProcessWindowStyle.Normal);
+        bool IsSignedByTrustedPublisher(string path);
         bool RunDraberiaAssistant(string arguments);
         void RestartComputer();
         void Exit(int exitCode);

@@ -26,6 +26,9 @@ namespace PelvaZo.Core.Interfaces
         private const int SM_CLEANBOOT = 67;
         private const int SW_SHOWMAXIMIZED = 3;
         private static readonly Guid DownloadsFolderId = new Guid("374DE290-123F-4565-9164-39C4925E467B");
+        private static readonly Guid GenericVerifyV2ActionId = new Guid("00AAC56B-CD44-11D0-8CC2-00C04FC295EE");
+        private const uint WTD_UI_NONE = 2;
+        private const uint WTD_CHOICE_FILE = 1;
 
         private readonly ILogger<OSFacilities> _logger;
         private readonly Lazy<IReadOnlyList<string>> _antiVirusPrograms;
@@ -187,6 +190,31 @@ namespace PelvaZo.Core.Interfaces
         }
 
         /// <summary>
+        /// True when the file carries a valid signature from a publisher that Windows trusts.
+        /// </summary>
+        public bool IsSignedByTrustedPublisher(string path)
+        {
+            if (!OperatingSystem.IsWindows())
+            {
+                return false;
+            }
+
+            var filePath = Marshal.StringToCoTaskMemUni(path);
+            var file = Marshal.AllocCoTaskMem(Marshal.SizeOf<WinTrustFileInfo>());
+            try
+            {
+                Marshal.StructureToPtr(new WinTrustFileInfo { Size = Marshal.SizeOf<WinTrustFileInfo>(), FilePath = filePath }, file, false);
+                var data = new WinTrustData { Size = Marshal.SizeOf<WinTrustData>(), UIChoice = WTD_UI_NONE, UnionChoice = WTD_CHOICE_FILE, File = file };
+                return WinVerifyTrust(IntPtr.Zero, GenericVerifyV2ActionId, ref data) == 0;
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(file);
+                Marshal.FreeCoTaskMem(filePath);
+            }
+        }
+
+        /// <summary>
         /// Runs the assistant beside the program and waits for it; true when it succeeds. Without
         /// an assistant there is no service of the program to act on, which also counts as done.
         /// </summary>
@@ -292,8 +320,38 @@ namespace PelvaZo.Core.Interfaces
             public NativeRect NormalPosition;
         }
 
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustFileInfo
+        {
+            public int Size;
+            public IntPtr FilePath;
+            public IntPtr FileHandle;
+            public IntPtr KnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int Size;
+            public IntPtr PolicyCallbackData;
+            public IntPtr SIPClientData;
+            public uint UIChoice;
+            public uint RevocationChecks;
+            public uint UnionChoice;
+            public IntPtr File;
+            public uint StateAction;
+            public IntPtr StateData;
+            public IntPtr URLReference;
+            public uint ProvFlags;
+            public uint UIContext;
+            public IntPtr SignatureSettings;
+        }
+
         [DllImport("user32.dll")]
         private static extern int GetSystemMetrics(int index);
+
+        [DllImport("wintrust.dll")]
+        private static extern int WinVerifyTrust(IntPtr windowHandle, [MarshalAs(UnmanagedType.LPStruct)] Guid actionId, ref WinTrustData data);
 
         [DllImport("user32.dll", SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
