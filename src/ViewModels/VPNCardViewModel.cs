@@ -356,11 +356,7 @@ public class VPNCardViewModel : BindableBase, INavigationAware
 
     private void ExecuteSettingsCommand()
     {
-        // The settings page is opened only when this returns false. The 32u argument is passed
-        // through unchanged to TamperProtectionUtils.
-        Boolean success = TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService,
-        32u);
-        if (!success)
+        if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesVPN))
         {
             _eventAggregator.GetEvent<MainContentRegionNavigationRequested>().Publish(IMainContentRegionNavigationParams.Settings(SettingsPage.VPN));
         }
@@ -575,7 +571,7 @@ public class VPNCardViewModel : BindableBase, INavigationAware
         IsPaused = true;
     }
 
-    private void OnReconnectScheduled(UInt64 tickCountScheduled)
+    private void OnReconnectScheduled(ulong tickCountScheduled)
     {
         // A tick count of 0 means the scheduled reconnect was cancelled, so the card leaves the
         // paused state. IsVpnOn is left for the state callback to set.

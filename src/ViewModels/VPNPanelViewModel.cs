@@ -326,9 +326,7 @@ namespace PelvaZo.ViewModels
 
         private void ExecuteOpenVPNSettingsCommand()
         {
-            // The settings page opens only when TamperProtectionLock returns false. In that case
-            // the modal closes first and main navigation goes to the VPN settings page.
-            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 32u))
+            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesVPN))
             {
                 ExecuteCloseVPNCommand();
                 _eventAggregator.GetEvent<MainContentRegionNavigationRequested>().Publish(IMainContentRegionNavigationParams.Settings(SettingsPage.VPN));

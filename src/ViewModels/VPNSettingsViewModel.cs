@@ -110,10 +110,10 @@ public class VPNSettingsViewModel : BindableBase, INavigationAware
     public DelegateCommand ConfigureAlternateDNSCommand => _configureAlternateDNSCommand ?? (_configureAlternateDNSCommand = new DelegateCommand(ExecuteConfigureAlternateDNSCommand));
     public DelegateCommand ClearAlternateDNSCommand => _clearAlternateDNSCommand ?? (_clearAlternateDNSCommand = new DelegateCommand(ExecuteClearAlternateDNSCommand));
     /// <summary>
-    /// The command stays enabled only while the tamper protection lock reports false for flag 32u.
-    /// CanExecute is evaluated when the binding asks for it, not on a timer.
+    /// The command stays enabled only while the tamper protection lock reports false for the VPN
+    /// settings area. CanExecute is evaluated when the binding asks for it, not on a timer.
     /// </summary>
-    public DelegateCommand RestoreDefaultSettingsCommand => _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand(ExecuteRestoreDefaultSettingsCommand, () => !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 32u)));
+    public DelegateCommand RestoreDefaultSettingsCommand => _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand(ExecuteRestoreDefaultSettingsCommand, () => !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesVPN)));
 
     public bool HasVPN => _licenseService.HasVPNFeatures;
 
