@@ -143,7 +143,7 @@ namespace PelvaZo.ViewModels
             }
             else if (model.IsChecked == true)
             {
-                selectedAreas |= (uint) model.Mask;
+                selectedAreas |= model.Mask;
             }
           
             return selectedAreas;
