@@ -28,7 +28,7 @@ public class WelcomeToPremiumTrialViewModel : BindableBase, IDataErrorInfo, INav
 {
     readonly IEventAggregator _eventAggregator;
     readonly IMBSettings _settings;
-    readonly IEmailCollectorService _httpClientService;
+    readonly IEmailCollectorService _emailCollectorService;
     readonly IAmplitudeService _amplitudeService;
     readonly ICustomizationService _customizationService;
     DelegateCommand<string> _closeCommand = null;
@@ -37,11 +37,11 @@ public class WelcomeToPremiumTrialViewModel : BindableBase, IDataErrorInfo, INav
     readonly string _rootTelemetry = "dialogWelcomeToPremiumTrial";
     string _navigationSource = string.Empty;
 
-    public WelcomeToPremiumTrialViewModel(IEventAggregator eventAggregator, IOSFacilities osFacilities, IMBSettings mbSettings, IEmailCollectorService httpClientService, IAmplitudeService amplitudeService, ICustomizationService customizationService)
+    public WelcomeToPremiumTrialViewModel(IEventAggregator eventAggregator, IOSFacilities osFacilities, IMBSettings mbSettings, IEmailCollectorService emailCollectorService, IAmplitudeService amplitudeService, ICustomizationService customizationService)
     {
         _eventAggregator = eventAggregator;
         _settings = mbSettings;
-        _httpClientService = httpClientService;
+        _emailCollectorService = emailCollectorService;
         _amplitudeService = amplitudeService;
         _customizationService = customizationService;
     }
@@ -180,7 +180,7 @@ public class WelcomeToPremiumTrialViewModel : BindableBase, IDataErrorInfo, INav
         // overlay. Invalid or empty addresses are not sent.
         if (IsValidEmail)
         {
-            await _httpClientService.SendCollectedEmailAsync(Email, EmailCollectionPath.InAppUpsell);
+            await _emailCollectorService.SendCollectedEmailAsync(Email, EmailCollectionPath.InAppUpsell);
         }
     }
 }
