@@ -230,7 +230,7 @@ public class SettingsViewModel : BindableBase, INavigationAware, IRegionMemberLi
         }
     }
 
-    private void OnLicenseStatePremiumChanged(Draberia.Protection.Interop._LicenseStateEnum obj)
+    private void OnLicenseStatePremiumChanged(Draberia.Protection.Interop._LicenseStateEnum licenseState)
     {
         RaisePropertyChanged(nameof(ShowVpnSettings));
     }
