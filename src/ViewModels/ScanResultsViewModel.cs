@@ -47,7 +47,7 @@ namespace PelvaZo.ViewModels
 
         public ScanResultsViewModel(IEventAggregator eventAggregator,
                                     IScanService scanService, IHistoryService historyService,
-                                    ICleanService cleanService, IOSFacilities iosFacilities,
+                                    ICleanService cleanService, IOSFacilities osFacilities,
                                     IDialogService dialogService, IPoliciesService policiesService,                                    
                                     IAmplitudeService amplitudeService,
                                     ILoggerFactory loggerFactory,
@@ -59,7 +59,7 @@ namespace PelvaZo.ViewModels
             _dialogService = dialogService;
             _historyService = historyService;
             _cleanService = cleanService;
-            _osFacilities = iosFacilities;
+            _osFacilities = osFacilities;
             _policiesService = policiesService;
             _amplitudeService = amplitudeService;
             _logger = loggerFactory.CreateLogger<ScanResultsViewModel>();
