@@ -40,7 +40,7 @@ namespace PelvaZo.ViewModels
         private bool _editingMode;
         private string _editScanParametersId;
 
-        private bool _useUseSmartScan;
+        private bool _useSmartScan;
         private bool _smartScanEnabled;
 
         // scans to edit
@@ -127,9 +127,7 @@ namespace PelvaZo.ViewModels
             {
                 // Keeps the current hour and minute on the picked date, e.g. picking 5 March while
                 // the start is 14:30 gives 5 March 14:30.
-                var temp = StartDateTime;
-                temp = value.AddHours(temp.Hour);
-                StartDateTime = temp.AddMinutes(StartDateTime.Minute);
+                StartDateTime = value.AddHours(StartDateTime.Hour).AddMinutes(StartDateTime.Minute);
             }
         }
 
@@ -178,8 +176,8 @@ namespace PelvaZo.ViewModels
 
         public bool UseSmartScan
         {
-            get => _useUseSmartScan;
-            set => SetProperty(ref _useUseSmartScan, value);
+            get => _useSmartScan;
+            set => SetProperty(ref _useSmartScan, value);
         }
 
         public bool SmartScanEnabled
