@@ -191,7 +191,7 @@ public class ScheduleScanConfigureViewModel : BindableBase, INavigationAware, IR
             return;
         }
 
-        var npCheckScanPage = new NavigationParameters
+        var parameters = new NavigationParameters
         {
             { "scanType", _scanParameters.ScanType },
             { "scanParameters", _scanParameters }
@@ -200,12 +200,12 @@ public class ScheduleScanConfigureViewModel : BindableBase, INavigationAware, IR
         // that scan instead of creating a new one.
         if (_editingMode)
         {
-            npCheckScanPage.Add("scanToEdit", _scanToEdit);
-            npCheckScanPage.Add("origScanParameters", _originalScanParameters);
+            parameters.Add("scanToEdit", _scanToEdit);
+            parameters.Add("origScanParameters", _originalScanParameters);
         }
 
         _eventAggregator.GetEvent<DisplaySecondaryModalEvent>()
-            .Publish(SecondaryModalType.ScheduleScanTimeDate, npCheckScanPage);
+            .Publish(SecondaryModalType.ScheduleScanTimeDate, parameters);
     }
 
     private void OnCloseCommand(string automationId)
@@ -338,14 +338,13 @@ public class ScheduleScanConfigureViewModel : BindableBase, INavigationAware, IR
             ShowBackButton = false;
             // In edit mode the original saved parameters set the form, even when
             // "loadScanParameters" was also passed.
-            var scanParams = navigationParameters.GetValue<ScanParameters>("origScanParameters");
-            folders = scanParams.GetCustomScanPaths();
-            ScanForRootkits = scanParams.ScanRootkit;
-            ScanWithinArchives = scanParams.ScanArchives;
-            ScanMemoryObjects = scanParams.ScanMemory;
-            ScanRegistryStartupItems = scanParams.ScanRegistry;
-            PupHandling = scanParams.PupHandling;
-            PumHandling = scanParams.PumHandling;
+            folders = _originalScanParameters.GetCustomScanPaths();
+            ScanForRootkits = _originalScanParameters.ScanRootkit;
+            ScanWithinArchives = _originalScanParameters.ScanArchives;
+            ScanMemoryObjects = _originalScanParameters.ScanMemory;
+            ScanRegistryStartupItems = _originalScanParameters.ScanRegistry;
+            PupHandling = _originalScanParameters.PupHandling;
+            PumHandling = _originalScanParameters.PumHandling;
         }
         LoadDirectories(folders);
 
