@@ -249,13 +249,12 @@ public class ScanAndDetectionsSettingsViewModel : BindableBase, INavigationAware
     private string GetAllowListStatus()
     {
         int includedCount = GetAllowListCount();
-        string textKey = includedCount switch
+        return includedCount switch
         {
             0 => TranslationService.GetValue("NotConfigured"),
             1 => string.Format(TranslationService.GetValue("ItemAdded") ?? "", includedCount),
             _ => string.Format(TranslationService.GetValue("ItemsAdded") ?? "", includedCount),
         };
-        return textKey!;
     }
 
     /// <summary>
@@ -291,22 +290,20 @@ public class ScanAndDetectionsSettingsViewModel : BindableBase, INavigationAware
         });
 
         // MWAC exclusions
-        var mwacList = _mwacService.GetExclusionList();
-        var mwacExclusionItems = mwacList?.Select(x => new AllowListItem
+        var mwacExclusionItems = _mwacService.GetExclusionList()?.Select(x => new AllowListItem
         {
             Location = x.Path,
         });
 
         // UnionBy keeps the first item for each Location, so one path excluded in several sources
         // counts once. For example, C:\a in scanner and RTP plus C:\b in AE gives 2.
-        int includedCount = allowList
+        return allowList
             .UnionBy(scannerExclusionItems ?? Enumerable.Empty<AllowListItem>(), x => x.Location)
             .UnionBy(aeExclusionItems ?? Enumerable.Empty<AllowListItem>(), x => x.Location)
             .UnionBy(arwExclusionItems ?? Enumerable.Empty<AllowListItem>(), x => x.Location)
             .UnionBy(rtpExclusionItems ?? Enumerable.Empty<AllowListItem>(), x => x.Location)
             .UnionBy(mwacExclusionItems ?? Enumerable.Empty<AllowListItem>(), x => x.Location)
             .Count();
-        return includedCount;
     }
 
     private void UpdateAllowListStatus()
