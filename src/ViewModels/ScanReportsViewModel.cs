@@ -162,8 +162,7 @@ public class ScanReportsViewModel : BindableBase, IAsyncNavigationAware
             { "rootTelemetry", _rootTelemetry },
         };
 
-        var eventData = _eventAggregator.GetEvent<DisplaySecondaryModalEvent>();
-        eventData.Publish(SecondaryModalType.ScanReport, navParams);
+        _eventAggregator.GetEvent<DisplaySecondaryModalEvent>().Publish(SecondaryModalType.ScanReport, navParams);
     }
 
     private void OnSaveCommand(object parameter)

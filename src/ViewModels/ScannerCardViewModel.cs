@@ -201,8 +201,7 @@ namespace PelvaZo.ViewModels
 
                 // The event is recorded before the scan starts, so it is logged even if StartScan
                 // fails.
-                var param = _scanService.GetScanParameters(_ScanType.ST_MALWARE);
-                _scanService.StartScan(param);
+                _scanService.StartScan(_scanService.GetScanParameters(_ScanType.ST_MALWARE));
                 _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(PrimaryModalType.Scanner, new NavigationParameters
                 {
                     { "tab", ScannerTab.ScanStatus },
