@@ -142,7 +142,7 @@ namespace PelvaZo.ViewModels
                 // With Available 2 and Purchased 5, the two numbers fill the translated format's
                 // {0} and {1} slots in that order. A missing translation becomes an empty format
                 // string.
-                return String.Format(TranslationService.GetValue("DevicesLeftDescription") ?? "", _totalVolumeAvailable, _totalVolumePurchased);
+                return string.Format(TranslationService.GetValue("DevicesLeftDescription") ?? "", _totalVolumeAvailable, _totalVolumePurchased);
             }
         }
 
