@@ -13,12 +13,10 @@ namespace PelvaZo.ViewModels
     /// <summary>
     /// The SelectOSViewModel is used in the SelectOSView.
     /// It will provide the necessary events, navigation, and data needed to support the SelectOS dialog.
+    /// First step of the download flow. The code error dialog also returns here.
     /// </summary>
     public class SelectOSViewModel : BindableBase, INavigationAware, IRegionMemberLifetime
 	{
-		/// <summary>
-		/// First step of the download flow. The code error dialog also returns here.
-		/// </summary>
 		private readonly IEventAggregator _eventAggregator;
 		private readonly IRegionManager _regionManager;
 
