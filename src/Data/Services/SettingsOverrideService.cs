@@ -32,7 +32,7 @@ namespace PelvaZo.Data.Services
 
             // A missing row or a value that does not parse as a boolean counts as no override,
             // even if the row is enabled.
-            if (entry == null || !Boolean.TryParse(entry.Value, out bool isOverridden))
+            if (entry == null || !bool.TryParse(entry.Value, out bool isOverridden))
             {
                 return new SettingsOverrideEntry<bool>
                 {

@@ -27,7 +27,7 @@ namespace PelvaZo.Data.Services
                 && uiSettings.WindowLeft != null
                 && uiSettings.WindowWidth != null
                 && uiSettings.WindowHeight != null
-                && !String.IsNullOrEmpty(uiSettings.DeviceName))
+                && !string.IsNullOrEmpty(uiSettings.DeviceName))
             {
                 return new WindowLayout
                 {
