@@ -40,10 +40,9 @@ namespace PelvaZo.Data.Services
             // The cutoff is counted from midnight UTC. For example, days = 7 on the 10th includes
             // records from the 3rd onward, which is today plus 7 full days.
             var threshold = today.AddDays(-days);
-            var results = dbContext.BrowserGuardDetections.ToList();
             // The sum is done in memory after filtering. If nothing matches, a zeroed
             // BrowserGuardDetectionCount is returned.
-            var result = dbContext.BrowserGuardDetections
+            return dbContext.BrowserGuardDetections
                 .Where(item => item.TimeStamp >= threshold)
                 .AsEnumerable()
                 .Aggregate(new BrowserGuardDetectionCount(),
@@ -54,8 +53,6 @@ namespace PelvaZo.Data.Services
                         Scams = acc.Scams + next.Scams,
                         UserBlocks = acc.UserBlocks + next.UserBlocks,
                     });
-            
-            return result; 
         }
 
         /// <summary>
