@@ -80,7 +80,6 @@ namespace PelvaZo.Data.Services
         public void RemoveAll()
         {
             using AppDbContext dbContext = _dbContextFactory.CreateDbContext();
-            // Bulk delete in the database, so it needs no SaveChanges and loads no entities.
             dbContext.ExecuteDelete(dbContext.Notifications);
         }
 
@@ -151,7 +150,6 @@ namespace PelvaZo.Data.Services
         public IRawNotification? GetLatestNotification(NotificationType type)
         {
             using var ctx = _dbContextFactory.CreateDbContext();
-            // Returns null when no notification of this type exists.
             return ctx.Notifications.OrderByDescending(n => n.TimeStamp).FirstOrDefault(n => n.NotificationType == type);
         }
 
@@ -162,7 +160,6 @@ namespace PelvaZo.Data.Services
         /// <returns>returns null if not found</returns>
         public IRawNotification? FindById(string id)
         {
-            // Checked before creating a context, so an empty id never reaches Find.
             if (string.IsNullOrEmpty(id))
             {
                 return null;
@@ -179,7 +176,6 @@ namespace PelvaZo.Data.Services
         {
             get
             {
-                // Read from the database only on first access, then served from the cache.
                 if (!_areNotificationsViewed.HasValue)
                 {
                     NotificationCenterData settings = GetNotificationCenterData();
@@ -214,10 +210,7 @@ namespace PelvaZo.Data.Services
             if (settings == null)
             {
                 // A new row uses the model's default for AreNotificationsViewed.
-                settings = new NotificationCenterData
-                {
-                    
-                };
+                settings = new NotificationCenterData();
                 dbContext.Add(settings);
                 dbContext.SaveChanges();
             }
