@@ -67,7 +67,7 @@ namespace PelvaZo.Models.NotificationModels
                                                () => LaunchNotifier(),
                                                onException: null,
                                                onCanceled: null,
-                                               propertyName: null);
+                                               name: null);
         }
 
         public void LaunchNotifier()
@@ -108,7 +108,7 @@ namespace PelvaZo.Models.NotificationModels
                                                        () => LaunchNotifier(),
                                                        onException: null,
                                                        onCanceled: null,
-                                                       propertyName: null);
+                                                       name: null);
 
                     _logger.Info($"Next scan reminder notification scheduled in [{nextScanReminderTimer}]");
                 }

@@ -57,7 +57,7 @@ namespace PelvaZo.Models.NotificationModels
                                                () => LaunchNotifier(),
                                                onException: null,
                                                onCanceled: null,
-                                               propertyName: null);
+                                               name: null);
         }
 
         public void LaunchNotifier()
@@ -159,17 +159,17 @@ namespace PelvaZo.Models.NotificationModels
             else
             {
                 //or a week from last notification;
-                TimeSpan ts = (_mbSettings.GetModel<SecurityAdvisorSettings>().LastNotificationShown.AddDays(7) - DateTime.UtcNow);
+                TimeSpan untilDebounceEnds = _mbSettings.GetModel<SecurityAdvisorSettings>().LastNotificationShown.AddDays(NOTIFICATION_DEBOUNCE_DAYS) - DateTime.UtcNow;
                 // If the last notification was more than 7 days ago, the wait falls back to a full
                 // 7 days instead of a zero or negative delay.
-                nextTimer = ts > TimeSpan.Zero ? ts : TimeSpan.FromDays(7);
+                nextTimer = untilDebounceEnds > TimeSpan.Zero ? untilDebounceEnds : TimeSpan.FromDays(NOTIFICATION_DEBOUNCE_DAYS);
             }
 
             _timer = _timerService.CreateTimer(nextTimer,
                                                () => LaunchNotifier(),
                                                onException: null,
                                                onCanceled: null,
-                                               propertyName: null);
+                                               name: null);
 
             _logger.Info($"Next TA notification check scheduled in [{nextTimer}]");
         }

@@ -20,8 +20,8 @@ namespace PelvaZo.Services.Interfaces
             _logger = loggerFactory.CreateLogger<TimerService>();
         }
 
-        public IDisposable CreateTimer(TimeSpan dueTime, Action callback, Action<Exception> onException = null, Action onCanceled = null, string propertyName = null) =>
-            new TimerHandle(this, dueTime, Timeout.InfiniteTimeSpan, callback, onException, onCanceled, propertyName);
+        public IDisposable CreateTimer(TimeSpan dueTime, Action callback, Action<Exception> onException = null, Action onCanceled = null, string name = null) =>
+            new TimerHandle(this, dueTime, Timeout.InfiniteTimeSpan, callback, onException, onCanceled, name);
 
         public IDisposable CreateTimer(TimeSpan dueTime, Action callback, string name) =>
             new TimerHandle(this, dueTime, Timeout.InfiniteTimeSpan, callback, null, null, name);
