@@ -21,10 +21,6 @@ namespace PelvaZo.Models.NotificationModels
     /// </summary>
     public class ScanNotificationModel 
     {
-        /// <summary>
-        /// Scan-state and threat-detected subscriptions are added on each scan start and removed
-        /// when the scan ends, so at most one pair is active at a time.
-        /// </summary>
         private readonly IPoliciesService _policiesService;
         private readonly IScanService _scanService;
         private readonly IEventAggregator _eventAggregator;
@@ -37,6 +33,10 @@ namespace PelvaZo.Models.NotificationModels
         private bool _pupOrPumOnly;
         private bool _autoClean;
         private bool _isMainWindowOpen;
+        /// <summary>
+        /// Scan-state and threat-detected subscriptions are added on each scan start and removed
+        /// when the scan ends, so at most one pair is active at a time.
+        /// </summary>
         private bool _subscribedToThreatDetected;
         private readonly INotificationsManager _notificationsManager;
         private readonly string _rootTelemetry = "ScanCompleteNotification";

@@ -23,8 +23,8 @@ namespace PelvaZo.Models.NotificationModels
             _logger = loggerFactory.CreateLogger<WelcomeToMb5Notifier>();
             _mbSettings = mbSettings;
             _timerService = timerService;
-            // The delay comes from notification settings and falls back to STARTUP_DELAY when none
-            // is configured; its unit is whatever ITimerService.CreateTimer expects.
+            // The delay comes from notification settings and falls back to STARTUP_DELAY minutes
+            // when none is configured.
             var startupDelay = _mbSettings.GetModel<NotificationsSettings>().GetStartupDelayOrDefault(STARTUP_DELAY);
 
             // The handle is kept in a field so the pending timer stays referenced for the
