@@ -43,8 +43,6 @@ public class AdvancedProtectionDataModel : BindableBase
     }
     public bool Browsers
     {
-        // Masking before ConvertToBool leaves the result unchanged, since ConvertToBool masks
-        // again.
         get => ConvertToBool(AeOptionFamily.Browsers, OptionValue & (int)AeOptionFamily.Browsers);
         // Setters go through OptionValue so SetProperty raises its change; family flags raise
         // nothing, hence RaisePropertiesChanged.

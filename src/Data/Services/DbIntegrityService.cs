@@ -110,7 +110,6 @@ namespace PelvaZo.Data.Services
             try
             {
                 _mutex.WaitOne();
-                // A database already marked corrupt is restored before the exception is examined.
                 if (shouldRestore && _restoreNeeded)
                 {
                     // The DB is marked as corrupt. Attempt restore and return.

@@ -100,7 +100,6 @@ namespace PelvaZo.Data.Services
             // is configured once on its own.
             ControllerConfigurationState configuration = Find(dbContext, ControllerConfigurationType.Clean, isLicensed);
 
-            // Find never returns null, so the null check only guards the Initialized test.
             if (configuration != null && configuration.Initialized)
             {
                 return;
@@ -127,8 +126,6 @@ namespace PelvaZo.Data.Services
 
             // It's either already configured, or we have no scheduled scans. Update the scheduled scans when they are added.
             var scheduledScanIds = _scannerController.GetScheduledScanIDs();
-            // A null ID list means no scans yet. The row stays uninitialized and the
-            // ScheduledScanAdded handler covers scans added later.
             if ((configuration != null && configuration.Initialized) || scheduledScanIds == null)
             {
                 return;
@@ -181,7 +178,6 @@ namespace PelvaZo.Data.Services
             }
 
             originalScan.Frequency = _ScheduleFrequency.SCHEDULE_FREQUENCY_DAILY;
-            // The existing scan params are passed back unchanged, so only the frequency differs.
             _scannerController.UpdateScheduledScan(scanId, originalScan, originalScanParams);
             _logger.LogDebug($"Configured frequency to [{_ScheduleFrequency.SCHEDULE_FREQUENCY_DAILY}] for scanId [{scanId}]");
             return true;

@@ -38,7 +38,6 @@ namespace PelvaZo.Data.Services
         public NotificationSettings GetSettings(NotificationType notificationType)
         {
             using var ctx = _dbContextFactory.CreateDbContext();
-            // Returns null when the type has no stored settings.
             return ctx.NotificationSettings.FirstOrDefault(x => x.NotificationType == notificationType);
         }
 

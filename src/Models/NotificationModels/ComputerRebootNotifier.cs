@@ -47,7 +47,6 @@ namespace PelvaZo.Models.NotificationModels
             {
                 CheckForDeleteOnRebootRequest();
             }
-            // This subscription is made whether or not startup has completed.
             _cleanService.CleanStateChanged += CleanStateRebootRequest;
         }
 

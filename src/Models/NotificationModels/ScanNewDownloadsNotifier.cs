@@ -130,7 +130,6 @@ public class ScanNewDownloadsNotifier
             return;
         }
 
-        // Unlike the other timers, this one is created without an error callback.
         _timer = _timerService.CreateTimer(interval, LaunchNotifier);
     }
 
