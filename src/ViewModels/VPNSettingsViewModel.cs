@@ -109,11 +109,7 @@ public class VPNSettingsViewModel : BindableBase, INavigationAware
     public DelegateCommand ConfigureConnectionRulesCommand => _configureConnectionRulesCommand ?? (_configureConnectionRulesCommand = new DelegateCommand(ExecuteConfigureConnectionRulesCommand));
     public DelegateCommand ConfigureAlternateDNSCommand => _configureAlternateDNSCommand ?? (_configureAlternateDNSCommand = new DelegateCommand(ExecuteConfigureAlternateDNSCommand));
     public DelegateCommand ClearAlternateDNSCommand => _clearAlternateDNSCommand ?? (_clearAlternateDNSCommand = new DelegateCommand(ExecuteClearAlternateDNSCommand));
-    /// <summary>
-    /// The command stays enabled only while the tamper protection lock reports false for the VPN
-    /// settings area. CanExecute is evaluated when the binding asks for it, not on a timer.
-    /// </summary>
-    public DelegateCommand RestoreDefaultSettingsCommand => _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand(ExecuteRestoreDefaultSettingsCommand, () => !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesVPN)));
+    public DelegateCommand RestoreDefaultSettingsCommand => _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand(ExecuteRestoreDefaultSettingsCommand));
 
     public bool HasVPN => _licenseService.HasVPNFeatures;
 
@@ -414,6 +410,11 @@ public class VPNSettingsViewModel : BindableBase, INavigationAware
     /// </summary>
     private void ExecuteRestoreDefaultSettingsCommand()
     {
+        // Refused while the VPN settings area stays locked.
+        if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesVPN))
+        {
+            return;
+        }
         var dialogParameters = new DialogParameters
         {
             {"header", GetValue("ResetSettingsConfirmationTitle")},

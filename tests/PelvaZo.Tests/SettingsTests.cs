@@ -12,6 +12,7 @@ using PelvaZo.Services.Enums;
 using PelvaZo.Services.Interfaces;
 using PelvaZo.UICommon;
 using PelvaZo.ViewModels;
+using System.Windows.Input;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
@@ -126,17 +127,17 @@ namespace PelvaZo.Tests
             // button is drawn; without a password nothing asks.
             TamperProtectionUtils.ProtectionActivationDateTime = DateTime.Now.AddMinutes(-6);
             _typed = string.Empty;
-            _policies.ProtectedAreas |= (uint)TamperProtectionArea.PreferencesHardening;
-            var restores = new[] { Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand, Open<ScanAndDetectionsSettingsViewModel>().RestoreDefaultSettingsCommand,
-                Open<ProtectionSettingsViewModel>().RestoreDefaultSettingsCommand };
+            _policies.ProtectedAreas |= (uint)(TamperProtectionArea.PreferencesHardening | TamperProtectionArea.PreferencesVPN);
+            var restores = new ICommand[] { Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand, Open<ScanAndDetectionsSettingsViewModel>().RestoreDefaultSettingsCommand,
+                Open<ProtectionSettingsViewModel>().RestoreDefaultSettingsCommand, Open<VPNSettingsViewModel>().RestoreDefaultSettingsCommand };
             Assert.All(restores, restore => Assert.True(restore.CanExecute(null)));
             Assert.Equal(2, _dialogs.Shown.Count);
             Assert.All(restores, restore => restore.Execute(null));
-            Assert.Equal(Enumerable.Repeat("TamperProtectionPasswordDialog", 3), _dialogs.Names.Skip(2));
+            Assert.Equal(Enumerable.Repeat("TamperProtectionPasswordDialog", 4), _dialogs.Names.Skip(2));
             TamperProtectionUtils.ResetTamperProtectionConfig(_policies);
             _dialogs.Answer = ButtonResult.Cancel;
             Assert.All(restores, restore => restore.Execute(null));
-            Assert.Equal(Enumerable.Repeat("SimpleDialog", 3), _dialogs.Names.Skip(5));
+            Assert.Equal(Enumerable.Repeat("SimpleDialog", 4), _dialogs.Names.Skip(6));
         }
 
         [Fact]
