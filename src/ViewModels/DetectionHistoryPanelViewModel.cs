@@ -51,10 +51,10 @@ namespace PelvaZo.ViewModels
             // keep up to date with tab indexes (XAML)
             _tamperProtectionTabChecks = new Dictionary<int, Func<bool>>
             {
-                { 0, ()=> TamperProtectionUtils.IsTamperLock((uint)TamperProtectionAreaMask.Quarantine, _policiesService.ProtectedAreas) },
-                { 1, ()=> TamperProtectionUtils.IsTamperLock((uint)TamperProtectionAreaMask.AllowList, _policiesService.ProtectedAreas) || TamperProtectionUtils.IsTamperLock((uint)TamperProtectionAreaMask.Exclusions, _policiesService.ProtectedAreas) },
-                { 2, ()=> TamperProtectionUtils.IsTamperLock((uint)TamperProtectionAreaMask.Settings, _policiesService.ProtectedAreas) },
-                { 3, ()=> false }
+                { (int)DetectionHistoryTab.QuarantinedItems, ()=> TamperProtectionUtils.IsTamperLock((uint)TamperProtectionAreaMask.Quarantine, _policiesService.ProtectedAreas) },
+                { (int)DetectionHistoryTab.AllowList, ()=> TamperProtectionUtils.IsTamperLock((uint)TamperProtectionAreaMask.AllowList, _policiesService.ProtectedAreas) || TamperProtectionUtils.IsTamperLock((uint)TamperProtectionAreaMask.Exclusions, _policiesService.ProtectedAreas) },
+                { (int)DetectionHistoryTab.History, ()=> TamperProtectionUtils.IsTamperLock((uint)TamperProtectionAreaMask.Settings, _policiesService.ProtectedAreas) },
+                { (int)DetectionHistoryTab.DetectionOverview, ()=> false }
             };
         }
 
@@ -156,13 +156,14 @@ namespace PelvaZo.ViewModels
 
         bool CheckTamperProtection(int tabIndex)
         {
-            // Indexes above 2 skip every lock and return false, the same value as a locked tab.
-            if (tabIndex > 2)
+            // Indexes past the History tab skip every lock and return false, the same value as a
+            // locked tab.
+            if (tabIndex > (int)DetectionHistoryTab.History)
             {
                 return false;
             }
 
-            // Index 2 and any negative index fall to the Settings lock. The allow list tab checks
+            // The History tab and any negative index fall to the Settings lock. The allow list tab checks
             // AllowList and Exclusions here, as its entry in _tamperProtectionTabChecks does.
             var tabTamperLocks = tabIndex switch
             {
