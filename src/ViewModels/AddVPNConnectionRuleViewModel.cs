@@ -326,10 +326,10 @@ public class AddVPNConnectionRuleViewModel : BindableBase, INavigationAware, IRe
         // branch on it.
         newRule.RuleAction = _ruleAction;
 
-        var isUpdateRule = FindSimilarRule(newRule);
+        var existingRule = FindSimilarRule(newRule);
 
         // If no similar rule was found create a new one then stop executing
-        if (isUpdateRule is null)
+        if (existingRule is null)
         {
             CreateRule(newRule);
             return;
@@ -337,21 +337,21 @@ public class AddVPNConnectionRuleViewModel : BindableBase, INavigationAware, IRe
 
         // If the new rule is different than the existing one and the user confirms that they want to move it
         // delete the existing rule and create a new one
-        if (newRule.RuleAction != isUpdateRule.RuleAction && AcceptedRuleConflictDialog(newRule))
+        if (newRule.RuleAction != existingRule.RuleAction && AcceptedRuleConflictDialog(newRule))
         {
             // The old rule is removed from the service and from the opposite list before the new
             // one is added. Otherwise the target would sit in both lists.
             if (newRule.RuleAction == _VPNConnectionRuleAction.Bypass)
             {
-                _vpnService.RemoveConnectionRule(isUpdateRule);
-                _requireRules!.Remove(isUpdateRule);
+                _vpnService.RemoveConnectionRule(existingRule);
+                _requireRules!.Remove(existingRule);
                 CreateRule(newRule);
             }
 
             if (newRule.RuleAction == _VPNConnectionRuleAction.Require)
             {
-                _vpnService.RemoveConnectionRule(isUpdateRule);
-                _bypassRules!.Remove(isUpdateRule);
+                _vpnService.RemoveConnectionRule(existingRule);
+                _bypassRules!.Remove(existingRule);
                 CreateRule(newRule);
             }
         }
@@ -457,9 +457,9 @@ public class AddVPNConnectionRuleViewModel : BindableBase, INavigationAware, IRe
                 IsLoading = false;
                 _backgroundWorker!.Dispose();
                 _backgroundWorker = null;
-                if (e.Error == null && e.Result is List<ProcessDetailsWithIcon> proccesses)
+                if (e.Error == null && e.Result is List<ProcessDetailsWithIcon> processes)
                 {
-                    foreach (ProcessDetailsWithIcon process in proccesses)
+                    foreach (ProcessDetailsWithIcon process in processes)
                     {
                         Processes.Add(process);
                     }
