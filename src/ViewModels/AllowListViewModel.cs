@@ -73,7 +73,7 @@ namespace PelvaZo.ViewModels
             InitializeItemList();
             // HideHeader is true only when the parameter exists and is true; a missing parameter
             // shows the header.
-            HideHeader = navigationContext.Parameters.TryGetValue("HideHeader", out bool b) && b;
+            HideHeader = navigationContext.Parameters.TryGetValue(DataParameters.HideHeader, out bool hideHeader) && hideHeader;
 
             // Every handler subscribed here is removed in OnNavigatedFrom; adding one without the
             // other would either leak the view model or double-handle events on the next visit.
@@ -181,7 +181,7 @@ namespace PelvaZo.ViewModels
             get
             {
                 return _deleteItemCommand ??
-                    (_deleteItemCommand = new DelegateCommand<AllowListItem>(ExecuteDeleteItemCommand)); ;
+                    (_deleteItemCommand = new DelegateCommand<AllowListItem>(ExecuteDeleteItemCommand));
             }
         }
 
@@ -190,7 +190,7 @@ namespace PelvaZo.ViewModels
             get
             {
                 return _editItemCommand ??
-                    (_editItemCommand = new DelegateCommand<AllowListItem>(ExecuteEditItemCommand)); ;
+                    (_editItemCommand = new DelegateCommand<AllowListItem>(ExecuteEditItemCommand));
             }
         }
 
@@ -359,7 +359,7 @@ namespace PelvaZo.ViewModels
 
         private void OnMWACExclusionUpdated(MWACExclusionDetails mwacExclusion)
         {
-            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(item => item.ID == mwacExclusion.ID);
+            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(child => child.ID == mwacExclusion.ID);
             // The row keeps its place even if the new path differs from its siblings; grouping is
             // decided only at insertion time.
             item.Location = mwacExclusion.Path;
@@ -414,7 +414,7 @@ namespace PelvaZo.ViewModels
 
         private void OnRTPExclusionUpdated(RTPExclusionDetails rtpExclusion)
         {
-            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(item => item.ID == rtpExclusion.ID);
+            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(child => child.ID == rtpExclusion.ID);
             item.Location = rtpExclusion.Path;
         }
 
@@ -488,7 +488,7 @@ namespace PelvaZo.ViewModels
 
         private void OnARWExclusionUpdated(ARWExclusionDetails arwExclusion)
         {
-            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(item => item.ID == arwExclusion.ID);
+            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(child => child.ID == arwExclusion.ID);
             item.Location = arwExclusion.Data;
         }
 
@@ -533,7 +533,7 @@ namespace PelvaZo.ViewModels
 
         private void OnScanExclusionUpdated(ScanExclusionDetails scanExclusion)
         {
-            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(item => item.ID == scanExclusion.ID);
+            var item = _allowList.SelectMany(row => row.Children).FirstOrDefault(child => child.ID == scanExclusion.ID);
             item.Location = scanExclusion.Path;
         }
 
