@@ -108,12 +108,10 @@ public class ClassicDashboardNotificationAreaViewModel : BindableBase, INavigati
     /// </summary>
     void OpenThisPcTab()
     {
-        var tab = SecurityAdvisorTab.ThisPc;
-        var source = "TrustedAdvisorCard";
         _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(PrimaryModalType.SecurityAdvisor, new Prism.Regions.NavigationParameters
         {
-            { DataParameters.tab, tab },
-            { DataParameters.source, source }
+            { DataParameters.tab, SecurityAdvisorTab.ThisPc },
+            { DataParameters.source, "TrustedAdvisorCard" }
         });
     }
 }
