@@ -181,16 +181,16 @@ public class DetectionHistoryViewModel : BindableBase, IAsyncNavigationAware
 				// Paths are collected before clearing, because the rows are the only source of the
 				// report paths; several rows from one report share a path, so each report is
 				// deleted once.
-				List<string> list = HistoryItems.DistinctBy((HistoryItemDataModel item) => item.ParentReport.FilePath).Select((HistoryItemDataModel item) => item.ParentReport.FilePath).ToList();
+				List<string> reportPaths = HistoryItems.DistinctBy(item => item.ParentReport.FilePath).Select(item => item.ParentReport.FilePath).ToList();
 				// The dialog callback may not run on the UI thread, so the bound collection is
 				// cleared through the captured context.
 				_uiContext.Send(delegate
 				{
 					HistoryItems.Clear();
 				}, null);
-				foreach (string item in list)
+				foreach (string reportPath in reportPaths)
 				{
-					_historyService.DeleteReport(item);
+					_historyService.DeleteReport(reportPath);
 				}
 			}
 		});
@@ -227,14 +227,14 @@ public class DetectionHistoryViewModel : BindableBase, IAsyncNavigationAware
 		HistoryItemDataModel historyItem = (HistoryItemDataModel)parameter;
 		if (historyItem != null)
 		{
-			FileDialogResult fnResult = _detectionReportSaver.ShowSaveDialog(historyItem.ParentReport.Type, historyItem.Date);
-			if (fnResult.DialogResult == System.Windows.Forms.DialogResult.OK)
+			FileDialogResult saveDialogResult = _detectionReportSaver.ShowSaveDialog(historyItem.ParentReport.Type, historyItem.Date);
+			if (saveDialogResult.DialogResult == System.Windows.Forms.DialogResult.OK)
 			{
 				// The continuation runs on a thread-pool thread; task.Result rethrows if fetching
 				// details failed.
 				_historyService.GetReportDetailsAsync(historyItem.ParentReport.FilePath).ContinueWith(delegate(Task<HistoryReport<ReportDetails>> task)
 				{
-					SaveReportToFile(fnResult.FileName, task.Result);
+					SaveReportToFile(saveDialogResult.FileName, task.Result);
 				});
 			}
 		}
