@@ -50,8 +50,6 @@ namespace PelvaZo.ViewModels
 
         void ShowDetectionHistory(string automationID)
         {
-            // The panel opens only when the lock check returns false. Quarantine is the area
-            // checked for this entry point.
             if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionAreaMask.Quarantine))
             {
                 _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(PrimaryModalType.DetectionHistoryPanel);
