@@ -659,7 +659,7 @@ namespace PelvaZo.ViewModels
         {
             // The tamper lock is checked here rather than in CanExecute, so the password dialog
             // shows only when the user asks for the restore.
-            if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 4u))
+            if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.Preferences))
             {
                 return;
             }

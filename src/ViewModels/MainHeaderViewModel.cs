@@ -336,9 +336,7 @@ namespace PelvaZo.ViewModels
         {
             // When the tamper protection lock reports it is enabled, the subscription modal is not
             // opened and no license check runs.
-            var isTamperProtectionEnabled = TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService,
-                                                                     65536u);
-            if (isTamperProtectionEnabled)
+            if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionMask.Service))
             {
                 return;
             }

@@ -25,6 +25,7 @@ using PelvaZo.UICommon;
 using PelvaZo.Core.Enums;
 using Draberia.Protection.Interop;
 using PelvaZo.Core.Models;
+using PelvaZo.Core.Policies;
 using PelvaZo.Services.Dto;
 using PelvaZo.Views;
 
@@ -427,7 +428,7 @@ namespace PelvaZo.ViewModels
                     // bar update and modal closing below still run, even when Settings was blocked
                     // or the params were not settings params.
                     if (page is SettingsMainContentRegionNavigationParams settingsNavParams &&
-                        !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 124u))
+                        !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)PolicyEnums.Tamper.TamperProtectionAreaMask.Settings))
                     { 
                         _regionManager.RequestNavigate("MainWindowContentRegion", "SettingsView", new NavigationParameters { { "page", settingsNavParams.SettingsPage } });
                     }

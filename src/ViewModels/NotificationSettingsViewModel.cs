@@ -167,7 +167,7 @@ namespace PelvaZo.ViewModels
         /// check runs when Prism evaluates CanExecute, and it is handed the dialog service it needs
         /// for that.
         /// </summary>
-        public DelegateCommand<string> RestoreDefaultSettingsCommand => _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand<string>(ExecuteRestoreDefaultSettingsCommand, _ => !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 64u)));
+        public DelegateCommand<string> RestoreDefaultSettingsCommand => _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand<string>(ExecuteRestoreDefaultSettingsCommand, _ => !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesNotifications)));
 
         public DelegateCommand<string> ManageAlertsCommand => _manageAlertsCommand ?? (_manageAlertsCommand = new DelegateCommand<string>(ExecuteManageAlertsCommand));
 

@@ -30,7 +30,7 @@ namespace PelvaZo.ViewModels
         /// Category mask passed to TamperProtectionUtils, so only the settings lock applies to
         /// these toggles.
         /// </summary>
-        const uint TpCategoryBitmaskSettings = 16u;
+        const uint TpCategoryBitmaskSettings = (uint)TamperProtectionArea.PreferencesHardening;
 
         readonly IDialogService _dialogService;
         readonly IRTPService _rtpService;

@@ -18,6 +18,7 @@ using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
 using Prism.Services.Dialogs;
+using static PelvaZo.Core.Policies.PolicyEnums.Tamper;
 
 namespace PelvaZo.ViewModels.Notifications
 {
@@ -286,11 +287,11 @@ namespace PelvaZo.ViewModels.Notifications
             // types not listed get no action, so opening them only marks read.
             Action navigationAction = rawNotification switch
             {
-                ExploitBlockedNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.History, 16384u),
+                ExploitBlockedNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.History, (uint)TamperProtectionAreaMask.ScanHistory),
                 WebsiteBlockedNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.AllowList, 8u),
-                ArwThreatNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.QuarantinedItems, 8192u),
-                QuarantineItemAddedNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.QuarantinedItems, 8192u),
-                RtpThreatNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.QuarantinedItems, 8192u),
+                ArwThreatNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.QuarantinedItems, (uint)TamperProtectionAreaMask.Quarantine),
+                QuarantineItemAddedNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.QuarantinedItems, (uint)TamperProtectionAreaMask.Quarantine),
+                RtpThreatNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.QuarantinedItems, (uint)TamperProtectionAreaMask.Quarantine),
                 MwacActionPromptedNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.AllowList, 8u),
                 RtpActionPromptedNotification _ => () => ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab.AllowList, 8u),
                 _ => null
