@@ -135,12 +135,12 @@ namespace PelvaZo.ViewModels
             });
         }
 
-        private void OnLicenseStatePremiumChanged(_LicenseStateEnum obj)
+        private void OnLicenseStatePremiumChanged(_LicenseStateEnum licenseState)
         {
             RaisePropertyChanged(nameof(ShowClaimTrialButton));
         }
 
-        private void OnTrialAvailableChanged(bool obj)
+        private void OnTrialAvailableChanged(bool trialAvailable)
         {
             RaisePropertyChanged(nameof(ShowClaimTrialButton));
         }

@@ -340,7 +340,7 @@ namespace PelvaZo.ViewModels
         /// A license change can flip every premium-gated getter, so each of them is re-raised. The
         /// downloads state is recomputed because its fallback depends on HasPremiumFeatures.
         /// </summary>
-        private void OnLicenseStatePremiumChanged(_LicenseStateEnum c)
+        private void OnLicenseStatePremiumChanged(_LicenseStateEnum licenseState)
         {
             RaisePropertyChanged(nameof(IsUserLicensed));
             RaisePropertyChanged(nameof(HideScheduledScanNotificationsWithoutThreat));
