@@ -470,15 +470,15 @@ namespace PelvaZo.ViewModels
                     {
                         BruteForceProtection = false;
                     }
-                    var protectionSettingsViewSelectedTab = WebProtectionStatus();
+                    var status = WebProtectionStatus();
                     // The service is stopped only from Running and started only from
                     // Misconfigured. Any other status makes the request do nothing, and the getter
                     // keeps showing the service's real state.
-                    if (value == false && protectionSettingsViewSelectedTab == _MwacStatus.MWAC_Running)
+                    if (value == false && status == _MwacStatus.MWAC_Running)
                     {
                         this._mwacService.StopProtection();
                     }
-                    else if (value == true && protectionSettingsViewSelectedTab == _MwacStatus.MWAC_Misconfigured)
+                    else if (value == true && status == _MwacStatus.MWAC_Misconfigured)
                     {
                         this._mwacService.StartProtection();
                     }
@@ -496,12 +496,12 @@ namespace PelvaZo.ViewModels
                 // the requested value would change nothing.
                 if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, TpCategoryBitmaskSettings) == false)
                 {
-                    var protectionSettingsViewSelectedTab = RealTimeProtectionStatus();
-                    if (value == false && protectionSettingsViewSelectedTab == _RTPStatus.RTP_Running)
+                    var status = RealTimeProtectionStatus();
+                    if (value == false && status == _RTPStatus.RTP_Running)
                     {
                         this._rtpService.StopProtection();
                     }
-                    else if (value == true && protectionSettingsViewSelectedTab == _RTPStatus.RTP_Misconfigured)
+                    else if (value == true && status == _RTPStatus.RTP_Misconfigured)
                     {
                         this._rtpService.StartProtection();
                     }
@@ -517,12 +517,12 @@ namespace PelvaZo.ViewModels
             {
                 if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, TpCategoryBitmaskSettings) == false)
                 {
-                    var protectionSettingsViewSelectedTab = RansomwareProtectionStatus();
-                    if (value == false && protectionSettingsViewSelectedTab == _ArwStatus.ARW_Running)
+                    var status = RansomwareProtectionStatus();
+                    if (value == false && status == _ArwStatus.ARW_Running)
                     {
                         _arwService.StopProtection();
                     }
-                    else if (value == true && protectionSettingsViewSelectedTab == _ArwStatus.ARW_Misconfigured)
+                    else if (value == true && status == _ArwStatus.ARW_Misconfigured)
                     {
                         _arwService.StartProtection();
                     }
@@ -538,12 +538,12 @@ namespace PelvaZo.ViewModels
             {
                 if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, TpCategoryBitmaskSettings) == false)
                 {
-                    var protectionSettingsViewSelectedTab = ExploitProtectionStatus();
-                    if (value == false && protectionSettingsViewSelectedTab == _AeStatus.AE_Running)
+                    var status = ExploitProtectionStatus();
+                    if (value == false && status == _AeStatus.AE_Running)
                     {
                         _aeService.StopProtection();
                     }
-                    else if (value == true && protectionSettingsViewSelectedTab == _AeStatus.AE_Misconfigured)
+                    else if (value == true && status == _AeStatus.AE_Misconfigured)
                     {
                         _aeService.StartProtection();
                     }
