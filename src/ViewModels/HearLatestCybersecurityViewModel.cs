@@ -33,18 +33,18 @@ namespace PelvaZo.ViewModels
 		/// </summary>
 		private readonly IEventAggregator _eventAggregator;
         private readonly IMBSettings _settings;
-        private readonly IEmailCollectorService _httpClientService;
+        private readonly IEmailCollectorService _emailCollectorService;
         private readonly IAmplitudeService _amplitudeService;
 
 		private DelegateCommand<string>? _getStartedCommand;
 		private DelegateCommand<string>? _backCommand;
 		private string? _email;
 
-        public HearLatestCybersecurityViewModel(IEventAggregator eventAggregator,IOSFacilities osFacilities, IMBSettings mbSettings, IEmailCollectorService httpClientService, IAmplitudeService amplitudeService)
+        public HearLatestCybersecurityViewModel(IEventAggregator eventAggregator,IOSFacilities osFacilities, IMBSettings mbSettings, IEmailCollectorService emailCollectorService, IAmplitudeService amplitudeService)
         {
             this._eventAggregator = eventAggregator;
             this._settings = mbSettings;
-            this._httpClientService = httpClientService;
+            this._emailCollectorService = emailCollectorService;
             this._amplitudeService = amplitudeService;
         }
 		
@@ -150,7 +150,7 @@ namespace PelvaZo.ViewModels
 			{
 				// The send is awaited before the settings are read. Because this handler is async
 				// void, an exception here skips every step below.
-				await _httpClientService.SendCollectedEmailAsync(Email!, EmailCollectionPath.Onboarding);
+				await _emailCollectorService.SendCollectedEmailAsync(Email!, EmailCollectionPath.Onboarding);
 			}
 
             ApplicationSettings? setting = _settings.GetModel<ApplicationSettings>()!;
