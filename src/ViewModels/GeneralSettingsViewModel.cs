@@ -23,7 +23,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Security;
-using ThemeTypes = PelvaZo.Services.Enums.CustomizationType;
 using LogLevel = Draberia.Protection.Interop._SCLogLevel;
 using LicenseState = Draberia.Protection.Interop._LicenseStateEnum;
 using SecondaryModalType = PelvaZo.Enums.Enums.SecondaryModalType;
@@ -200,7 +199,7 @@ namespace PelvaZo.ViewModels
         /// <summary>
         /// Control for the Teams settings visibility
         /// </summary>
-        public bool IsTeams => _customizationService.GetCustomizations(CustomizableModule.ManageLicense).Contains(ThemeTypes.Teams);
+        public bool IsTeams => _customizationService.GetCustomizations(CustomizableModule.ManageLicense).Contains(CustomizationType.Teams);
 
         /// <summary>
         /// Control for the Threat intelligence
