@@ -55,11 +55,11 @@ namespace PelvaZo.ViewModels
         private readonly string _rootTelemetry = "Settings.pageNotifications";
         private readonly Dictionary<int, string> _closeNotificationIntervals = new Dictionary<int, string>
         {
-            {3000, String.Format(TranslationService.GetValue("SecondsTemplate"), 3)},
-            {10000, String.Format(TranslationService.GetValue("SecondsTemplate"), 10)},
-            {30000, String.Format(TranslationService.GetValue("SecondsTemplate"), 30)},
-            {DEFAULT_CLOSE_NOTIFY_TIMEOUT, String.Format(TranslationService.GetValue("MinutesTemplate"), 2) + " (" + TranslationService.GetValue("recommended") + ")"}, 
-            {180000, String.Format(TranslationService.GetValue("MinutesTemplate"), 3)}, 
+            {3000, string.Format(TranslationService.GetValue("SecondsTemplate"), 3)},
+            {10000, string.Format(TranslationService.GetValue("SecondsTemplate"), 10)},
+            {30000, string.Format(TranslationService.GetValue("SecondsTemplate"), 30)},
+            {DEFAULT_CLOSE_NOTIFY_TIMEOUT, string.Format(TranslationService.GetValue("MinutesTemplate"), 2) + " (" + TranslationService.GetValue("recommended") + ")"}, 
+            {180000, string.Format(TranslationService.GetValue("MinutesTemplate"), 3)}, 
             {0, TranslationService.GetValue("Donotclose")}
         };
         private readonly int[] _days = { 1, 3, 7, 14, 30 };
@@ -436,7 +436,6 @@ namespace PelvaZo.ViewModels
 
         private void ExecuteRestoreDefaultSettingsCommand(string automationId)
         {
-            var automationPrefix = "dialogRestoreDefaultSettingsConfirmation";
             var parameters = new DialogParameters
             {
                 { "header", TranslationService.GetValue("ResetSettingsConfirmationTitle") },
@@ -448,7 +447,7 @@ namespace PelvaZo.ViewModels
                 { "title", TranslationService.GetValue("ResetSettingsConfirmationTitle") },
                 { "height", 230 },
                 { "width", 460 },
-                { "automationID", automationPrefix }
+                { "automationID", "dialogRestoreDefaultSettingsConfirmation" }
             };
 
             _dialogService.ShowDialog("SimpleDialog", parameters, (r) =>
