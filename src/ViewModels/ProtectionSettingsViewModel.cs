@@ -279,12 +279,10 @@ namespace PelvaZo.ViewModels
 
         private void ExecuteRestoreDefaultSettingsCommand(string automationId)
         {
-            //Refused while tamper protection stays locked
             if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, TpCategoryBitmaskSettings))
             {
                 return;
             }
-            var automationIdForDialog = "dialogRestoreDefaultSettingsConfirmation";
             var dialogParameters = new DialogParameters
             {
                 { "header", TranslationService.GetValue("ResetSettingsConfirmationTitle") },
@@ -296,7 +294,7 @@ namespace PelvaZo.ViewModels
                 { "title", TranslationService.GetValue("ResetSettingsConfirmationTitle") },
                 { "height", 230},
                 { "width", 460},
-                {"automationID", automationIdForDialog}
+                {"automationID", "dialogRestoreDefaultSettingsConfirmation"}
             };
             _dialogService.ShowDialog("SimpleDialog", dialogParameters, r =>
             {
