@@ -617,7 +617,7 @@ namespace PelvaZo.ViewModels
             {
                 SettingsEnums.UpdateCheckPeriod.Hours => Enumerable.Range(1, _maxHours).ToArray(),
                 SettingsEnums.UpdateCheckPeriod.Days => Enumerable.Range(1, _maxDays).ToArray(),
-                _ => Enumerable.Range(_minMinutes, 60 - _minMinutes).ToArray(),
+                _ => Enumerable.Range(_minMinutes, _minutesInHour - _minMinutes).ToArray(),
             };
         }
 
