@@ -182,7 +182,6 @@ namespace PelvaZo.ViewModels
 				Publish();
 			_eventAggregator.GetEvent<ShowRefreshSeatsEvent>().
 				Publish();
-			// The license is checked after the modal has closed.
 			_licenseService.Check();
 		}
 

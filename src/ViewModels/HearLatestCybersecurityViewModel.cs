@@ -98,7 +98,6 @@ namespace PelvaZo.ViewModels
 					}
 				}
 
-				// Null tells the IDataErrorInfo binding that the property has no error.
 				return null;
 
 			}
@@ -181,7 +180,6 @@ namespace PelvaZo.ViewModels
 		/// <param name="automationId">Item that called this event.</param>
 		private void OnBackCommand(string? automationId)
 		{
-            // Moves the secondary modal back to the premium offer without passing parameters.
             _eventAggregator.GetEvent<DisplaySecondaryModalEvent>().
                 Publish(SecondaryModalType.DraberiaPremium, null);
         }

@@ -325,7 +325,6 @@ namespace PelvaZo.ViewModels
 
             CloseModals();
             _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(Enums.Enums.PrimaryModalType.Notifications);
-            // The notifications are marked read only after the center has been asked to open.
             AreNotificationsRead = true;
         }
 
@@ -341,7 +340,6 @@ namespace PelvaZo.ViewModels
                 return;
             }
 
-            // The license is checked before the modal opens.
             _licenseService.Check();
             CloseModals();
             _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(Enums.Enums.PrimaryModalType.MySubscription);
@@ -383,8 +381,6 @@ namespace PelvaZo.ViewModels
         /// </summary>
         private void OnBuyNowCommand()
         {
-            // The cart URL is opened first and then logged to telemetry with a source of
-            // "mainHeader.buttonBuyNow".
             var cartUrl = _cartUrlService.BuildBuyAppUrl("mb5-header-buynow");
             // `new Uri` throws if the built URL is not absolute and well formed, and in that case
             // no telemetry event is sent.
@@ -438,7 +434,6 @@ namespace PelvaZo.ViewModels
         /// </summary>        
         private void CloseModals()
         {
-            // The primary modal is closed first, then the secondary one.
             _eventAggregator.GetEvent<ClosePrimaryModalEvent>().Publish();
             _eventAggregator.GetEvent<CloseSecondaryModalEvent>().Publish();
         }

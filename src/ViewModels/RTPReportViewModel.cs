@@ -284,8 +284,6 @@ namespace PelvaZo.ViewModels
                 }
             }
 
-            // At this point ReportType is final, and the summary and advanced sections are filled
-            // from the same report content.
             UpdateUi(_reportEntry.ReportContent);
         }
 
@@ -407,7 +405,6 @@ namespace PelvaZo.ViewModels
 
         private void UpdateAdvanced(ReportDetails report)
         {
-            // The log file name is the report id plus ".json", so an id of 1234 gives "1234.json".
             LogFile = $"{report.Id}.json";
             ProgramVersion = report.ApplicationVersion;
             PackageVersion = report.DbSDKUpdatePackageVersion;

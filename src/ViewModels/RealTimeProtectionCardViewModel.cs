@@ -126,8 +126,6 @@ namespace PelvaZo.ViewModels
 
         private void ShowProtectionSettings(string automationID)
         {
-            // TamperProtectionLock returning true means settings stay closed; navigation happens
-            // only when it returns false.
             if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, _TamperProtectionFeature.SelfProtRealTimeProt))
             {
                 _eventAggregator.GetEvent<Core.Events.MainContentRegionNavigationRequested>()

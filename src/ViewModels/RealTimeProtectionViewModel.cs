@@ -102,7 +102,6 @@ namespace PelvaZo.ViewModels
 
         public bool IsNavigationTarget(NavigationContext navigationContext)
         {
-            // Always reuses an existing instance for any navigation request to this page.
             return true;
         }
 
@@ -140,8 +139,6 @@ namespace PelvaZo.ViewModels
 
         private void OnSettingsClicked(string automationId)
         {
-            // TamperProtectionLock returning true means the page is blocked; only a false result
-            // opens the real-time protection settings page.
             if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, _TamperProtectionFeature.SelfProtRealTimeProt))
             {
                 _eventAggregator.GetEvent<MainContentRegionNavigationRequested>()

@@ -302,7 +302,6 @@ namespace PelvaZo.ViewModels.Notifications
 
         private void ShowDetectionHistoryTab(Enums.Enums.DetectionHistoryTab tab, uint mask)
         {
-            // The history modal opens only when tamper protection does not lock the given mask.
             if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, mask))
             {
                 _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(Enums.Enums.PrimaryModalType.DetectionHistory, new NavigationParameters { { "tab", tab } });
