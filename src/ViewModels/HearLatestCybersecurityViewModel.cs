@@ -24,13 +24,11 @@ namespace PelvaZo.ViewModels
     /// <summary>
     /// The HearLatestCybersecurityViewModel is used in the HearLatestCybersecurityView.
     /// It will provide the necessary events, navigation, and data needed to support the HearLatestCybersecurity dialog.
+    /// Onboarding step that optionally collects a newsletter email before the flow closes or
+    /// leads to the dashboard.
     /// </summary>
     public class HearLatestCybersecurityViewModel : BindableBase, IDataErrorInfo, INavigationAware, IRegionMemberLifetime
 	{
-		/// <summary>
-		/// Onboarding step that optionally collects a newsletter email before the flow closes or
-		/// leads to the dashboard.
-		/// </summary>
 		private readonly IEventAggregator _eventAggregator;
         private readonly IMBSettings _settings;
         private readonly IEmailCollectorService _emailCollectorService;
