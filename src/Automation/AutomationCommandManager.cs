@@ -19,7 +19,6 @@ using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Dto.Notifications;
 using PelvaZo.Services.Notifications;
 using PelvaZo.Services.Interfaces;
-using PelvaZo.Views.Views;
 
 using Microsoft.Extensions.Logging;
 

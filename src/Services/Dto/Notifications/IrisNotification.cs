@@ -2,7 +2,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using PelvaZo.Iris.Extensions;
 using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Iris.Models.ControlStatementChain;
-using PelvaZo.Views.Views;
+using PelvaZo.Automation;
 using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Services.Dto.Notifications

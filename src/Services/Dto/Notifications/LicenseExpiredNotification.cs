@@ -1,5 +1,5 @@
 using PelvaZo.Services.Dto.Models;
-using PelvaZo.Views.Views;
+using PelvaZo.Automation;
 using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Services.Dto.Notifications

@@ -1,4 +1,4 @@
-using PelvaZo.Views.Views;
+using PelvaZo.Automation;
 using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Services.Dto.Notifications

@@ -1,6 +1,6 @@
 using PelvaZo.Services.Dto.Models;
 using PelvaZo.Services.Enums;
-using PelvaZo.Views.Views;
+using PelvaZo.Automation;
 using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Services.Dto.Notifications

@@ -1,5 +1,5 @@
 using Draberia.Protection.Interop;
-using PelvaZo.Views.Views;
+using PelvaZo.Automation;
 using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Services.Dto.Notifications

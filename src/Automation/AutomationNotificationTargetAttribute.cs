@@ -1,6 +1,6 @@
 using static PelvaZo.Enums.Enums;
 
-namespace PelvaZo.Views.Views
+namespace PelvaZo.Automation
 {
     /// <summary>Marks the notification constructor the TriggerNotification automation command uses for these targets.</summary>
     [AttributeUsage(AttributeTargets.Constructor)]

@@ -1,6 +1,6 @@
 using static PelvaZo.Enums.Enums;
 
-namespace PelvaZo.Views.Views
+namespace PelvaZo.Automation
 {
     /// <summary>
     /// Supplies the constructor parameter Name when the TriggerNotification automation command builds
