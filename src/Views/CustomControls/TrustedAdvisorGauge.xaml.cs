@@ -232,8 +232,8 @@ public partial class TrustedAdvisorGauge : UserControl
 
         // These are the rounded end caps. brushes[0] is used only for the start cap, and the last
         // brush also colours the end cap.
-        DrawGaugePath(innerPoints[0], points[0], brushes[0], true);
-        DrawGaugePath(innerPoints[innerPoints.Count - 1], points[points.Count - 1], brushes[^1]);
+        DrawCap(innerPoints[0], points[0], brushes[0], true);
+        DrawCap(innerPoints[innerPoints.Count - 1], points[points.Count - 1], brushes[^1]);
         const bool isLargeArc = false;
 
         // Each pass fills the band between angles[i−1] and angles[i] with brushes[i]. That brush's
@@ -301,7 +301,7 @@ public partial class TrustedAdvisorGauge : UserControl
     /// A 1×1 ArcSegment is too small to join two points, so WPF enlarges it to a half circle. This
     /// gives a rounded cap across the band from inner to outer point.
     /// </summary>
-    private void DrawGaugePath(Point start, Point end, Brush brush, bool isStart = false)
+    private void DrawCap(Point start, Point end, Brush brush, bool isStart = false)
     {
         var sweepDirection = isStart ? SweepDirection.Clockwise : SweepDirection.Counterclockwise;
         var arcSegment = new ArcSegment
@@ -383,21 +383,21 @@ public partial class TrustedAdvisorGauge : UserControl
 
         var data = new PathGeometry();
         var pathFigure = new PathFigure { StartPoint = GetCircumferencePoint(startAngle, radius, origin) };
-        var first = new ArcSegment
+        var outerArc = new ArcSegment
         {
             Point = GetCircumferencePoint(endAngle, radius, origin),
             Size = new Size(radius, radius),
             SweepDirection = SweepDirection.Clockwise,
             IsLargeArc = Math.Abs(startAngle - endAngle) > 180,
         };
-        var second = new ArcSegment
+        var endCap = new ArcSegment
         {
             Point = GetCircumferencePoint(endAngle, innerRadius, origin),
             Size = new Size(1, 1),
             SweepDirection = SweepDirection.Clockwise,
             IsLargeArc = Math.Abs(startAngle - endAngle) > 180,
         };
-        var third = new ArcSegment
+        var innerArc = new ArcSegment
         {
             Point = GetCircumferencePoint(startAngle, innerRadius, origin),
             Size = new Size(innerRadius, innerRadius),
@@ -406,20 +406,20 @@ public partial class TrustedAdvisorGauge : UserControl
         };
         // At score 0 no filled arc is drawn against the overlay's start. The start cap's sweep is
         // therefore flipped from the direction used when a filled arc meets it.
-        var sweepDirectionForMiddle =
+        var startCapSweepDirection =
             score <= 0 ? SweepDirection.Clockwise : SweepDirection.Counterclockwise;
-        var middle = new ArcSegment
+        var startCap = new ArcSegment
         {
             Point = GetCircumferencePoint(startAngle, radius, origin),
             Size = new Size(1, 1),
-            SweepDirection = sweepDirectionForMiddle,
+            SweepDirection = startCapSweepDirection,
             IsLargeArc = Math.Abs(startAngle - endAngle) > 180,
         };
 
-        pathFigure.Segments.Add(first);
-        pathFigure.Segments.Add(second);
-        pathFigure.Segments.Add(third);
-        pathFigure.Segments.Add(middle);
+        pathFigure.Segments.Add(outerArc);
+        pathFigure.Segments.Add(endCap);
+        pathFigure.Segments.Add(innerArc);
+        pathFigure.Segments.Add(startCap);
         data.Figures.Add(pathFigure);
         _progressPath = new Path { Fill = brush, Data = data };
         GaugeContainer.Children.Add(_progressPath
@@ -466,22 +466,22 @@ public partial class TrustedAdvisorGauge : UserControl
     {
         var res = new List<Brush>();
         // The index is a float, so index / count divides in floating point. Integer division would
-        // make every value1 equal 0.
+        // make every startOffset equal 0.
         for (float index = 0; index <= count - 1; index++)
         {
             // The gradient is stretched over the filled segments only. With 37 segments, brush 0
             // spans 0 to 1/37 of the colour range.
-            var value1 = index / count;
-            var value2 = (index + 1) / count;
+            var startOffset = index / count;
+            var endOffset = (index + 1) / count;
 
-            var color1 = ComputeGradient(gradientStops, value1);
-            var color2 = ComputeGradient(gradientStops, value2);
+            var startColor = ComputeGradient(gradientStops, startOffset);
+            var endColor = ComputeGradient(gradientStops, endOffset);
 
             var start = GetCircumferencePoint(angleOfSegment * index, _gaugeRadius, _origin);
             var end = GetCircumferencePoint(angleOfSegment * (index + 1), _gaugeRadius, _origin);
             // Absolute mapping places the gradient's ends at the segment's actual outer points in
             // control coordinates.
-            res.Add(new LinearGradientBrush(color1, color2, start, end) { MappingMode = BrushMappingMode.Absolute });
+            res.Add(new LinearGradientBrush(startColor, endColor, start, end) { MappingMode = BrushMappingMode.Absolute });
         }
 
         return res;
