@@ -52,7 +52,6 @@ namespace PelvaZo.Views
 
             if (cpa != null)
             {
-                // radius:
                 double arcRadius = 15;
                 // Centre of the 32 by 32 grid; with radius 15 the top of the circle is (16,1), the
                 // figure's start point.

@@ -5,7 +5,7 @@ namespace PelvaZo.Views
     public partial class ClassicDashboardNotificationAreaView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML, which declares an empty grid for the notification area.
+        /// Code-behind only loads the XAML, which lays out the notification area.
         /// </summary>
         public ClassicDashboardNotificationAreaView()
         {

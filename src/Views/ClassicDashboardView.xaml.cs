@@ -7,7 +7,7 @@ namespace PelvaZo.Views
     public partial class ClassicDashboardView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML, which declares an empty grid for the classic dashboard.
+        /// Code-behind only loads the XAML, which lays out the classic dashboard's regions.
         /// </summary>
         public ClassicDashboardView()
         {

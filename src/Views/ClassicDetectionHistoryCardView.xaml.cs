@@ -6,8 +6,7 @@ namespace PelvaZo.Views
     public partial class ClassicDetectionHistoryCardView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML, which declares an empty grid for the detection history
-        /// card.
+        /// Code-behind only loads the XAML, which lays out the detection history card.
         /// </summary>
         public ClassicDetectionHistoryCardView()
         {

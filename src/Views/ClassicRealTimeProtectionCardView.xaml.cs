@@ -6,8 +6,7 @@ namespace PelvaZo.Views
     public partial class ClassicRealTimeProtectionCardView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML, which declares an empty grid for the real-time
-        /// protection card.
+        /// Code-behind only loads the XAML, which lays out the real-time protection card.
         /// </summary>
         public ClassicRealTimeProtectionCardView()
         {

@@ -6,7 +6,7 @@ namespace PelvaZo.Views
     public partial class ClassicScannerCardView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML, which declares an empty grid for the scanner card.
+        /// Code-behind only loads the XAML, which lays out the scanner card.
         /// </summary>
         public ClassicScannerCardView()
         {

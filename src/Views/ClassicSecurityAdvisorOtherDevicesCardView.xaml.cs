@@ -5,7 +5,7 @@ namespace PelvaZo.Views
     public partial class ClassicSecurityAdvisorOtherDevicesCardView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML, whose grid holds the OtherDevicesListView list.
+        /// Code-behind only loads the XAML, which holds the OtherDevicesListView list.
         /// </summary>
         public ClassicSecurityAdvisorOtherDevicesCardView()
         {

@@ -6,7 +6,7 @@ namespace PelvaZo.Views
     public partial class ClassicVPNCardView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML, which declares an empty grid for the VPN card.
+        /// Code-behind only loads the XAML, which lays out the VPN card.
         /// </summary>
         public ClassicVPNCardView()
         {
