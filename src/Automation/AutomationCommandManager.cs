@@ -22,6 +22,7 @@ using PelvaZo.Services.Interfaces;
 
 using Microsoft.Extensions.Logging;
 
+using static PelvaZo.Core.Policies.PolicyEnums.Tamper;
 using static PelvaZo.Enums.Enums;
 
 namespace PelvaZo.Automation;
@@ -61,7 +62,7 @@ public class AutomationCommandManager : IAutomationCommandManager
         this._policiesService = policiesService;
         this._amplitudeService = amplitudeService;
         this._notificationsManager = notificationsManager;
-        this._logger = loggerFactory.CreateLogger<AutomationCommandManager>(); ;
+        this._logger = loggerFactory.CreateLogger<AutomationCommandManager>();
     }
 
     /// <summary>
@@ -80,9 +81,9 @@ public class AutomationCommandManager : IAutomationCommandManager
         {
             case AutomationCommand.ShowAllowlist:
                 // The panel opens only when the tamper-protection check returns false; on true
-                // nothing is published here. The same flag value gates the exclusion settings
-                // command below.
-                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 32768u))
+                // nothing is published here. The exclusion settings command below is gated by the
+                // same allow-list lock.
+                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)UICommon.TamperProtectionArea.AllowList))
                 {
                     _eventAggregator.GetEvent<DisplayPrimaryModalEvent>()
                         .Publish(PrimaryModalType.AllowList);
@@ -93,7 +94,7 @@ public class AutomationCommandManager : IAutomationCommandManager
                 }
                 break;
             case AutomationCommand.ShowScannerScheduler:
-                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 1u))
+                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)UICommon.TamperProtectionMask.Registry_HKLM))
                 {
                     _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(PrimaryModalType.Scanner,
                         new NavigationParameters
@@ -154,7 +155,7 @@ public class AutomationCommandManager : IAutomationCommandManager
                 _eventAggregator.GetEvent<MainContentRegionNavigationRequested>().Publish(IMainContentRegionNavigationParams.Dashboard);
                 break;
             case AutomationCommand.ShowExclusionSettings:
-                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 32768u))
+                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionAreaMask.Exclusions))
                 {
                     _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(PrimaryModalType.AllowList);
                 }
@@ -172,7 +173,7 @@ public class AutomationCommandManager : IAutomationCommandManager
                 _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(PrimaryModalType.DeviceSummary);
                 break;
             case AutomationCommand.ShowProtectionDetectionHistory:
-                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 8192u))
+                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionAreaMask.Quarantine))
                 {
                     _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(PrimaryModalType.DetectionHistory,
                     new NavigationParameters
@@ -182,7 +183,7 @@ public class AutomationCommandManager : IAutomationCommandManager
                 }
                 break;
             case AutomationCommand.ShowScannerScanReports:
-                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 2u))
+                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)UICommon.TamperProtectionMask.Registry_HKCR))
                 {
                     _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(PrimaryModalType.Scanner,
                     new NavigationParameters
@@ -212,7 +213,7 @@ public class AutomationCommandManager : IAutomationCommandManager
                 _eventAggregator.GetEvent<DisplayPrimaryModalEvent>().Publish(PrimaryModalType.Scanner);
                 break;
             case AutomationCommand.ShowSettings:
-                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 4u))
+                if (!UICommon.TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)UICommon.TamperProtectionArea.Preferences))
                 {
                     _regionManager.RequestNavigate("MainWindowContentRegion", "SettingsView");
                     _regionManager.RequestNavigate("MainHeaderRegion", "MainHeaderView");
