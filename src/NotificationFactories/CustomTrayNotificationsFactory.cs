@@ -22,6 +22,7 @@ using Prism.Services.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static PelvaZo.Core.Policies.PolicyEnums.Tamper;
 
 namespace PelvaZo.NotificationFactories
 {
@@ -200,7 +201,7 @@ namespace PelvaZo.NotificationFactories
 
                         // The detection history opens only when the tamper-protection check does
                         // not block it. The notification is marked read either way.
-                        if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 16384))
+                        if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionAreaMask.ScanHistory))
                         {
                             _eventAggregator.GetEvent<MainWindowOpenRequested>().Publish(
                                 OpenReason.DeepLink,
@@ -1122,7 +1123,7 @@ namespace PelvaZo.NotificationFactories
         private TrayNotificationParameters CreateForScanNewDownloadsNotification(ScanNewDownloadsNotification notification)
         {
             var trayConfiguration = CreateTrayNotificationOptions(notification);
-            var col = new NavigationParameters
+            var navParameters = new NavigationParameters
             {
                 { "telemetryEventProperties", notification.ToNotificationTelemetryEventProperties() },
                 { "notificationIcon", NotificationIcon.Warning },
@@ -1156,7 +1157,7 @@ namespace PelvaZo.NotificationFactories
             return new TrayNotificationParameters
             {
                 ViewName = "ScanNewDownloadsNotificationView",
-                NavigationParameters = col,
+                NavigationParameters = navParameters,
                 TrayConfiguration = trayConfiguration,
             };
         }
@@ -1258,7 +1259,7 @@ namespace PelvaZo.NotificationFactories
         {
             // Each navigation helper first passes its area value to the tamper-protection check
             // and navigates only when no lock stops it.
-            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 32768))
+            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.AllowList))
             {
                 _eventAggregator.GetEvent<MainWindowOpenRequested>().Publish(OpenReason.DeepLink,
                      Enums.Enums.PrimaryModalType.DetectionHistory,
@@ -1268,7 +1269,7 @@ namespace PelvaZo.NotificationFactories
 
         private void ShowQuarantinedItems()
         {
-            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 8192))
+            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionAreaMask.Quarantine))
             {
                 _eventAggregator.GetEvent<MainWindowOpenRequested>().Publish(OpenReason.DeepLink,
                      Enums.Enums.PrimaryModalType.DetectionHistory,
@@ -1278,7 +1279,7 @@ namespace PelvaZo.NotificationFactories
 
         private void ShowSettingsVpnPage()
         {
-            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 32))
+            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesVPN))
             {
                 // This overload carries the settings page in the payload rather than a modal type.
                 _eventAggregator.GetEvent<MainWindowOpenRequested>().Publish(new MainWindowNavigationPayload { OpenReason = OpenReason.DeepLink, NavigationParameters = new NavigationParameters { {"ShowSettingsPage", SettingsPage.VirtualPrivateNetworkSettings} } });
@@ -1322,7 +1323,7 @@ namespace PelvaZo.NotificationFactories
         void ToggleRtpProtection()
         {
             var tpPolicies = _policiesService.ProtectedAreas;
-            bool tpLockActivated = TamperProtectionUtils.IsTamperAreaLock(16, tpPolicies);
+            bool tpLockActivated = TamperProtectionUtils.IsTamperAreaLock((uint)TamperProtectionArea.PreferencesHardening, tpPolicies);
             // The password prompt is only offered when the time lock and the area lock both apply
             // and at least one of the four layers is off. When everything is already on, the
             // method falls through and starts nothing.
@@ -1353,7 +1354,7 @@ namespace PelvaZo.NotificationFactories
 
         private void ShowSettingsRealTimeProtectionPage()
         {
-            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 16))
+            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesHardening))
             {
                 _eventAggregator.GetEvent<MainWindowOpenRequested>().Publish(new MainWindowNavigationPayload { OpenReason = OpenReason.DeepLink, NavigationParameters = new NavigationParameters { { "ShowSettingsPage", SettingsPage.AntivirusSettingsRealtimeProtection } } });
             }
@@ -1367,7 +1368,7 @@ namespace PelvaZo.NotificationFactories
 
         private void ShowSettingsSAPage()
         {
-            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, 64))
+            if (!TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesNotifications))
             {
                 _eventAggregator.GetEvent<MainWindowOpenRequested>().Publish(new MainWindowNavigationPayload { OpenReason = OpenReason.DeepLink, NavigationParameters = new NavigationParameters { { "ShowSettingsPage", SettingsPage.SecurityAdvisor } } });
             }
