@@ -18,10 +18,10 @@ namespace PelvaZo.Helpers
         {
             SelectedItemChanged += TreeView_SelectedItemChanged;
             PreviewMouseDown += TreeView_PreviewMouseDown;
-            SizeChanged += TreeViewEx_SizeChanged;
+            SizeChanged += TreeView_SizeChanged;
         }
 
-        private void TreeViewEx_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void TreeView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // A zero height means the tree has been collapsed or hidden, so every country is
             // folded and the selected one can be revealed again on the next show.
