@@ -83,13 +83,11 @@ namespace PelvaZo.Iris.Services
                 case "cta-show-mb3-reports":
                 {
                     var mainWindowOpenRequested = _eventAggregator.GetEvent<MainWindowOpenRequested>();
-                    OpenReason openReason = OpenReason.ExternalProductEvent;
-                    PrimaryModalType primaryModalType = PrimaryModalType.EventLog;
                     NavigationParameters navigationParameters = new NavigationParameters
                 {
                     { "tab", DetectionHistoryTab.History }
                 };
-                    mainWindowOpenRequested.Publish(openReason, primaryModalType, navigationParameters);
+                    mainWindowOpenRequested.Publish(OpenReason.ExternalProductEvent, PrimaryModalType.EventLog, navigationParameters);
                     break;
                 }
                 case "cta-show-productcart":
@@ -147,13 +145,11 @@ namespace PelvaZo.Iris.Services
                 case "cta-show-quarantine":
                 {
                     var mainWindowOpenRequested = _eventAggregator.GetEvent<MainWindowOpenRequested>();
-                    OpenReason openReason = OpenReason.ExternalProductEvent;
-                    PrimaryModalType primaryModalType = PrimaryModalType.EventLog;
                     NavigationParameters navigationParameters = new NavigationParameters
                 {
                     { "tab", DetectionHistoryTab.QuarantinedItems }
                 };
-                    mainWindowOpenRequested.Publish(openReason, primaryModalType, navigationParameters);
+                    mainWindowOpenRequested.Publish(OpenReason.ExternalProductEvent, PrimaryModalType.EventLog, navigationParameters);
                     break;
                 }
                 case "cta-show-protection":
@@ -258,13 +254,11 @@ namespace PelvaZo.Iris.Services
                     _scanService.StartScan(parameters);
 
                     var mainWindowOpenRequested = _eventAggregator.GetEvent<MainWindowOpenRequested>();
-                    OpenReason openReason = OpenReason.ExternalProductEvent;
-                    PrimaryModalType primaryModalType = PrimaryModalType.Scanner;
                     NavigationParameters navigationParameters = new NavigationParameters
                 {
                     {"tab", ScannerTab.ScanStatus}
                 };
-                    mainWindowOpenRequested.Publish(openReason, primaryModalType, navigationParameters);
+                    mainWindowOpenRequested.Publish(OpenReason.ExternalProductEvent, PrimaryModalType.Scanner, navigationParameters);
                     break;
                 }
                 case "cta-show-securityadvisor":
@@ -276,14 +270,12 @@ namespace PelvaZo.Iris.Services
                 case "cta-show-detection-history":
                 {
                     var mainWindowOpenRequested = _eventAggregator.GetEvent<MainWindowOpenRequested>();
-                    OpenReason openReason = OpenReason.ExternalProductEvent;
-                    PrimaryModalType primaryModalType = PrimaryModalType.EventLog;
                     NavigationParameters navigationParameters = new NavigationParameters
                 {
                     { "tab", DetectionHistoryTab.DetectionOverview },
                     { "GlobalStats", true }
                 };
-                    mainWindowOpenRequested.Publish(openReason, primaryModalType, navigationParameters);
+                    mainWindowOpenRequested.Publish(OpenReason.ExternalProductEvent, PrimaryModalType.EventLog, navigationParameters);
                     break;
                 }
                 default:
