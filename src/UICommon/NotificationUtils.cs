@@ -32,10 +32,10 @@ namespace PelvaZo.UICommon
         /// </summary>
         public static string GetRtpTypeStr(NotificationType type)
         {
-            return type.ToString() switch
+            return type switch
             {
-                "PupBlocked" => TranslationService.GetValue("PUPType"),
-                "PumBlocked" => TranslationService.GetValue("PUMType"),
+                NotificationType.PupBlocked => TranslationService.GetValue("PUPType"),
+                NotificationType.PumBlocked => TranslationService.GetValue("PUMType"),
                 _ => TranslationService.GetValue("Malware")
             };
         }
