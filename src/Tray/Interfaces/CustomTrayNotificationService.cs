@@ -125,7 +125,7 @@ namespace PelvaZo.Tray.Interfaces
                 timer.Start();
             }
 
-            return (object)window;
+            return window;
         });
 
         private static void ShowWindow(object window) => ((Window)window).Dispatcher.Invoke(((Window)window).Show);
