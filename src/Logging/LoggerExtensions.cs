@@ -60,14 +60,14 @@ namespace PelvaZo.Logging
         /// </summary>
         public void Emit(LogEvent logEvent)
         {
-            var d = new Dictionary<string, string>();
+            var properties = new Dictionary<string, string>();
             // Property names are unique within one LogEvent, so Add does not meet a duplicate key
             // here.
             foreach (KeyValuePair<string, LogEventPropertyValue> item in logEvent.Properties)
             {
                 // ToString renders the Serilog value, so string properties keep their quotes, e.g.
                 // "abc" arrives as "\"abc\"".
-                d.Add(item.Key, item.Value.ToString());
+                properties.Add(item.Key, item.Value.ToString());
             }
 #pragma warning disable CA1416
             var logEventDetails = new LogEventDetails
@@ -75,7 +75,7 @@ namespace PelvaZo.Logging
                 Level = logEvent.Level,
                 Message = logEvent.MessageTemplate.Text,
                 Timestamp = logEvent.Timestamp,
-                Properties = d
+                Properties = properties
             };
 #pragma warning restore CA1416
             _logService.LogToController(logEventDetails);
