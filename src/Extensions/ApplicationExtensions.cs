@@ -34,7 +34,7 @@ namespace PelvaZo.Extensions
             var scheduler = container.Resolve<INotificationsScheduler>();
 
             notificationsManager.SubscribeOnUiThread<IRawNotification>(ItemChangeType.InsertedOrModified,
-                _ => scheduler.Add(_), // Add notification to scheduler queue
+                notification => scheduler.Add(notification), // Add notification to scheduler queue
                 n => n,
                 filterService.Filter // Filter it
             );
