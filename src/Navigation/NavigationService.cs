@@ -48,9 +48,9 @@ public class NavigationService : INavigationService
     /// </summary>
     private readonly Dictionary<string, NavigationStateDescriptor> _activeRegions = new();
 
-    public NavigationService(IRegionManager regionManger, ILoggerFactory loggerFactory)
+    public NavigationService(IRegionManager regionManager, ILoggerFactory loggerFactory)
     {
-        _regionManager = regionManger;
+        _regionManager = regionManager;
         _logger = loggerFactory.CreateLogger<NavigationService>();
         LoadStateDescriptors();
     }
@@ -62,7 +62,7 @@ public class NavigationService : INavigationService
     public void TransitionToState(NavigationState newState, NavigationParameters navigationParameters)
     {
         // Invoke - send to wait for current thread to finish
-        _uiContext.Send(x =>
+        _uiContext.Send(_ =>
         {
             if (newState == NavigationState.ClosedState)
             {
