@@ -189,8 +189,8 @@ namespace PelvaZo.NotificationFactories
             var navParameters = new NavigationParameters
             {
                 { "telemetryEventProperties", notification.ToNotificationTelemetryEventProperties() },
-                { "header", (NotificationUtils.GetTitle(NotificationType.ExploitBlocked)) },
-                { "body", (NotificationUtils.GetDescription(NotificationType.ExploitBlocked)) },
+                { "header", NotificationUtils.GetTitle(NotificationType.ExploitBlocked) },
+                { "body", NotificationUtils.GetDescription(NotificationType.ExploitBlocked) },
                 { "affectedApplication", notification.AppDisplayName },
                 { "protectionLayer", notification.LayerText },
                 { "protectionTechnique", notification.ProtectionTechnique },
@@ -257,8 +257,8 @@ namespace PelvaZo.NotificationFactories
             // the plain web-page title and body only.
             if (notification.ThreatCategory != (int)MWACThreatCategory.Cryptominer)
             {
-                navParameters.Add("header", (string.Concat(NotificationUtils.GetTitle(NotificationType.MWACExploitPageBlocked), " ", NotificationUtils.GetMWACThreatCategory((MWACThreatCategory)notification.ThreatCategory))));
-                navParameters.Add("body", (NotificationUtils.GetDescription(NotificationType.MWACExploitPageBlocked)));
+                navParameters.Add("header", string.Concat(NotificationUtils.GetTitle(NotificationType.MWACExploitPageBlocked), " ", NotificationUtils.GetMWACThreatCategory((MWACThreatCategory)notification.ThreatCategory)));
+                navParameters.Add("body", NotificationUtils.GetDescription(NotificationType.MWACExploitPageBlocked));
                 navParameters.Add("domain", notification.Domain);
                 navParameters.Add("ipAddress", notification.IpAddress);
                 navParameters.Add("port", notification.Port.ToString());
@@ -268,8 +268,8 @@ namespace PelvaZo.NotificationFactories
             }
             else
             {
-                navParameters.Add("header", (NotificationUtils.GetTitle(NotificationType.MWACWebPageBlocked)));
-                navParameters.Add("body", (NotificationUtils.GetDescription(NotificationType.MWACWebPageBlocked)));
+                navParameters.Add("header", NotificationUtils.GetTitle(NotificationType.MWACWebPageBlocked));
+                navParameters.Add("body", NotificationUtils.GetDescription(NotificationType.MWACWebPageBlocked));
             }
 
             return new TrayNotificationParameters()
