@@ -71,7 +71,7 @@ namespace PelvaZo.Helpers
         /// Degrees per score point: a score of 0..100 maps onto the 200 degree sweep, e.g. score 50
         /// gives 170 + 2*50 = 270, the top of the gauge.
         /// </summary>
-        private const double REAL_WORLD_UNIT = 2;
+        private const double DEGREES_PER_POINT = 2;
         private Grid _rootGrid;
         private Image _protectionPointer;
         private Grid _lockIcon;
@@ -250,7 +250,7 @@ namespace PelvaZo.Helpers
 
         private Point GetCircumferencePoint(double angle, double radius)
         {
-            // Despite the constant's name, dividing by 180 is the degree-to-radian conversion.
+            // Degrees to radians: a semicircle is 180 degrees or pi radians.
             double angleInRadians = (angle * Math.PI) / ARC_OF_SEMICIRCLE;
             return new Point
             {
@@ -265,9 +265,9 @@ namespace PelvaZo.Helpers
             // rather than cached.
             var protectionScoreRanges = UiUtils.GetProtectionScoreRanges(IsLicensed);
 
-            _mediumStartAngle = START_ANGLE + (REAL_WORLD_UNIT * protectionScoreRanges.MediumStartValue);
-            _mediumEndAngle = START_ANGLE + (REAL_WORLD_UNIT * protectionScoreRanges.MediumEndValue);
-            _strongEndAngle = START_ANGLE + (REAL_WORLD_UNIT * protectionScoreRanges.StrongEndValue);
+            _mediumStartAngle = START_ANGLE + (DEGREES_PER_POINT * protectionScoreRanges.MediumStartValue);
+            _mediumEndAngle = START_ANGLE + (DEGREES_PER_POINT * protectionScoreRanges.MediumEndValue);
+            _strongEndAngle = START_ANGLE + (DEGREES_PER_POINT * protectionScoreRanges.StrongEndValue);
             _endAngle = START_ANGLE + SWEEP_ANGLE;
 
             _outerRadius = Radius;
@@ -311,7 +311,7 @@ namespace PelvaZo.Helpers
         /// </summary>
         private TranslateTransform GetPositionOnGauge(double relativeValue)
         {
-            var angleFromValue = START_ANGLE + (REAL_WORLD_UNIT * relativeValue);
+            var angleFromValue = START_ANGLE + (DEGREES_PER_POINT * relativeValue);
             // Places the element along the middle of the band, e.g. Radius 80 and Thickness 9 give
             // 75.5.
             var pointerPositionRadial = Radius - (Thickness / 2);
@@ -380,7 +380,7 @@ namespace PelvaZo.Helpers
 
         private void DrawLockedProtectionSegment(double lockedStartValue)
         {
-            var lockedStartAngle = START_ANGLE + (REAL_WORLD_UNIT * lockedStartValue);
+            var lockedStartAngle = START_ANGLE + (DEGREES_PER_POINT * lockedStartValue);
             Point outerArcStartPoint = GetCircumferencePoint(lockedStartAngle, _outerRadius);
             Point innerArcStartPoint = GetCircumferencePoint(lockedStartAngle, _innerRadius);
             Point innerArcEndPoint = GetCircumferencePoint(_endAngle, _innerRadius);
