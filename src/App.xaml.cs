@@ -915,7 +915,7 @@ namespace PelvaZo
 
             if (string.IsNullOrEmpty(enableDiagnostics) || enableDiagnostics == "1")
             {
-                var app = new ProcessStartInfo
+                var startInfo = new ProcessStartInfo
                 {
                     UseShellExecute = false,
                     FileName = Process.GetCurrentProcess().MainModule.FileName,
@@ -923,11 +923,11 @@ namespace PelvaZo
                 };
                 foreach (var arg in args)
                 {
-                    app.ArgumentList.Add(arg);
+                    startInfo.ArgumentList.Add(arg);
                 }
                 // The child process reads this value and takes the continue path.
-                app.Environment.Add("DOTNET_EnableDiagnostics", "0");
-                Process.Start(app);
+                startInfo.Environment.Add("DOTNET_EnableDiagnostics", "0");
+                Process.Start(startInfo);
                 Application.Current.Shutdown();
 
                 return true;
