@@ -162,12 +162,7 @@ namespace PelvaZo.ViewModels
 
         public DelegateCommand ScanNewDownloadsOptionChangedCommand => _scanNewDownloadsOptionChangedCommand ?? (_scanNewDownloadsOptionChangedCommand = new DelegateCommand(ExecuteScanNewDownloadsChangedCommand));
 
-        /// <summary>
-        /// The restore command can run only while the tamper-protection check reports no lock. The
-        /// check runs when Prism evaluates CanExecute, and it is handed the dialog service it needs
-        /// for that.
-        /// </summary>
-        public DelegateCommand<string> RestoreDefaultSettingsCommand => _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand<string>(ExecuteRestoreDefaultSettingsCommand, _ => !TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesNotifications)));
+        public DelegateCommand<string> RestoreDefaultSettingsCommand => _restoreDefaultSettingsCommand ?? (_restoreDefaultSettingsCommand = new DelegateCommand<string>(ExecuteRestoreDefaultSettingsCommand));
 
         public DelegateCommand<string> ManageAlertsCommand => _manageAlertsCommand ?? (_manageAlertsCommand = new DelegateCommand<string>(ExecuteManageAlertsCommand));
 
@@ -436,6 +431,11 @@ namespace PelvaZo.ViewModels
 
         private void ExecuteRestoreDefaultSettingsCommand(string automationId)
         {
+            // Refused while the notification settings area stays locked.
+            if (TamperProtectionUtils.TamperProtectionLock(_policiesService, _dialogService, (uint)TamperProtectionArea.PreferencesNotifications))
+            {
+                return;
+            }
             var parameters = new DialogParameters
             {
                 { "header", TranslationService.GetValue("ResetSettingsConfirmationTitle") },

@@ -127,17 +127,19 @@ namespace PelvaZo.Tests
             // button is drawn; without a password nothing asks.
             TamperProtectionUtils.ProtectionActivationDateTime = DateTime.Now.AddMinutes(-6);
             _typed = string.Empty;
-            _policies.ProtectedAreas |= (uint)(TamperProtectionArea.PreferencesHardening | TamperProtectionArea.PreferencesVPN);
+            _policies.ProtectedAreas |= (uint)(TamperProtectionArea.PreferencesHardening | TamperProtectionArea.PreferencesVPN | TamperProtectionArea.PreferencesNotifications);
+            _test.Resolve<INotificationsSettingsService>().Configure();
             var restores = new ICommand[] { Open<GeneralSettingsViewModel>().RestoreDefaultSettingsCommand, Open<ScanAndDetectionsSettingsViewModel>().RestoreDefaultSettingsCommand,
-                Open<ProtectionSettingsViewModel>().RestoreDefaultSettingsCommand, Open<VPNSettingsViewModel>().RestoreDefaultSettingsCommand };
+                Open<ProtectionSettingsViewModel>().RestoreDefaultSettingsCommand, Open<VPNSettingsViewModel>().RestoreDefaultSettingsCommand,
+                Open<NotificationSettingsViewModel>().RestoreDefaultSettingsCommand };
             Assert.All(restores, restore => Assert.True(restore.CanExecute(null)));
             Assert.Equal(2, _dialogs.Shown.Count);
             Assert.All(restores, restore => restore.Execute(null));
-            Assert.Equal(Enumerable.Repeat("TamperProtectionPasswordDialog", 4), _dialogs.Names.Skip(2));
+            Assert.Equal(Enumerable.Repeat("TamperProtectionPasswordDialog", 5), _dialogs.Names.Skip(2));
             TamperProtectionUtils.ResetTamperProtectionConfig(_policies);
             _dialogs.Answer = ButtonResult.Cancel;
             Assert.All(restores, restore => restore.Execute(null));
-            Assert.Equal(Enumerable.Repeat("SimpleDialog", 4), _dialogs.Names.Skip(6));
+            Assert.Equal(Enumerable.Repeat("SimpleDialog", 5), _dialogs.Names.Skip(7));
         }
 
         [Fact]
